@@ -1,0 +1,15 @@
+#region using
+
+using SelteRo.Common2.DataTypes;
+
+#endregion
+
+namespace SelteRo.Common2.Model.MyTokens
+{
+    /// <summary>
+    /// Token source whose script is rendered as a web page; adds no members.
+    /// </summary>
+    public class RazorWebPageTokenSource : RazorTokenSourceBase
+    {
+    }
+}

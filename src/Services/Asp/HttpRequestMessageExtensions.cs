@@ -1,0 +1,33 @@
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Web;
+
+namespace SelteRo.Common2.Services.Asp
+{
+    public static class HttpRequestMessageExtensions
+    {
+        public static void AddCookies(this HttpRequestMessage request, string cookieHeader)
+        {
+            request.Headers.Add("Cookie", cookieHeader);
+        }
+
+        public static void AddCookies(this HttpRequestMessage request, HttpCookieCollection cookieCollection, string domain)            
+        {
+            var netCookieCollection = new CookieContainer();
+            var cookies = cookieCollection.AllKeys.Select(key => cookieCollection.Get(key)).Select(cookie => cookie.Convert2NetCookie(domain));
+
+            foreach (var cookie in cookies)
+            {
+                netCookieCollection.Add(cookie);
+            }
+            request.AddCookies(netCookieCollection.GetCookieHeader(new System.Uri(domain)));
+        }
+
+        public static void AddCookies(this HttpRequestMessage request, CookieContainer cookieContainerToAdd, string domain)
+        {
+            request.AddCookies(cookieContainerToAdd.GetCookieHeader(new System.Uri(domain)));
+        }
+
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using PlantAnApp.Lib.Orm;
+using PlantAnApp.Lib.Orm.ActiveTable;
+using PlantAnApp.Lib.Orm.ActiveTable.Attributes;
+using PlantAnApp.Lib.Orm.ActiveTable.Extents;
+using PlantAnApp.Lib.Orm.ActiveTable.Properties;
+using PlantAnApp.Lib.Orm.ActiveTable.Restrictions;
+using PlantAnApp.Lib.Orm.Db.Services;
+using PlantAnApp.Lib.Orm.ScaleConfig;
+
+
+namespace SelteRo.Common2.Services.Testing 
+{
+    /// <summary>
+    /// In-memory IDbService for tests: criteria, ordering and top are ignored by the methods that
+    /// take them.
+    /// </summary>
+    public class MemDbService: IDbService
+    {
+        /// <summary>
+        /// Static, so settings saved by one instance are visible to every instance in the process.
+        /// </summary>
+        private static ConcurrentDictionary<string, IEnumerable<ISetting>> _scaleDb = new ConcurrentDictionary<string, IEnumerable<ISetting>>();
+
+        public IEnumerable<ISetting> GetFromDb(ScaleDbConfig scaleDbConfig)
+        {
+            var sectionData = scaleDbConfig.GetSectionData();
+            var key = scaleDbConfig.BuildCacheKey(sectionData);
+            if (_scaleDb.TryGetValue(key, out IEnumerable<ISetting> items))
+                return items;
+            // A key never saved gives an empty list, never null.
+            return new List<ISetting>();
+        }
+
+        public void Save(ScaleDbConfig scaleDbConfig, IEnumerable<ISetting> settings)
+        {
+            var sectionData = scaleDbConfig.GetSectionData();
+            var key = scaleDbConfig.BuildCacheKey(sectionData);
+            // Save replaces the whole settings set for the key; it does not merge.
+            _scaleDb.AddOrUpdate(key, settings, (existingKey, oldValue) => settings);
+        }
+
+        public void Save(ScaleDbConfig scaleDbConfig, ISetting setting)
+        {
+        }
+
+        public void Save(ScaleDbConfig scaleDbConfig)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// One list per entity type, per instance, unlike the static settings store.
+        /// </summary>
+        private ConcurrentDictionary<Type, object> _recordsDb = new ConcurrentDictionary<Type, object>();
+
+        private IList<T> GetRecords<T>()
+        {
+            if (!_recordsDb.TryGetValue(typeof(T), out object res))
+            {
+                res = new List<T>();
+                _recordsDb.TryAdd(typeof(T), res);
+            }
+
+            // The stored list itself is returned, so callers that change it change the store.
+            return (IList<T>)res;
+        }
+
+        public T GetOneByProperty<T>(string orderBy = null, params IRestriction[] criteria)
+        {
+            var items = GetAllByProperty<T>(orderBy, 1, criteria);
+            return items.FirstOrDefault();
+        }
+
+        public T GetOneByProperty<T>(IExtent[] extents, string orderBy = null, params IRestriction[] criteria)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IList<T> GetAllByProperty<T>(string orderBy = null, int? top = null, params IRestriction[] criteria)
+        {
+            // OnPostLoad runs on every record on each read, mirroring a load from a real database.
+            var forms = GetRecords<T>();
+            foreach (var f in forms)
+            {
+                (f as ActiveTableBase<T>).OnPostLoad();
+            }
+
+            // The top argument is ignored, so GetOneByProperty returns the first stored record
+            // whatever the criteria.
+            return forms;
+        }
+
+        public IList<T> GetAllByProperty<T>(IExtent[] extents, string orderBy = null, int? top = null, params IRestriction[] criteria)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IList<T> GetSomeOfEach<T>(string orderBy, int top, string groupBy, int maxGroupSize, params IRestriction[] criteria)
+        {
+            return GetRecords<T>();
+        }
+
+        public int Count<T>(params IRestriction[] criteria)
+        {
+            return GetAllByProperty<T>().Count;
+        }
+
+        public void Create<T>(ActiveTableBase<T> entry)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Create<T>(T entry)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Save<T>(T entry)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void InsertWithIdentity<T>(T entry)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Save<T>(ActiveTableBase<T> entry)
+        {
+            var items = GetAllByProperty<T>();
+            if (ActiveTableBase<T>.TableAccess.PrimaryKey.IsIdentity)
+            {
+                if (entry.GetIdentity() <= 0)
+                {
+                    // Identity is one more than the current maximum, or 1 for an empty table; with
+                    // ids 3 and 7 the new id is 8.
+                    var newIdentity = items.Any() ? items.Select(x => (x as ActiveTableBase<T>).GetIdentity()).Max() + 1 : 1;
+                    (ActiveTableBase<T>.TableAccess.PrimaryKey.KeyFields[0] as EntityPropertyBase<PrimaryKeyAttribute>).Property.SetValue(entry, newIdentity);
+                }
+            }
+
+            // Match is by reference, so saving the same object twice stores it once.
+            if (!items.Any(x => (object) x == (object) entry))
+                items.Add((T) (object) entry);
+        }
+
+        public void Delete<T>(ActiveTableBase<T> entry)
+        {
+            var items = GetAllByProperty<T>();
+            items.Remove((T) (object) entry);
+        }
+
+        public void Delete<T>(T entry)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteAllByProperty<T>(params IRestriction[] criteria)
+        {
+            var items = GetAllByProperty<T>();
+        }
+
+        public void BulkCopy<T>(IEnumerable<ActiveTableBase<T>> entries)
+        {
+            foreach (var entry in entries)
+            {
+                Save(entry);
+            }
+        }
+
+        public IList<string> GetTables(string connStr)
+        {
+            return new List<string>();
+        }
+
+        public IList<string> GetColumnFromTable(string connStr, string tableName)
+        {
+            return new List<string>();
+        }
+
+        public IList<string> GetColumnFromQuery(string connStr, string query)
+        {
+            return new List<string>();
+        }
+    }
+}
