@@ -14,10 +14,10 @@ namespace SelteRo.Common2.Services.Serialization
             return JsonUtil.DeserializeObject<T>(json);
         }
 
-        public T DeserializeObject<T>(string json, DeserializationOptions options)
+        public T DeserializeObject<T>(string json, Common2.Serialization.DeserializationOptions options)
         {
             // Null options fall back to defaults.
-            options = options ?? new DeserializationOptions();
+            options = options ?? new Common2.Serialization.DeserializationOptions();
             return JsonConvert.DeserializeObject<T>(json, options.ToJsonJsonSerializerSettings());
         }
 

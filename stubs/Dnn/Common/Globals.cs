@@ -1,0 +1,18 @@
+// Stand-in for DNN's DotNetNuke.Common.Globals: the site's paths and state, set by the host at start.
+using System;
+using System.Web.Hosting;
+
+namespace DotNetNuke.Common
+{
+    public static class Globals
+    {
+        private static string applicationMapPath;
+
+        /// <summary>The site's folder on disk, without a trailing separator.</summary>
+        public static string ApplicationMapPath
+        {
+            get => applicationMapPath ?? (HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/', '\\');
+            set => applicationMapPath = value?.TrimEnd('/', '\\');
+        }
+    }
+}
