@@ -1,6 +1,5 @@
 using System;
-using PlantAnApp.Logging;
-using PlantAnApp.Logging.Services;
+using SelteRo.Common.Logging;
 
 namespace SelteRo.Common2.Services.Logging
 {
