@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using DotNetNuke.Common;
+using SelteRo.Common.Logging;
+using SelteRo.Common2.Constants;
+using SelteRo.Common2.Services.Logging;
+using Xunit;
+using SiteExceptions = DotNetNuke.Services.Exceptions.Exceptions;
+
+namespace SelteRo.Common2.Tests
+{
+    // Tests that set the static site folder (Globals.ApplicationMapPath) must not run at the same time.
+    [Collection("ApplicationMapPath")]
+    public class LoggingTests : IDisposable
+    {
+        private readonly string site = Path.Combine(Path.GetTempPath(), "logging-" + Guid.NewGuid().ToString("N"));
+
+        // A site folder with a log4net file shaped as DNN's: the root logs errors to portals/_default/logs.
+        public LoggingTests()
+        {
+            Directory.CreateDirectory(site);
+            Globals.ApplicationMapPath = site;
+            var logs = Path.Combine(site, "portals", "_default", "logs") + Path.DirectorySeparatorChar;
+            File.WriteAllText(Path.Combine(site, "DotNetNuke.log4net.config"),
+                "<log4net><appender name=\"RollingFile\" type=\"log4net.Appender.RollingFileAppender\">" +
+                $"<file value=\"{logs}\" /><datePattern value=\"yyyy.MM.dd'.log.resources'\" /><rollingStyle value=\"Date\" />" +
+                "<staticLogFileName value=\"false\" /><lockingModel type=\"log4net.Appender.FileAppender+MinimalLock\" />" +
+                "<layout type=\"log4net.Layout.PatternLayout\"><conversionPattern value=\"%level %logger - %message%newline\" /></layout>" +
+                "</appender><root><level value=\"Error\" /><appender-ref ref=\"RollingFile\" /></root></log4net>");
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(site, true); } catch (IOException) { }
+        }
+
+        private string ReadLog(params string[] folder)
+        {
+            var path = Path.Combine(new[] { site, "portals", "_default", "logs" }.Concat(folder).ToArray());
+            return string.Concat(Directory.GetFiles(path, "*.log.resources").Select(f =>
+            {
+                using (var reader = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd();
+            }));
+        }
+
+        [Fact]
+        public void J22_logger_writes_at_its_product_level_set_in_the_config_file()
+        {
+            ILoggerFactory factory = new Log4NetLoggerFactory(new LoggingConfiguration());
+            Assert.True(factory.CreateOrUpdateProductLoggerLevel("SelteRo.J22", eLogLevel.Info));
+            Assert.Contains("<logger name=\"SelteRo.J22\" additivity=\"false\">", File.ReadAllText(Path.Combine(site, "DotNetNuke.log4net.config")));
+
+            var logger = factory.CreateLogger("SelteRo.J22");
+            var built = false;
+            logger.Info("shown");
+            logger.Debug(() => { built = true; return "hidden"; });
+
+            Assert.False(built);
+            Assert.Equal(eLogLevel.Info, logger.GetLoggerLevel());
+            var log = ReadLog("SelteRo", "SelteRo.J22");
+            Assert.Contains("SelteRo.J22 - shown", log);
+            Assert.DoesNotContain("hidden", log);
+        }
+
+        [Fact]
+        public void Parent_appender_and_system_updates_loggers_write_to_their_folders()
+        {
+            var factory = new Log4NetLoggerFactory(new LoggingConfiguration());
+            Assert.True(factory.CreateOrUpdateProductLoggerLevel("SelteRo.Shared", eLogLevel.Warn, useParentAppender: true));
+            factory.CreateLogger("SelteRo.Shared").Warn("to the site log");
+            factory.CreateSystemUpdatesLogger("App").Info("upgraded");
+
+            Assert.Contains("WARN SelteRo.Shared - to the site log", ReadLog());
+            Assert.Contains("SystemUpdatesLogs.App - upgraded", ReadLog("SelteRo", Global.SystemUpdatesLogger));
+            Assert.DoesNotContain("upgraded", ReadLog());
+        }
+
+        [Fact]
+        public void Exceptions_go_to_the_site_log_unless_disabled_or_file_only()
+        {
+            new LoggingConfiguration().UpdateLevelAndAppenders("SelteRo.Errors", "Error");
+            var logged = new Exception("logged");
+            var fileOnly = new Exception("file only");
+            var disabled = new Exception("disabled");
+
+            new Log4NetLoggerFactory(new LoggingConfiguration()).CreateLogger("SelteRo.Errors").Error("first", logged);
+            new Log4NetLoggerFactory(new LoggingConfiguration()).CreateLogger("SelteRo.Errors").LogErrorToFileOnly(() => "second", fileOnly);
+            new Log4NetLoggerFactory(new LoggingConfiguration(), true).CreateLogger("SelteRo.Errors").Error(() => "third", disabled);
+
+            lock (SiteExceptions.Logged)
+            {
+                Assert.Contains(logged, SiteExceptions.Logged);
+                Assert.DoesNotContain(fileOnly, SiteExceptions.Logged);
+                Assert.DoesNotContain(disabled, SiteExceptions.Logged);
+            }
+            var log = ReadLog("SelteRo", "SelteRo.Errors");
+            Assert.Contains("first", log);
+            Assert.Contains("second", log);
+            Assert.Contains("third", log);
+        }
+
+        [Fact]
+        public void Performance_logger_follows_stop_and_restart_even_below_its_level()
+        {
+            var factory = new Log4NetLoggerFactory(new LoggingConfiguration());
+            factory.CreateOrUpdateProductLoggerLevel(Global.GetPerfCounterLoggerName("Timing"), eLogLevel.Debug);
+            var perf = factory.CreatePerformanceLogger("Timing");
+
+            perf.Debug(() => "idle");
+            perf.Trace(() => "not written", eStopwatchInstruction.Start);
+            Thread.Sleep(100);
+            perf.Debug(() => "stopped", eStopwatchInstruction.Stop);
+            Thread.Sleep(100);
+            perf.Info(() => "still", eStopwatchInstruction.Restart);
+            perf.Warn(() => "after");
+
+            var log = ReadLog("SelteRo", Global.GetPerfCounterLoggerName("Timing"));
+            long Ms(string message) => long.Parse(Regex.Match(log, $@"\[(\d+) ms\] {message}").Groups[1].Value);
+            Assert.Equal(0, Ms("idle"));
+            Assert.DoesNotContain("not written", log);
+            Assert.True(Ms("stopped") >= 90);
+            Assert.Equal(Ms("stopped"), Ms("still"));
+            Assert.True(Ms("after") < Ms("stopped"));
+        }
+    }
+}
