@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using SelteRo.Common2.Services.Dnn;
-using ElveZa.Lib.Helpers.Types.Extensions;
-using ElveZa.Logging.Services;
+using PlantAnApp.Lib.Helpers.Types.Extensions;
+using SelteRo.Common2.Services.Logging;
 
 namespace SelteRo.Common2.Services.Asp
 {

@@ -21,7 +21,7 @@ namespace SelteRo.Common2.Services.Asp
             {
                 netCookieCollection.Add(cookie);
             }
-            request.AddCookies(netCookieCollection.GetCookieHeader(new System.Uri(domain)));
+            request.AddCookies(netCookieCollection.GetCookieHeader(new System.UriBuilder(System.Uri.UriSchemeHttps, domain).Uri));
         }
 
         public static void AddCookies(this HttpRequestMessage request, CookieContainer cookieContainerToAdd, string domain)

@@ -201,11 +201,10 @@ namespace SelteRo.Common2.Services.Config
         /// </summary>
         private IEnumerable<KeyValuePair<string, TDef>> ReadConfigFile(string configFile)
         {
-            // The try only covers parsing, which runs here. Any later exception thrown while the
-            // definitions are enumerated is not caught.
+            // ToList runs the parsing and filtering here, inside the try.
             try
             {
-                return ReadJsonConfig(configFile);
+                return ReadJsonConfig(configFile).ToList();
             }
             catch (Exception ex)
             {

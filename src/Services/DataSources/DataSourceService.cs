@@ -3,7 +3,6 @@ using SelteRo.Common;
 using SelteRo.Common.ItemDataSources;
 using System.Collections.Generic;
 using SelteRo.Common.Services;
-using PlantAnApp.Lib.Helpers.Types;
 using DotNetNuke.Entities.Portals;
 
 namespace SelteRo.Common2.Services.DataSources

@@ -1,7 +1,6 @@
 using SelteRo.Common;
 using SelteRo.Common.ItemDataSources;
 using DotNetNuke.Entities.Portals;
-using PlantAnApp.Lib.Helpers.Types;
 using PlantAnApp.Lists.Models;
 using System.Collections.Generic;
 

@@ -3,7 +3,7 @@ using SelteRo.Common2.Model.ApiEndpoint;
 using SelteRo.Common2.Model.Upgrade;
 
 using PlantAnApp.Connectors.Models;
-using PlantAnApp.Ioc;
+using SelteRo.Common2.IoC;
 using System;
 
 using System.Linq.Expressions;

@@ -1,4 +1,4 @@
-using PlantAnApp.Ioc;
+using SelteRo.Common2.IoC;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Hosting;
-using PlantAnApp.Logging.Services;
+using SelteRo.Common2.Services.Logging;
 
 namespace SelteRo.Common2.Services.Threading
 {

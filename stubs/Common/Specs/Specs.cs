@@ -20,6 +20,8 @@ namespace PlantAnApp.Specs
     /// <summary>Where the files of a kind of definition are looked for.</summary>
     public interface ISpecsLocator
     {
+        /// <summary>The folder holding the files of the given spec folder name.</summary>
+        string GetFolder(string specFolder);
     }
 
     /// <summary>Gives definitions of one kind, by id.</summary>

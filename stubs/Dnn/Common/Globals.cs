@@ -4,7 +4,7 @@ using System.Web.Hosting;
 
 namespace DotNetNuke.Common
 {
-    public static class Globals
+    public static partial class Globals
     {
         private static string applicationMapPath;
 

@@ -11,7 +11,7 @@ namespace SelteRo.Common2.Services.Caching.Item
         {
             // Wraps the base dependency in this type once, then reuses it until a new value is
             // set.
-            get => _deps ?? (_deps = new CacheDependency(base.Deps));
+            get => base.Deps == null ? null : _deps ?? (_deps = new CacheDependency(base.Deps));
             set
             {
                 // Resets the wrapper so the next read wraps the new value.

@@ -1,0 +1,13 @@
+// Stand-in for the maker's field validator definition (SelteRo.Common.Fields.Validation): the base of the validator definitions.
+using PlantAnApp.Specs;
+
+namespace SelteRo.Common.Fields.Validation
+{
+    [SpecFolder("Validators")]
+    public class ValidatorDefinition : ISpec
+    {
+        public string Id { get; set; }
+        public string TypeStr { get; set; }
+        public SettingsDictionary Settings { get; set; } = new SettingsDictionary();
+    }
+}
