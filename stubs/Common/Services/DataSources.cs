@@ -28,10 +28,12 @@ namespace SelteRo.Common.ItemDataSources
 {
     /// <summary>A data source: the type giving its items and that type's settings.</summary>
     [SpecFolder("ItemDataSources")]
+    [System.Xml.Serialization.XmlType("ItemDataSourceSpec")]
     public class ItemDataSourceDefinition : ISpec
     {
         public string Id { get; set; }
         public string TypeStr { get; set; }
+        [System.Xml.Serialization.XmlIgnore]
         public SettingsDictionary Settings { get; set; } = new SettingsDictionary();
     }
 

@@ -4,10 +4,10 @@ using PlantAnApp.Specs;
 namespace SelteRo.Common.Fields.Validation
 {
     [SpecFolder("Validators")]
+    [System.Xml.Serialization.XmlType("ValidatorSpec")]
     public class ValidatorDefinition : ISpec
     {
         public string Id { get; set; }
         public string TypeStr { get; set; }
-        public SettingsDictionary Settings { get; set; } = new SettingsDictionary();
     }
 }
