@@ -87,6 +87,7 @@ namespace SelteRo.Common2.Tests
         }
     }
 
+    [Collection("ApplicationMapPath")]
     public class ConfigTests : SiteFolderTest
     {
         [ConfigFolder("Widgets")]
@@ -164,6 +165,7 @@ namespace SelteRo.Common2.Tests
         }
     }
 
+    [Collection("ApplicationMapPath")]
     public class CachingTests : SiteFolderTest
     {
         [Fact]
@@ -266,6 +268,7 @@ namespace SelteRo.Common2.Tests
         }
     }
 
+    [Collection("ApplicationMapPath")]
     public class TokenAndDataSourceTests : SiteFolderTest
     {
         private class File5 : IFileInfo

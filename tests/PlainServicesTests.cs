@@ -119,6 +119,7 @@ namespace SelteRo.Common2.Tests
         }
     }
 
+    [Collection("ApplicationMapPath")]
     public class FilesAndZipTests : IDisposable
     {
         private readonly string root = Path.Combine(DotNetNuke.Common.Globals.ApplicationMapPath, "test-files-" + Guid.NewGuid().ToString("N"));

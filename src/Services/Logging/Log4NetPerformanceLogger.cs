@@ -5,8 +5,8 @@ using log4net.Core;
 namespace SelteRo.Common2.Services.Logging
 {
     /// <summary>
-    /// Prefixes each entry with the stopwatch's elapsed milliseconds. Start is applied before the
-    /// entry is written; Stop, Reset and Restart after it, so the entry carries the time they end.
+    /// Prefixes each entry with the stopwatch's elapsed milliseconds. Start and Stop are applied
+    /// before the entry is written; Reset and Restart after it, so the entry carries the time they end.
     /// The stopwatch follows the instructions whether or not the level is enabled.
     /// </summary>
     public class Log4NetPerformanceLogger : IPerformanceLogger
@@ -45,15 +45,16 @@ namespace SelteRo.Common2.Services.Logging
             {
                 stopwatch.Start();
             }
+            else if (instruction == eStopwatchInstruction.Stop)
+            {
+                stopwatch.Stop();
+            }
 
             var elapsed = stopwatch.ElapsedMilliseconds;
             logger.Write(level, () => $"[{elapsed} ms] {lazyMessage()}", ex);
 
             switch (instruction)
             {
-                case eStopwatchInstruction.Stop:
-                    stopwatch.Stop();
-                    break;
                 case eStopwatchInstruction.Reset:
                     stopwatch.Reset();
                     break;
