@@ -1,8 +1,8 @@
 using System;
 using SelteRo.Common.Dnn.Jobs;
 using PlantAnApp.Lib.Helpers.Json;
-using PlantAnApp.Lib.Orm.ActiveTable;
-using PlantAnApp.Lib.Orm.ActiveTable.Restrictions;
+using SelteRo.Common.Orm.ActiveTable;
+using SelteRo.Common.Orm.ActiveTable.Restrictions;
 
 namespace SelteRo.Common2.Services.Caching
 {

@@ -41,7 +41,7 @@ namespace SelteRo.Common2.Services.Db
             sb.AppendFormat("SELECT * FROM {0} Where ", scaleDbConfig.TableName);
             foreach (var k in values)
             {
-                sb.AppendFormat("{0} AND ", new AT.Eq(k.Key, k.Value).ToSql());
+                sb.AppendFormat("{0} AND ", new AT.Restrictions.Eq(k.Key, k.Value).ToSql());
             }
             sb.Remove(sb.Length - 5, 4);
             var sql = GetPetaPocoEscapedSql(sb.ToString());
@@ -211,7 +211,7 @@ namespace SelteRo.Common2.Services.Db
             try
             {
                 return
-                    CBO.FillCollection<T>(PetaPocoHelper.ExecuteReader(DnnConfig.ConnStr, CommandType.Text, sql));
+                    DotNetNuke.Common.Utilities.CBO.FillCollection<T>(PetaPocoHelper.ExecuteReader(DnnConfig.ConnStr, CommandType.Text, sql));
             }
             catch (Exception err)
             {

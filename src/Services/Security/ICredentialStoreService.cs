@@ -8,6 +8,7 @@ using System.Linq;
 using SelteRo.Common2.Services.Db;
 using SelteRo.Common.CredentialStore.UI;
 using SelteRo.Common.Orm.ActiveTable;
+using SelteRo.Common.Orm.ActiveTable.Restrictions;
 
 namespace SelteRo.Common2.Services.Security
 {

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using PlantAnApp.Lib.Orm;
-using PlantAnApp.Lib.Orm.ActiveTable;
-using PlantAnApp.Lib.Orm.ActiveTable.Attributes;
-using PlantAnApp.Lib.Orm.ActiveTable.Extents;
-using PlantAnApp.Lib.Orm.ActiveTable.Properties;
-using PlantAnApp.Lib.Orm.ActiveTable.Restrictions;
-using PlantAnApp.Lib.Orm.Db.Services;
-using PlantAnApp.Lib.Orm.ScaleConfig;
+using SelteRo.Common.Orm;
+using SelteRo.Common.Orm.ActiveTable;
+using SelteRo.Common.Orm.ActiveTable.Attributes;
+using SelteRo.Common.Orm.ActiveTable.Extents;
+using SelteRo.Common.Orm.ActiveTable.Properties;
+using SelteRo.Common.Orm.ActiveTable.Restrictions;
+using SelteRo.Common2.Services.Db;
+using SelteRo.Common.Orm.ScaleConfig;
 
 
 namespace SelteRo.Common2.Services.Testing 

@@ -1,5 +1,5 @@
-using PlantAnApp.Lib.Orm.ActiveTable.Attributes;
-using PlantAnApp.Lib.Orm.ActiveTable;
+using SelteRo.Common.Orm.ActiveTable.Attributes;
+using SelteRo.Common.Orm.ActiveTable;
 
 namespace SelteRo.Common2.Model.Dnn.Users
 {

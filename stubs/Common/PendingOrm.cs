@@ -1,0 +1,65 @@
+// Stand-in for maker types the ORM / credential / licence part needs. First part: owned here (PlantAnApp.Exceptions, PlantAnApp.Tenancy).
+// Second part: pending minimal versions of part-1 types (SelteRo.Common.IAppInfo/AppInfo, PlantAnApp.Lib.Helpers.Json), reconciled at merge.
+using System;
+using Newtonsoft.Json;
+
+namespace PlantAnApp.Exceptions
+{
+    /// <summary>A fault inside the library (not the caller's input).</summary>
+    public class InternalException : Exception
+    {
+        public InternalException(string message) : base(message)
+        {
+        }
+    }
+}
+
+namespace PlantAnApp.Tenancy.Models
+{
+    /// <summary>A tenant of the same app (a portal of the site).</summary>
+    public interface ISameAppTenant
+    {
+    }
+}
+
+namespace PlantAnApp.Tenancy.Services
+{
+    public interface ISameAppTenantService
+    {
+        /// <summary>The host's own object behind the tenant (for DNN, its portal settings).</summary>
+        object GetInternalTenantObject(PlantAnApp.Tenancy.Models.ISameAppTenant tenant);
+    }
+}
+
+// ---- pending (part 1 owns these) ----
+namespace SelteRo.Common
+{
+    public interface IAppInfo
+    {
+        string BasePath { get; }
+        string CommonPath { get; }
+        string MasterCacheKey { get; }
+    }
+
+    public class AppInfo : IAppInfo
+    {
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public string BasePath { get; set; }
+        public string CommonPath { get; set; }
+        public string MasterCacheKey { get; set; }
+    }
+}
+
+namespace PlantAnApp.Lib.Helpers.Json
+{
+    public static class JsonExtensions
+    {
+        public static string SerializeObject(this object value) => JsonConvert.SerializeObject(value);
+
+        public static T DeserializeObject<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
+
+        /// <summary>The lenient reader: values typed object become plain dictionaries and lists.</summary>
+        public static T Deserialize<T>(this string json) => SelteRo.Common.JsonUtil.DeserializeObject<T>(json);
+    }
+}
