@@ -15,8 +15,8 @@ using SelteRo.Common.Orm.ScaleConfig;
 namespace SelteRo.Common2.Services.Testing 
 {
     /// <summary>
-    /// In-memory IDbService for tests: criteria, ordering and top are ignored by the methods that
-    /// take them.
+    /// In-memory IDbService for tests: the rows are the ORM's own in-memory tables, so rows saved
+    /// here and rows that save themselves are the same.
     /// </summary>
     public class MemDbService: IDbService
     {
@@ -45,6 +45,10 @@ namespace SelteRo.Common2.Services.Testing
 
         public void Save(ScaleDbConfig scaleDbConfig, ISetting setting)
         {
+            var sectionData = scaleDbConfig.GetSectionData();
+            var key = scaleDbConfig.BuildCacheKey(sectionData);
+            // One setting replaces the stored setting of the same name (names ignore case, as in SQL).
+            _scaleDb.AddOrUpdate(key, new List<ISetting> { setting }, (existingKey, oldValue) => oldValue.Where(x => !string.Equals(x.Name, setting.Name, StringComparison.OrdinalIgnoreCase)).Concat(new[] { setting }).ToList());
         }
 
         public void Save(ScaleDbConfig scaleDbConfig)
@@ -53,20 +57,12 @@ namespace SelteRo.Common2.Services.Testing
         }
 
         /// <summary>
-        /// One list per entity type, per instance, unlike the static settings store.
+        /// One list per entity type: the ORM's table, static like the settings store.
         /// </summary>
-        private ConcurrentDictionary<Type, object> _recordsDb = new ConcurrentDictionary<Type, object>();
-
         private IList<T> GetRecords<T>()
         {
-            if (!_recordsDb.TryGetValue(typeof(T), out object res))
-            {
-                res = new List<T>();
-                _recordsDb.TryAdd(typeof(T), res);
-            }
-
             // The stored list itself is returned, so callers that change it change the store.
-            return (IList<T>)res;
+            return ActiveTableBase<T>.TableAccess.Rows;
         }
 
         public T GetOneByProperty<T>(string orderBy = null, params IRestriction[] criteria)
@@ -77,26 +73,24 @@ namespace SelteRo.Common2.Services.Testing
 
         public T GetOneByProperty<T>(IExtent[] extents, string orderBy = null, params IRestriction[] criteria)
         {
-            throw new NotImplementedException();
+            return GetOneByProperty<T>(orderBy, criteria);
         }
 
         public IList<T> GetAllByProperty<T>(string orderBy = null, int? top = null, params IRestriction[] criteria)
         {
             // OnPostLoad runs on every record on each read, mirroring a load from a real database.
-            var forms = GetRecords<T>();
+            var forms = ActiveTableBase<T>.TableAccess.Query(GetRecords<T>(), orderBy, top, criteria);
             foreach (var f in forms)
             {
-                (f as ActiveTableBase<T>).OnPostLoad();
+                (f as ActiveTableBase<T>)?.OnPostLoad();
             }
 
-            // The top argument is ignored, so GetOneByProperty returns the first stored record
-            // whatever the criteria.
             return forms;
         }
 
         public IList<T> GetAllByProperty<T>(IExtent[] extents, string orderBy = null, int? top = null, params IRestriction[] criteria)
         {
-            throw new NotImplementedException();
+            return GetAllByProperty<T>(orderBy, top, criteria);
         }
 
         public IList<T> GetSomeOfEach<T>(string orderBy, int top, string groupBy, int maxGroupSize, params IRestriction[] criteria)
@@ -106,7 +100,7 @@ namespace SelteRo.Common2.Services.Testing
 
         public int Count<T>(params IRestriction[] criteria)
         {
-            return GetAllByProperty<T>().Count;
+            return GetAllByProperty<T>(null, null, criteria).Count;
         }
 
         public void Create<T>(ActiveTableBase<T> entry)
@@ -121,17 +115,17 @@ namespace SelteRo.Common2.Services.Testing
 
         public void Save<T>(T entry)
         {
-            throw new NotImplementedException();
+            ActiveTableBase<T>.TableAccess.ExecuteUpdate(entry);
         }
 
         public void InsertWithIdentity<T>(T entry)
         {
-            throw new NotImplementedException();
+            ActiveTableBase<T>.TableAccess.ExecuteInsertWithIdentityInsert(entry);
         }
 
         public void Save<T>(ActiveTableBase<T> entry)
         {
-            var items = GetAllByProperty<T>();
+            var items = GetRecords<T>();
             if (ActiveTableBase<T>.TableAccess.PrimaryKey.IsIdentity)
             {
                 if (entry.GetIdentity() <= 0)
@@ -150,18 +144,18 @@ namespace SelteRo.Common2.Services.Testing
 
         public void Delete<T>(ActiveTableBase<T> entry)
         {
-            var items = GetAllByProperty<T>();
+            var items = GetRecords<T>();
             items.Remove((T) (object) entry);
         }
 
         public void Delete<T>(T entry)
         {
-            throw new NotImplementedException();
+            ActiveTableBase<T>.TableAccess.ExecuteDelete(entry);
         }
 
         public void DeleteAllByProperty<T>(params IRestriction[] criteria)
         {
-            var items = GetAllByProperty<T>();
+            ActiveTableBase<T>.TableAccess.DeleteAllByProperty(criteria);
         }
 
         public void BulkCopy<T>(IEnumerable<ActiveTableBase<T>> entries)
