@@ -4,10 +4,9 @@ using System.Linq;
 using System.Runtime;
 using System.Runtime.Remoting.Messaging;
 using SelteRo.Common2.IoC;
-using ElveZa.Lib.Orm.ActiveTable;
-using ElveZa.Lib.Orm.ActiveTable.Restrictions;
-using ElveZa.Lib.Orm.Db.Services;
-using ElveZa.Ioc;
+using SelteRo.Common.Orm.ActiveTable;
+using SelteRo.Common.Orm.ActiveTable.Restrictions;
+using SelteRo.Common2.Services.Db;
 
 namespace SelteRo.Common2.Orm
 {
