@@ -9,9 +9,8 @@ using SelteRo.DryIoc;
 using SelteRo.DryIoc.Mvc;
 using SelteRo.DryIoc.WebApi;
 using SelteRo.FastExpressionCompiler.LightExpression;
-using PlantAnApp.Ioc;
-using PlantAnApp.Lib.Helpers.Types.Extensions;
-using PlantAnApp.Logging.Services;
+using SelteRo.Common2.Reflection;
+using SelteRo.Common2.Services.Logging;
 
 namespace SelteRo.Common2.IoC
 {

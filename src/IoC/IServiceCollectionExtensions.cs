@@ -1,7 +1,6 @@
 using SelteRo.Common2.IoC.DnnDi;
 using SelteRo.Common2.Reflection;
 using SelteRo.DryIoc;
-using PlantAnApp.Ioc;
 using PlantAnApp.Lib.ConfigFolder.Providers;
 using PlantAnApp.Lib.ConfigFolder.Services;
 using PlantAnApp.Specs;
@@ -10,7 +9,6 @@ using System.Linq;
 using System.Reflection;
 using System.Web;
 using System.Web.Http;
-using System.Web.Mvc;
 
 namespace SelteRo.Common2.IoC
 {
@@ -211,7 +209,7 @@ namespace SelteRo.Common2.IoC
         public static void RegisterWebApiControllers(this IServiceCollection serviceCollection, Func<Type, bool> controllerTypesFilter)
         {
             if (serviceCollection is IContainerAccessor containerAccessor)
-                containerAccessor.GetInternalContainer().RegisterWebApiControllers(GlobalConfiguration.Configuration, controllerTypesFilter: controllerTypesFilter);
+                containerAccessor.GetInternalContainer().RegisterWebApiControllers(GlobalConfiguration.Configuration, assembliesFilter: null, controllerTypesFilter: controllerTypesFilter);
         }
         #endregion
 

@@ -1,6 +1,5 @@
 using SelteRo.Common2.IoC.DnnDi;
 using SelteRo.DryIoc;
-using PlantAnApp.Ioc;
 using System;
 
 namespace SelteRo.Common2.IoC

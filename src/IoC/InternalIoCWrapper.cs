@@ -1,13 +1,11 @@
 using SelteRo.Common2.Reflection;
 using SelteRo.DryIoc;
-using PlantAnApp.Ioc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Web.Http;
-using System.Web.Mvc;
 
 namespace SelteRo.Common2.IoC
 {

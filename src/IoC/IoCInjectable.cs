@@ -1,5 +1,5 @@
 using System;
-using PlantAnApp.Logging.Services;
+using SelteRo.Common2.Services.Logging;
 
 namespace SelteRo.Common2.IoC
 {

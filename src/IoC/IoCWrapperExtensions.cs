@@ -18,13 +18,13 @@ namespace SelteRo.Common2.IoC
         {
             // The factories resolve the app, logger and conditions by appCode only when they are
             // invoked, so those registrations can be added later.
-            container.RegisterFactory<IConfigConditionsFactory, string>(r => new ConfigConditionsFactory(r.Resolve<IServiceResolver>(), r.Resolve<IApp>(appCode).AppInfo), appCode: appCode, ifAlreadyRegistered: ifAlreadyRegistered);
+            container.RegisterFactory<IConfigConditionsFactory, string>(r => new ConfigConditionsFactory(r.Resolve<IServiceResolver>(), r.Resolve<IApp>(appCode).AppInfo), serviceKey: appCode, ifAlreadyRegistered: ifAlreadyRegistered);
             container.RegisterFactory<Common2.Services.Config.ISimpleConfigFactory, string>(r => new Common2.Services.Config.SimpleConfigFactory(r.Resolve<IApp>(appCode).AppInfo,
                                                                                                                                r.Resolve<ICacheService>(),
                                                                                                                                r.Resolve<IOService>(),
                                                                                                                                r.Resolve<IConfigConditionsFactory>(appCode),
                                                                                                                                r.Resolve<IGlobalsService>(),
-                                                                                                                               r.Resolve<ILogger>(appCode)), appCode: appCode, ifAlreadyRegistered: ifAlreadyRegistered);
+                                                                                                                               r.Resolve<ILogger>(appCode)), serviceKey: appCode, ifAlreadyRegistered: ifAlreadyRegistered);
         }
     }
 }

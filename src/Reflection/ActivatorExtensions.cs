@@ -4,17 +4,17 @@ namespace SelteRo.Common2.Reflection
 {
     public static class ActivatorExtensions
     {
-        public static T GetServiceOrCreateInstance<T> (this ElveZa.Ioc.IActivatorService activatorService)  where T : class
+        public static T GetServiceOrCreateInstance<T> (this IActivatorService activatorService)  where T : class
         {
             return (T)activatorService.GetServiceOrCreateInstance(typeof (T));
         }
 
-        public static T GetServiceOrCreateInstance<T>(this ElveZa.Ioc.IActivatorService activatorService, params object[] parameters) where T : class
+        public static T GetServiceOrCreateInstance<T>(this IActivatorService activatorService, params object[] parameters) where T : class
         {
             return (T)activatorService.GetServiceOrCreateInstance(typeof(T), parameters);
         }
 
-        public static T GetServiceOrCreateInstance<T>(this ElveZa.Ioc.IActivatorService activatorService, string instanceTypeStr, params object[] parameters) where T : class
+        public static T GetServiceOrCreateInstance<T>(this IActivatorService activatorService, string instanceTypeStr, params object[] parameters) where T : class
         {
             if (parameters == null)
             {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using ElveZa.Ioc;
+using SelteRo.Common2.IoC;
 
 namespace SelteRo.Common2.Reflection
 {

@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 using SelteRo.Common2.Services.DotNet;
 using System.Reflection;
 using System.Threading;
-using ElveZa.Lib.Helpers.Threading;
+using PlantAnApp.Lib.Helpers.Threading;
 
 namespace SelteRo.Common2.Reflection
 {

@@ -1,7 +1,5 @@
 using SelteRo.Common2.IoC.DnnDi.Adapters;
-using DryIoc.Microsoft.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
-using PlantAnApp.Ioc;
 using System;
 using System.Web;
 
@@ -20,7 +18,7 @@ namespace SelteRo.Common2.IoC.DnnDi
         /// <summary>
         /// Returns the scope adapter cached in the current HttpContext, creating and caching it if missing.
         /// </summary>
-        internal static IServiceResolver GetOrCreateDnnScopeAdapter(IServiceScope scope,
+        internal static IServiceResolver GetOrCreateDnnScopeAdapter(this IServiceScope scope,
             Func<IServiceScope, ScopedServiceResolverAdapter> createAdapter)
         {
             // Needs a live HttpContext; outside a request this is null.

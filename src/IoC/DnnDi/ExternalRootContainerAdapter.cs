@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
-using PlantAnApp.Core.Logging;
-using PlantAnApp.Ioc;
+using SelteRo.DryIoc;
+using SelteRo.DryIoc.Web;
 
 namespace SelteRo.Common2.IoC.DnnDi;
 
@@ -193,7 +193,7 @@ class ExternalRootContainerAdapter : IServiceCollection, IScopelessServiceResolv
             return;
         }
 
-        internalContainer.Register(serviceType, implType, scopeName: null, DryIoc.Reuse.InWebRequest, serviceKey,
+        internalContainer.Register(serviceType, implType, setup: null, DryIoc.Reuse.InWebRequest, serviceKey,
             registrationBehavior);
     }
 
@@ -227,7 +227,7 @@ class ExternalRootContainerAdapter : IServiceCollection, IScopelessServiceResolv
             return;
         }
 
-        internalContainer.Register(serviceType, implType, scopeName: null, DryIoc.Reuse.Singleton, serviceKey, registrationBehavior);
+        internalContainer.Register(serviceType, implType, setup: null, DryIoc.Reuse.Singleton, serviceKey, registrationBehavior);
     }
 
     public virtual void RegisterSingleton<TService, TImplementation>(

@@ -1,5 +1,4 @@
 using System;
-using PlantAnApp.Ioc;
 using SelteRo.DryIoc;
 
 namespace SelteRo.Common2.IoC.DnnDi

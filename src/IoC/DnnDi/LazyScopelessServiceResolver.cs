@@ -1,4 +1,3 @@
-using PlantAnApp.Ioc;
 using System;
 
 namespace SelteRo.Common2.IoC.DnnDi

@@ -1,4 +1,3 @@
-using PlantAnApp.Ioc;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,3 @@
-using PlantAnApp.Ioc;
 using SelteRo.DryIoc;
 
 namespace SelteRo.Common2.IoC.DnnDi

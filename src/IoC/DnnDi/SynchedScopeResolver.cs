@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using PlantAnApp.Ioc;
 using SelteRo.DryIoc;
 
 namespace SelteRo.Common2.IoC.DnnDi

@@ -9,10 +9,7 @@ using SelteRo.Common;
 using SelteRo.Common2.Services.Asp;
 using SelteRo.Common2.IoC.DnnDi;
 using SelteRo.DryIoc.Web;
-using DryIoc.Microsoft.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
-using PlantAnApp.Abstractions.HelperClasses;
-using PlantAnApp.Ioc;
 
 namespace SelteRo.Common2.IoC.Web
 {
@@ -40,7 +37,7 @@ namespace SelteRo.Common2.IoC.Web
 		private static IEnumerable<IHttpModule> RetrieveModules()
 		{
 			// Build a separate container from which the http modules are resolved
-			var scope = GlobalContainer.ForkContainer("dryiochttpmoduleloader");
+			var scope = GlobalContainer.ForkContainer("dryiochttpmoduleloader", false, false);
 			GlobalContainer.PopulateContainer(scope, "dryiochttpmoduleloader");
 			var sp = scope.Build();
 			return sp.ResolveMany<IHttpModule>(false);

@@ -1,7 +1,7 @@
 using SelteRo.Common2.IoC.DnnDi;
 using SelteRo.Common2.IoC.DnnDi.Adapters;
 using DotNetNuke.Services.DependencyInjection;
-using PlantAnApp.Ioc;
+using SelteRo.Common2.IoC;
 
 namespace SelteRo.Common2.Services.DnnDi
 {

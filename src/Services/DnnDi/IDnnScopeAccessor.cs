@@ -1,4 +1,4 @@
-using PlantAnApp.Ioc;
+using SelteRo.Common2.IoC;
 
 namespace SelteRo.Common2.Services.DnnDi
 {

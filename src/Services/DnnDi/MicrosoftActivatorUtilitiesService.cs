@@ -1,6 +1,6 @@
 using System;
 using SelteRo.Common2.Reflection;
-using PlantAnApp.Ioc;
+using SelteRo.Common2.IoC;
 
 namespace SelteRo.Common2.Services.DnnDi
 {

@@ -14,5 +14,8 @@ namespace DotNetNuke.Common
             get => applicationMapPath ?? (HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/', '\\');
             set => applicationMapPath = value?.TrimEnd('/', '\\');
         }
+
+        /// <summary>The site's root service provider, published by the host after the startups ran.</summary>
+        public static IServiceProvider DependencyProvider { get; set; }
     }
 }
