@@ -36,20 +36,16 @@ using SelteRo.Common2.Services.Tokenization;
 using SelteRo.Common2.Services.Ui;
 using DotNetNuke.Web.Api;
 using PlantAnApp.AI.Services;
-using PlantAnApp.Lib.ConfigFolder.Migration;
+using SelteRo.Common2.Services.Config;
 using PlantAnApp.Lib.ConfigFolder.Models;
 using PlantAnApp.Lib.ConfigFolder.Providers;
 using PlantAnApp.Lib.ConfigFolder.Services;
-using PlantAnApp.Lib.Helpers.Json;
-using PlantAnApp.Lib.Orm.Db.Services;
+using SelteRo.Common2.Services.Db;
 using PlantAnApp.Lists.Services;
 using PlantAnApp.Lists.Specs;
-using PlantAnApp.Logging.Services;
-using PlantAnApp.Parameters.Tokenizers;
 using PlantAnApp.Specs;
 using ClientResourceService = SelteRo.Common2.Services.Dnn.ClientResourceService;
 using SelteRo.Common2.Reflection;
-using PlantAnApp.Ioc;
 using SelteRo.Common2.Providers.Dnn;
 using SelteRo.Common2.Services.DataSources;
 using SelteRo.Common2.Services.Installer;
@@ -374,10 +370,10 @@ namespace SelteRo.Common2.IoC
             rootContainer.RegisterSingleton<IJwtService, JwtService>(eIoCRegistrationBehavior.Keep);
             rootContainer.RegisterSingleton<IPetaPocoService, PetaPocoService>(eIoCRegistrationBehavior.Keep);
             rootContainer.RegisterSingleton<IClientDependencyService, ClientDependencyService>(eIoCRegistrationBehavior.Keep);
-            rootContainer.RegisterSingleton<IEventService, EventService>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterSingleton<Services.Events.IEventService, Services.Events.EventService>(eIoCRegistrationBehavior.Keep);
             // IEventInvoker is served by the IEventService singleton. The "as" cast yields null if
             // that implementation does not also implement IEventInvoker.
-            rootContainer.RegisterFactory<IEventInvoker>(r => r.Resolve<IEventService>(IfUnresolved.Throw) as IEventInvoker);
+            rootContainer.RegisterFactory<IEventInvoker>(r => r.Resolve<Services.Events.IEventService>(IfUnresolved.Throw) as IEventInvoker);
             rootContainer.RegisterSingleton<IAuthenticationService, AuthenticationService>(eIoCRegistrationBehavior.Keep);
             rootContainer.RegisterSingleton<ILocalizationService, LocalizationService>(eIoCRegistrationBehavior.Keep);
             rootContainer.RegisterSingleton(typeof(ILocalizationService<>), typeof(LocalizationService<>), null, eIoCRegistrationBehavior.Keep);
@@ -415,7 +411,7 @@ namespace SelteRo.Common2.IoC
 
             rootContainer.RegisterSingleton<IPersistentCacheService, PersistentCacheService>(eIoCRegistrationBehavior.Keep);
 
-            rootContainer.RegisterSingleton<IParameterTokenizerFactory, ParameterTokenizerFactory>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterSingleton<IParameterTokenizerFactory, ParameterTokenizerFactoryWrapper>(eIoCRegistrationBehavior.Keep);
             rootContainer.RegisterSingleton<IXmlConfigMigrator, XmlConfigMigrator>(eIoCRegistrationBehavior.Keep);
 
             rootContainer.RegisterSingleton<IJwtValidator, JwtValidator>(eIoCRegistrationBehavior.Keep);
@@ -434,7 +430,7 @@ namespace SelteRo.Common2.IoC
             rootContainer.RegisterSingleton<IInternalInstallBlocker, InternalInstallBlocker>(eIoCRegistrationBehavior.Keep);
 
             rootContainer.RegisterSingleton<IReflectionService, ReflectionService>(eIoCRegistrationBehavior.Keep);
-            rootContainer.RegisterSingleton<PlantAnApp.Ioc.IActivatorService, DefaultActivatorService>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterSingleton<IActivatorService, DefaultActivatorService>(eIoCRegistrationBehavior.Keep);
         }
 
         private static void AddCommonSpecProviders(IServiceCollection rootContainer)
@@ -484,7 +480,7 @@ namespace SelteRo.Common2.IoC
                 }
 
                 return HttpContext.Current == null ? null : new HttpContextService(HttpContext.Current);
-            }, allowDisposableTransient: true);
+            }, useRequestScope: true);
             rootContainer.RegisterInRequestScope<IHttpFramePolicyProvider, HttpFramePolicyProvider>(eIoCRegistrationBehavior.Keep);
             rootContainer.RegisterInRequestScope<IClientResourceService, ClientResourceService>(eIoCRegistrationBehavior.Keep);
             rootContainer.RegisterInRequestScope<IScopedActivatorService, DefaultActivatorService>(eIoCRegistrationBehavior.Keep);
@@ -537,7 +533,7 @@ namespace SelteRo.Common2.IoC
 
                 var httpContext = webApiRequestAccessor.GetRequest().GetHttpContext();
                 return new WebApiHttpContextService(httpContext);
-            }, allowDisposableTransient: true);
+            }, useRequestScope: true);
 
             InsertRegisterRequestMessageHandler(config);
 
