@@ -14,10 +14,10 @@ namespace SelteRo.DryIoc
             ServiceType = serviceType;
         }
 
-        public int Error { get; }
+        internal int Error { get; }
 
         /// <summary>The service the failure is about, when there is one.</summary>
-        public Type ServiceType { get; }
+        internal Type ServiceType { get; }
 
         /// <summary>What the container holds for the failed service; empty when the failure names none.</summary>
         public string TryGetDetails(IContainer container)
@@ -35,15 +35,15 @@ namespace SelteRo.DryIoc
 
     public static class Error
     {
-        public const int UnableToResolve = 1;
-        public const int UnableToRegisterDuplicate = 2;
-        public const int UnableToRegisterImplementation = 3;
-        public const int ExpectingSingleDefault = 4;
-        public const int NoCurrentScope = 5;
-        public const int ScopeIsDisposed = 6;
-        public const int ContainerIsDisposed = 7;
-        public const int NoConstructor = 8;
-        public const int InvalidNullArgument = 9;
+        internal const int UnableToResolve = 1;
+        internal const int UnableToRegisterDuplicate = 2;
+        internal const int UnableToRegisterImplementation = 3;
+        internal const int ExpectingSingleDefault = 4;
+        internal const int NoCurrentScope = 5;
+        internal const int ScopeIsDisposed = 6;
+        internal const int ContainerIsDisposed = 7;
+        internal const int NoConstructor = 8;
+        internal const int InvalidNullArgument = 9;
         public const int RegisteredFactoryMethodResultTypesIsNotAssignableToImplementationType = 10;
 
         internal static string MessageOf(int error)

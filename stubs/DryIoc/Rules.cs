@@ -18,7 +18,7 @@ namespace SelteRo.DryIoc
 
     public sealed class Rules
     {
-        public static readonly Rules Default = new Rules();
+        internal static readonly Rules Default = new Rules();
 
         internal FactorySelectorRule FactorySelector { get; private set; }
         internal FactoryMethodSelector FactoryMethod { get; private set; }
@@ -115,7 +115,7 @@ namespace SelteRo.DryIoc
             Details = details;
         }
 
-        public ParameterInfo Parameter { get; }
+        internal ParameterInfo Parameter { get; }
         public Type ServiceType => Parameter.ParameterType;
         public ServiceDetails Details { get; }
 
@@ -134,8 +134,8 @@ namespace SelteRo.DryIoc
             Details = details;
         }
 
-        public MemberInfo Member { get; }
-        public Type ServiceType => Member is PropertyInfo p ? p.PropertyType : ((FieldInfo)Member).FieldType;
+        internal MemberInfo Member { get; }
+        internal Type ServiceType => Member is PropertyInfo p ? p.PropertyType : ((FieldInfo)Member).FieldType;
         public ServiceDetails Details { get; }
 
         /// <summary>Left unset when unresolved.</summary>
@@ -198,7 +198,7 @@ namespace SelteRo.DryIoc
         }
 
         /// <summary>Reused instances are kept in their scope under this id.</summary>
-        public int FactoryID { get; }
+        internal int FactoryID { get; }
         public IReuse Reuse { get; }
         public Setup Setup { get; }
         public virtual Type ImplementationType => null;
@@ -271,7 +271,7 @@ namespace SelteRo.DryIoc
         }
 
         /// <summary>A transient disposable is disposed with the current scope (or the container).</summary>
-        public bool TrackDisposableTransient { get; }
+        internal bool TrackDisposableTransient { get; }
 
         /// <summary>
         /// Only trackDisposableTransient changes what the stand-in does: it never refuses a disposable
@@ -313,8 +313,6 @@ namespace SelteRo.DryIoc
 
     public interface IScope : IDisposable
     {
-        IScope Parent { get; }
-
         /// <summary>Disposes the item (once) when the scope is disposed.</summary>
         void TrackDisposable(object item);
     }
@@ -326,7 +324,7 @@ namespace SelteRo.DryIoc
     }
 
     /// <summary>Holds reused and used instances and disposes the tracked ones, last first.</summary>
-    public sealed class Scope : IScope
+    internal sealed class Scope : IScope
     {
         private readonly Dictionary<int, object> items = new Dictionary<int, object>();
         private readonly Dictionary<Type, object> used = new Dictionary<Type, object>();
@@ -338,7 +336,7 @@ namespace SelteRo.DryIoc
             Parent = parent;
         }
 
-        public IScope Parent { get; }
+        internal IScope Parent { get; }
 
         internal object GetOrAdd(int id, Func<object> create)
         {

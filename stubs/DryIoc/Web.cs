@@ -13,7 +13,7 @@ using System.Web.Http.Controllers;
 namespace SelteRo.DryIoc.Web
 {
     /// <summary>Keeps the current scope in the context items under one fixed key, so every container made with it shares the scope.</summary>
-    public sealed class HttpContextScopeContext : IScopeContext
+    internal sealed class HttpContextScopeContext : IScopeContext
     {
         private const string CurrentScopeKey = "SelteRo.DryIoc.Web.CurrentScope";
         private readonly Func<IDictionary> getContextItems;
@@ -78,7 +78,7 @@ namespace SelteRo.DryIoc.Web
                     {
                         // a failing disposable must not break the end of the request
                     }
-                    return scope?.Parent;
+                    return (scope as Scope)?.Parent;
                 });
             }
             catch
@@ -94,7 +94,7 @@ namespace SelteRo.DryIoc.Mvc
     public static class DryIocMvc
     {
         /// <summary>The factory the MVC integration logs through (the caller's logger factory).</summary>
-        public static Func<object> LoggerFactory { get; private set; }
+        internal static Func<object> LoggerFactory { get; private set; }
 
         /// <summary>The site's referenced assemblies; outside a hosted site, the loaded ones.</summary>
         public static IEnumerable<Assembly> GetReferencedAssemblies() =>
