@@ -24,7 +24,7 @@ namespace DotNetNuke.Abstractions.Application
 
 namespace DotNetNuke.Entities.Portals
 {
-    public class PortalSettings
+    public partial class PortalSettings
     {
         public PortalSettings()
         {

@@ -1,6 +1,5 @@
 #region using
 
-using SelteRo.Common2.DataTypes;
 
 #endregion
 

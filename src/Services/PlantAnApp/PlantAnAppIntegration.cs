@@ -1,7 +1,7 @@
 using SelteRo.Common2.Model.ElveZa;
 using DotNetNuke.Entities.Users;
-using PlantAnApp.Ioc;
-using PlantAnApp.Logging.Services;
+using SelteRo.Common2.IoC;
+using SelteRo.Common2.Services.Logging;
 using System;
 using System.Linq;
 using System.Linq.Expressions;

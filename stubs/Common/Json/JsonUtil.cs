@@ -78,7 +78,7 @@ namespace SelteRo.Common.Json
 
         public override bool CanConvert(Type objectType) => objectType == typeof(object);
 
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
         {
             return ToPlain(JToken.Load(reader));
         }
@@ -109,7 +109,7 @@ namespace SelteRo.Common.Json
             }
         }
 
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        public override void WriteJson(JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)
         {
             throw new NotSupportedException();
         }

@@ -1,7 +1,7 @@
-using PlantAnApp.Logging.Services;
+using SelteRo.Common2.Services.Logging;
 using SelteRo.Common2.Model.Security.Jwt;
 using System.Linq;
-using PlantAnApp.Ioc;
+using SelteRo.Common2.IoC;
 
 namespace SelteRo.Common2.Services.Security.Jwt
 {
