@@ -14,14 +14,6 @@ namespace DotNetNuke.Abstractions.Portals
     }
 }
 
-namespace DotNetNuke.Entities.Users
-{
-    public class UserInfo
-    {
-        public int UserID { get; set; } = -1;
-    }
-}
-
 namespace DotNetNuke.Data.PetaPoco
 {
     /// <summary>Runs SQL on SQL Server; @0, @1 ... are the args in order, @@ is a literal @.</summary>
