@@ -1,7 +1,6 @@
 using System;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Web.Api;
-using PlantAnApp.Lib.Helpers;
 
 namespace SelteRo.Common2.Model.ApiEndpoint
 {

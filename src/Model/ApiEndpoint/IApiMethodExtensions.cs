@@ -1,6 +1,5 @@
 using System;
 using DotNetNuke.Web.Api;
-using PlantAnApp.Lib.Helpers;
 
 namespace SelteRo.Common2.Model.ApiEndpoint
 {

@@ -7,7 +7,6 @@ using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Services.Cache;
 using DotNetNuke.Services.Localization;
-using PlantAnApp.Lib.Services.Url;
 
 namespace SelteRo.Common2.Services.Dnn {
 

@@ -14,6 +14,7 @@ using DotNetNuke.Services.Cache;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Services.Log.EventLog;
 using PlantAnApp.Lib.Helpers.IO;
+using SelteRo.Common2.Services.IO;
 
 namespace SelteRo.Common2.Services.Dnn
 {

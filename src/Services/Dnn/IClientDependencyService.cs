@@ -1,4 +1,4 @@
-using DotNetNuke.Web.Client.FileOrder;
+using static DotNetNuke.Web.Client.FileOrder;
 using System.Web.UI;
 using SelteRo.Common;
 

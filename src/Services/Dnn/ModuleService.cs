@@ -1,5 +1,4 @@
 using SelteRo.Common2.Services.Events;
-using ElveZa.Lib.Helpers.Settings;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -22,8 +21,8 @@ using DotNetNuke.Security;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Services.Search;
 using DotNetNuke.Services.Search.Entities;
-using ElveZa.Lib.Helpers.Types.Extensions;
-using ElveZa.Logging.Services;
+using PlantAnApp.Lib.Helpers.Types.Extensions;
+using SelteRo.Common2.Services.Logging;
 
 namespace SelteRo.Common2.Services.Dnn
 {
@@ -78,7 +77,7 @@ namespace SelteRo.Common2.Services.Dnn
             // ever stored and returned.
             return _cachedBusinessControllers.GetOrAdd(
                 module.DesktopModule.BusinessControllerClass,
-                (controller) => Reflection.CreateObject(controller, controller));
+                (controller) => DotNetNuke.Framework.Reflection.CreateObject(controller, controller));
         }
 
         /// <summary>
@@ -95,7 +94,7 @@ namespace SelteRo.Common2.Services.Dnn
                 {
                     // Extensions without a business controller, or whose class cannot be created,
                     // throw here and are skipped by the empty catch.
-                    object businessController = Reflection.CreateObject(extension.BusinessControllerClass, extension.BusinessControllerClass);
+                    object businessController = DotNetNuke.Framework.Reflection.CreateObject(extension.BusinessControllerClass, extension.BusinessControllerClass);
                     // Only the direct base type is checked by name, so a controller deriving from
                     // ModuleSearchBase through an intermediate class is not picked up here unless
                     // it also implements ISearchable.
@@ -377,7 +376,7 @@ namespace SelteRo.Common2.Services.Dnn
             var tmpModule = GetModule(moduleId, originTab.TabID, true);
             if (tmpModule == null)
             {
-                throw new ElveZa.Exceptions.InternalException(
+                throw new global::PlantAnApp.Exceptions.InternalException(
                     $"Couldn't find the module with the module id {moduleId}.");
             }
 
@@ -414,7 +413,7 @@ namespace SelteRo.Common2.Services.Dnn
                 // Finally add custom data
                 if (!string.IsNullOrEmpty(m.DesktopModule.BusinessControllerClass))
                 {
-                    var controller = Reflection.CreateObject(m.DesktopModule.BusinessControllerClass, m.DesktopModule.BusinessControllerClass) as IPortable;
+                    var controller = DotNetNuke.Framework.Reflection.CreateObject(m.DesktopModule.BusinessControllerClass, m.DesktopModule.BusinessControllerClass) as IPortable;
                     if (controller != null)
                     {
                         try

@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelteRo.Common2.Exceptions;
 using SelteRo.Common2.Services.Threading;
 using DotNetNuke.Common.Extensions;
 using DotNetNuke.Framework;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Services.Installer.Packages;
-using ElveZa.Lib.Helpers.Json;
-using ElveZa.Lib.Helpers.Security;
-using ElveZa.Logging.Services;
+using SelteRo.Common2.Services.Serialization;
+using PlantAnApp.Lib.Helpers.Security;
+using SelteRo.Common2.Services.Logging;
 
 namespace SelteRo.Common2.Services.Dnn
 {

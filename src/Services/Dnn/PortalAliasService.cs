@@ -1,5 +1,4 @@
 using System.Linq;
-using SelteRo.Common2.Exceptions;
 using DotNetNuke.Abstractions.Portals;
 using DotNetNuke.Common.Extensions;
 using DotNetNuke.Entities.Portals;

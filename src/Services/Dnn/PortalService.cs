@@ -6,7 +6,8 @@ using System.Web;
 using SelteRo.Common.Extensions;
 using SelteRo.Common2.IoC;
 using SelteRo.Common2.Services.Asp;
-using PlantAnApp.Lib.Helpers.Caching.Services;
+using SelteRo.Common2.Services.Caching;
+using SelteRo.Common2.Services.Caching.Item;
 using PlantAnApp.Lib.Helpers.Types.Extensions;
 using DotNetNuke.Abstractions.Portals;
 using DotNetNuke.Common.Utilities;
@@ -707,7 +708,7 @@ namespace SelteRo.Common2.Services.Dnn
 
     public static class ISameAppTenantServiceExtensions
     {
-        public static IPortalSettings GetPortalSettings(this PlantAnApp.Tenancy.Services.ISameAppTenantService service, PlantAnApp.Tenancy.Models.ISameAppTenant tenant)
+        public static IPortalSettings GetPortalSettings(this global::PlantAnApp.Tenancy.Services.ISameAppTenantService service, global::PlantAnApp.Tenancy.Models.ISameAppTenant tenant)
         {
             return service.GetInternalTenantObject(tenant) as IPortalSettings ?? throw new ArgumentException("Expected an object of type IPortalSettings to be returned by GetInternalTenantObject.");
         }
