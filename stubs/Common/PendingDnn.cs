@@ -42,7 +42,8 @@ namespace SelteRo.Common.Actions
     public class ActionContext
     {
         public PortalSettings PortalSettings { get; set; }
-        public Dictionary<string, object> DataStore { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Values by name; a missing name reads as null.</summary>
+        public System.Collections.Hashtable DataStore { get; } = new System.Collections.Hashtable(StringComparer.OrdinalIgnoreCase);
     }
 }
 

@@ -145,7 +145,6 @@ namespace DotNetNuke.Data
         private static void SeedHost()
         {
             Host.HostPortalID = 0;
-            Host.GUID = Guid.NewGuid().ToString();
             Host.ProxyServer = Host.ProxyUsername = Host.ProxyPassword = string.Empty;
             Host.ProxyPort = 0;
             Globals.DataBaseVersion = new Version(9, 11, 0);

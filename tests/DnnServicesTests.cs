@@ -1,0 +1,259 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Web;
+using DotNetNuke.Abstractions.Logging;
+using DotNetNuke.Application;
+using DotNetNuke.Common;
+using DotNetNuke.Data;
+using DotNetNuke.Entities.Controllers;
+using DotNetNuke.Entities.Modules;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Tabs;
+using DotNetNuke.Entities.Users;
+using DotNetNuke.Security.Membership;
+using DotNetNuke.Security.Roles;
+using DotNetNuke.Services.Scheduling;
+using SelteRo.Common;
+using SelteRo.Common.Actions;
+using SelteRo.Common2.Services.Dnn;
+using SelteRo.Common2.Services.IO;
+using Xunit;
+
+namespace SelteRo.Common2.Tests
+{
+    /// <summary>The site services over a new site, each test in a request of portal 0 (as the host gives it).</summary>
+    public class DnnServicesTests : IDisposable
+    {
+        private readonly PortalAliasService aliases = new PortalAliasService();
+        private readonly PortalService portals;
+        private readonly UserService users;
+        private readonly DnnGlobalsService globals = new DnnGlobalsService(new Application(), new ApplicationStatusInfo(new Application()));
+
+        public DnnServicesTests()
+        {
+            InMemorySite.Seed();
+            StartRequest("http://127.0.0.1/");
+            portals = new PortalService(null, aliases, null);
+            users = new UserService(portals);
+        }
+
+        public void Dispose() => HttpContext.Current = null;
+
+        private static void StartRequest(string url)
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", url, new Uri(url).Query.TrimStart('?')), new HttpResponse(TextWriter.Null));
+            HttpContext.Current.Items["PortalSettings"] = new PortalSettings(1, new PortalAliasController().GetPortalAlias("127.0.0.1"));
+            HttpContext.Current.Items["UserIp"] = "127.0.0.1";
+        }
+
+        private UserInfo CreateUser(string name)
+        {
+            var user = new UserInfo { PortalID = 0, Username = name, Email = name + "@example.com", Membership = { Password = "secret123" } };
+            users.CreateUser(ref user);
+            return user;
+        }
+
+        [Fact]
+        public void Portal_comes_from_the_request_alias_and_keeps_its_settings()
+        {
+            var shop = new PortalAliasInfo { PortalID = 0, HTTPAlias = "shop.example" };
+            aliases.AddPortalAlias(shop);
+            StartRequest("http://127.0.0.1/?_aliasid=" + shop.PortalAliasID);
+
+            var portal = portals.GetCurrentPortal(HttpContext.Current);
+            Assert.Equal(0, portal.PortalId);
+            Assert.Equal("shop.example", portal.PortalAlias.HTTPAlias);
+            Assert.Equal(new Uri("http://127.0.0.1"), portals.GetCurrentPortalAliasUri());
+
+            portals.UpdatePortalSetting(0, "AllowRegistration", "true", true);
+            Assert.True(portals.GetPortalBooleanSetting(0, "AllowRegistration", false));
+            portals.IncrementCrmVersion(0);
+            Assert.Equal("2", portals.GetPortalSettingsDictionary(0)["CrmVersion"]);
+        }
+
+        [Fact]
+        public void Unknown_alias_id_fails_and_a_new_primary_alias_wins()
+        {
+            StartRequest("http://127.0.0.1/?_aliasid=999");
+            Assert.Throws<Exception>(() => portals.GetCurrentPortal(HttpContext.Current));
+
+            Assert.Equal("127.0.0.1", aliases.GetPortalPrimaryAlias(0).HTTPAlias);
+            aliases.AddPortalAlias(new PortalAliasInfo { PortalID = 0, HTTPAlias = "www.site.example", IsPrimary = true });
+            Assert.Equal("www.site.example", portals.GetPortalSettingsWithPrimaryAlias(0).PortalAlias.HTTPAlias);
+        }
+
+        [Fact]
+        public void Created_user_logs_in_and_is_found()
+        {
+            var jane = CreateUser("jane");
+            var status = UserLoginStatus.LOGIN_FAILURE;
+            Assert.Equal(jane.UserID, users.Login("jane", "secret123", ref status).UserID);
+            Assert.Equal(UserLoginStatus.LOGIN_SUCCESS, status);
+            Assert.Equal("jane", users.GetCurrentUserInfo().Username);
+            Assert.True(users.GetCurrentUserInfo().IsInRole("Registered Users"));
+
+            Assert.Equal(jane.UserID, users.FindOnPortal("jane@example.com", 0).UserID);
+            Assert.Equal(jane.UserID, users.FindOnAllPortals(jane.UserID.ToString()).UserID);
+
+            var reset = users.GeneratePasswordResetUri(jane, new TabController().GetTab(1, 0, false), portals.GetCurrentSettings());
+            Assert.StartsWith("http://127.0.0.1/Home/tabid/1/Default.aspx?", reset.AbsoluteUri);
+            Assert.Contains("resetToken=" + users.GetUserByName(0, "jane").PasswordResetToken, reset.Query);
+        }
+
+        [Fact]
+        public void Wrong_password_duplicate_name_and_deleted_users_fail()
+        {
+            var jane = CreateUser("jane");
+            var status = UserLoginStatus.LOGIN_SUCCESS;
+            Assert.Null(users.Login("jane", "wrong-pass", ref status));
+            Assert.Equal(UserLoginStatus.LOGIN_FAILURE, status);
+            Assert.False(users.ValidateUser(portals.GetCurrentSettings(), "jane", "wrong-pass"));
+            Assert.Throws<ValidationException>(() => CreateUser("JANE"));
+
+            Assert.Throws<Exception>(() => users.HardDeleteUser(jane));
+            Assert.False(users.SoftDeleteUser(users.GetUserByName(0, "admin"), false, false));
+            Assert.True(users.SoftDeleteUser(jane, false, false));
+            Assert.False(users.ValidateUser(portals.GetCurrentSettings(), "jane", "secret123"));
+            Assert.True(users.HardDeleteUser(jane));
+            Assert.Null(users.GetUserByName(0, "jane"));
+        }
+
+        [Fact]
+        public void Roles_are_added_found_and_listed()
+        {
+            var roles = new RoleService(globals);
+            var editorsId = roles.AddRole(new RoleInfo { PortalID = 0, RoleName = "Editors" });
+            Assert.Equal(editorsId, roles.GetRole(0, "Editors").RoleID);
+            Assert.Equal("Editors", roles.GetRole(0, editorsId.ToString()).RoleName);
+            Assert.Equal(-1, roles.AddRole(new RoleInfo { PortalID = 0, RoleName = "editors" }));
+
+            var listed = roles.RolesFromList("Editors;-1,Unauthenticated Users\nNobody;" + editorsId, 0).Select(r => r.RoleID).OrderBy(i => i);
+            Assert.Equal(new[] { -3, -1, editorsId }, listed);
+            Assert.True(roles.TryGetRoleId(0, "Superuser", out var superId) && superId == -2);
+            Assert.False(roles.TryGetRoleId(0, "Nobody", out var none));
+            Assert.Equal(-4, none);
+
+            var group = new RoleGroupInfo { PortalID = 0, RoleGroupName = "Staff" };
+            roles.AddRoleGroup(group);
+            Assert.Equal(group.RoleGroupID, roles.GetRoleGroup(0, "staff").RoleGroupID);
+            Assert.False(roles.DeleteUserRole(users.GetUserByName(0, "admin"), roles.GetRole(0, "Administrators"), portals.GetCurrentSettings(), false));
+            Assert.Equal("DNN_Roles:0", roles.GetDnnCacheKey(0));
+        }
+
+        [Fact]
+        public void Pages_are_added_exported_and_deleted_with_their_descendants()
+        {
+            var tabs = new TabService(new DnnNavigationService(new NavigationManager()), globals, null, users);
+            var about = new TabInfo { PortalID = 0, TabName = "About Us", ParentId = 1 };
+            tabs.AddTab(about);
+            var team = new TabInfo { PortalID = 0, TabName = "Team", ParentId = about.TabID };
+            tabs.AddTab(team);
+            Assert.Equal("//Home//AboutUs//Team", team.TabPath);
+            Assert.Equal(team.TabID, tabs.GetTabByTabPath(0, "//Home//AboutUs//Team", ""));
+            Assert.Equal("/Home/Contact", tabs.GenerateTabPath(1, "Contact"));
+            Assert.Equal("/Home/AboutUs/tabid/" + about.TabID + "/Default.aspx", tabs.GetUrl(about.TabID));
+
+            var copy = tabs.ImportTab(Globals.GetContent(tabs.ExportTab(new TabController().GetTab(1, 0, false), false, true), "tab"), new TabInfo { ParentId = about.TabID }, 0);
+            Assert.Equal("Home", copy.TabName);
+            Assert.Equal("Welcome", new TabModulesService().GetTabModules(copy).Cast<ModuleInfo>().Single().ModuleTitle);
+
+            ((ITabService)tabs).DeleteTab(about.TabID, 0, false);
+            Assert.NotNull(tabs.GetTab(about.TabID, 0, false));
+            ((ITabService)tabs).DeleteTab(about.TabID, 0, true);
+            Assert.Empty(tabs.GetTabsByPortal(0).DescendentsOf(1));
+        }
+
+        [Fact]
+        public void Page_and_module_permissions_follow_the_user()
+        {
+            var pages = new TabPermissionService();
+            var modulePermissions = new ModulePermissionService(portals, users);
+            var home = new TabController().GetTab(1, 0, false);
+            var module = new ModuleController().GetModule(1, 1, false);
+            Assert.True(pages.CanViewPage(home));
+            Assert.False(pages.CanManagePage(home));
+            Assert.True(modulePermissions.CanViewModule(module));
+            Assert.False(modulePermissions.HasModuleEditAccess(null, "EDIT"));
+
+            HttpContext.Current.Items["UserInfo"] = users.GetUserByName(0, "admin");
+            Assert.True(pages.CanManagePage(home));
+            Assert.True(modulePermissions.HasModuleEditAccess(null, "EDIT"));
+            Assert.Equal("VIEW", pages.GetTabViewPermission().PermissionKey);
+            Assert.Equal("EDIT", modulePermissions.GetModuleEditPermission().PermissionKey);
+        }
+
+        [Fact]
+        public void Desktop_modules_join_a_portal_with_deploy_permission()
+        {
+            var desktopModules = new DesktopModuleService();
+            var permissions = new DesktopModulePermissionService();
+            var blogId = DesktopModuleController.SaveDesktopModule(new DesktopModuleInfo { ModuleName = "Blog", FriendlyName = "Blog" }, false, false);
+            Assert.Null(desktopModules.GetDesktopModuleByModuleName("Blog", 0));
+
+            var portalModuleId = desktopModules.AddDesktopModuleToPortal(0, blogId);
+            Assert.Equal(portalModuleId, desktopModules.AddDesktopModuleToPortal(0, blogId));
+            Assert.Equal(blogId, desktopModules.GetDesktopModuleByModuleName("blog", 0).DesktopModuleID);
+            var deploy = permissions.GetDesktopModulePermissions(portalModuleId);
+            Assert.False(permissions.HasDesktopModulePermission(deploy, "DEPLOY"));
+            HttpContext.Current.Items["UserInfo"] = users.GetUserByName(0, "admin");
+            Assert.True(permissions.HasDesktopModulePermission(deploy, "DEPLOY"));
+
+            ((IDesktopModuleService)desktopModules).DeleteDesktopModule(blogId);
+            Assert.False(desktopModules.IsModuleInstalled("Blog"));
+            Assert.Equal(1, new ModuleDefinitionService().GetModuleDefinitionByFriendlyName("Text/HTML", 1).DesktopModuleID);
+            var framework = new ModuleServicesFrameworkFactory(portals, new ServicesFrameworkLoader()).Create("/Blog/");
+            Assert.Equal("http://127.0.0.1/API/Blog/", framework.GetAbsoluteServiceRoot());
+        }
+
+        [Fact]
+        public void Event_log_entries_are_read_back_by_type()
+        {
+            new EventLogService().AddLog(new ModuleController().GetModule(1, 1, false), portals.GetCurrentSettings(), 2, "", EventLogType.MODULE_CREATED);
+            var logs = new DnnLogService(globals, new LocalIOService());
+
+            var items = logs.GetLogItems("MODULE_CREATED", 10, 0, 0, out var total);
+            Assert.Equal(1, total);
+            Assert.Equal("Module Created", items[0].LogTypeFriendlyName);
+            Assert.Equal("admin", items[0].LogUserName);
+            Assert.Contains("<strong>ModuleTitle</strong>:Welcome", items[0].LogProperties);
+            Assert.Single(logs.GetLogItems("*", 10, 0, 0, out _));
+            Assert.Empty(logs.GetLogItems("LOGIN_FAILURE", 10, 0, 0, out _));
+        }
+
+        [Fact]
+        public void Site_settings_and_lookups()
+        {
+            Assert.True(globals.IsCommunityEdition());
+            Assert.Equal("https://site.example", globals.AddHttps("site.example"));
+            Assert.Contains("dnnprintmode=true", globals.SetPrintModeOrSkin("http://127.0.0.1/a", true, false).Query);
+            var host = new HostService(new HostSettingsService());
+            Assert.Null(host.GetProxySettings());
+            Assert.Equal("127.0.0.1:25", host.GetString("SMTPServer"));
+
+            Assert.Equal("/Home/tabid/1/ctl/Edit/mid/5/Default.aspx", new DnnNavigationService(new NavigationManager()).NavigateURL(1, "Edit", "mid=5"));
+            var lists = new DnnListService();
+            var context = new ActionContext();
+            Assert.Throws<Exception>(() => lists.GetOptions("Region", context).ToList());
+            context.DataStore["Country:CountryCode"] = "US";
+            Assert.Equal(new[] { "CA", "NY", "WA" }, lists.GetOptions("Region", context).Select(o => o.Value));
+
+            Assert.Equal(2, new PermissionService().GetPermissionsByTab().Count());
+            var scheduler = new SchedulerService();
+            var id = scheduler.AddSchedule(new ScheduleItem { TypeFullName = "Jobs.Cleanup, Jobs", FriendlyName = "Cleanup" });
+            Assert.Contains(scheduler.GetSchedule(), s => s.ScheduleID == id);
+            var servers = new ServerService();
+            Assert.False(servers.IsWebFarm);
+            Assert.Equal(servers.GetExecutingServerName(), servers.GetServerName(servers.GetEnabledServers().Single()));
+        }
+
+        [Fact]
+        public void Composite_files_are_found_by_key_version_and_compression()
+        {
+            var dependencies = new ClientDependencyService();
+            ClientDependency.Core.Config.ClientDependencySettings.Instance.DefaultFileMapProvider.CreateUpdateMap("k1", "gzip", new[] { "/a.js" }, "/c/k1.js", 3);
+            Assert.Equal("/c/k1.js", dependencies.DefaultFileMapProvider.GetCompositeFile("k1", 3, "gzip").FileMapPath);
+            Assert.Null(dependencies.DefaultFileMapProvider.GetCompositeFile("k1", 4, "gzip"));
+        }
+    }
+}
