@@ -4,7 +4,7 @@ using System.Text;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.SessionState;
-using PlantAnApp.Ioc;
+using SelteRo.Common2.IoC;
 using SelteRo.Common2.IoC.Web;
 
 namespace SelteRo.Common2.Model.Asp

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using SelteRo.Common2.Orm;
-using ElveZa.Core.Orm.Scaffolding;
 
 namespace SelteRo.Common2.Providers.Dnn
 {

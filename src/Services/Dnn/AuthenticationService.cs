@@ -1,7 +1,7 @@
 using System;
 using SelteRo.Common2.Model.Dnn.Users;
-using PlantAnApp.Lib.Orm.ActiveTable.Restrictions;
-using PlantAnApp.Lib.Orm.Db.Services;
+using SelteRo.Common.Orm.ActiveTable.Restrictions;
+using SelteRo.Common2.Services.Db;
 using DotNetNuke.Services.Authentication;
 
 namespace SelteRo.Common2.Services.Dnn

@@ -1,8 +1,5 @@
 using System;
 using SelteRo.Common2.Model.ApiEndpoint;
-using PlantAnApp.Lib.Orm.ActiveTable;
-using PlantAnApp.Lib.Orm.ActiveTable.Restrictions;
-using PlantAnApp.Lib.Orm.Db;
 
 namespace SelteRo.Common2.Services.PlantAnApp
 {

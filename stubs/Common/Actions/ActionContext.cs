@@ -33,4 +33,11 @@ namespace SelteRo.Common.Actions
 
         public override string ToString() => ValueObj?.ToString();
     }
+
+    /// <summary>An action read from the Common config folder.</summary>
+    public class ActionDefinition : PlantAnApp.Specs.ISpec
+    {
+        public string Id { get; set; }
+        public string TypeStr { get; set; }
+    }
 }

@@ -2,6 +2,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Collections.Generic;
+using DotNetNuke.Framework;
+using DotNetNuke.Services.Installer.Packages;
 
 namespace SelteRo.Common.App
 {
@@ -23,6 +26,24 @@ namespace SelteRo.Common.App
             var type = GetAppType(productCode);
             return type == null ? null : GetInstance(type);
         }
+
+        /// <summary>The installed package of the app with this code (its package is named as the app), or null.</summary>
+        public static PackageInfo GetPackageByAppCode(int portalId, string appCode)
+        {
+            var app = GetByProductCode(appCode);
+            return app == null ? null : ServiceLocator<IPackageController, PackageController>.Instance.GetExtensionPackage(portalId, p => IsPackageOf(p, app));
+        }
+
+        /// <summary>The installed packages of every loaded app.</summary>
+        public static IEnumerable<PackageInfo> GetSelteRoPackages()
+        {
+            var apps = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeGetTypes)
+                .Where(t => typeof(IApp).IsAssignableFrom(t) && !t.IsAbstract).Select(GetInstance).Where(a => a?.AppInfo != null).ToList();
+            return ServiceLocator<IPackageController, PackageController>.Instance.GetExtensionPackages(-1, p => apps.Any(a => IsPackageOf(p, a)));
+        }
+
+        private static bool IsPackageOf(PackageInfo package, IApp app) =>
+            string.Equals(package.Name, app.AppInfo.Name, StringComparison.OrdinalIgnoreCase) || string.Equals(package.FriendlyName, app.AppInfo.Name, StringComparison.OrdinalIgnoreCase);
 
         private static IApp GetInstance(Type appType)
         {

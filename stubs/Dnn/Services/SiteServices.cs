@@ -201,3 +201,15 @@ namespace DotNetNuke.Entities.Host
         }
     }
 }
+
+namespace DotNetNuke.Services.Authentication
+{
+    public class AuthenticationController
+    {
+        /// <summary>Remembers the way the user signed in, in the response's "authentication" cookie.</summary>
+        public static void SetAuthenticationType(string authenticationType)
+        {
+            System.Web.HttpContext.Current?.Response.Cookies.Set(new System.Web.HttpCookie("authentication", authenticationType));
+        }
+    }
+}
