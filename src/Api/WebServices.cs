@@ -8,8 +8,7 @@ using System.Web;
 
 namespace SelteRo.Common2.Api
 {
-    using SelteRo.Common2.Mvc;
-    using PlantAnApp.Logging.Services;
+    using SelteRo.Common2.Services.Logging;
     using System.Web.Http;
 
     public abstract class InjectableWebServiceBase : WebServiceBase

@@ -2,9 +2,9 @@ using SelteRo.Common;
 using SelteRo.Common.App;
 using SelteRo.Common.Upgrade;
 using SelteRo.Common2.Services.Dnn;
-using PlantAnApp.Ioc;
+using SelteRo.Common2.IoC;
 using PlantAnApp.Lib.Helpers.Threading;
-using PlantAnApp.Logging.Services;
+using SelteRo.Common2.Services.Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -72,7 +72,7 @@ namespace SelteRo.Common2.EntryPoint
     public DnnUpgradeController(ILogger logger)
     {
       this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
-      globalsService = RootContainer.ServiceResolver().Resolve<IGlobalsService>(false);
+      globalsService = GlobalContainer.RootProvider.Resolve<IGlobalsService>(false);
     }
 
     public DnnUpgradeController(ILogger logger, IGlobalsService globalsService)

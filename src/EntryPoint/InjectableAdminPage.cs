@@ -22,12 +22,8 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
 using DotNetNuke.Services.Localization;
-using PlantAnApp.Application.Licensing.Services;
-using PlantAnApp.Lib.Helpers.Json;
-using PlantAnApp.Lib.Helpers.Types.Extensions;
-using PlantAnApp.Licensing;
+using SelteRo.Common2.Services.Licensing.v1;
 using PlantAnApp.Licensing.Model;
-using CollectionExtensions = PlantAnApp.Lib.Helpers.Types.Extensions.CollectionExtensions;
 
 namespace SelteRo.Common2.EntryPoint
 {
@@ -85,7 +81,7 @@ namespace SelteRo.Common2.EntryPoint
 
         protected virtual bool IsDebug => false;
 
-        protected bool IsMediumTrust => HostingUtils.GetCurrentTrustLevel() <= AspNetHostingPermissionLevel.Medium;
+        protected bool IsMediumTrust => HostingUtils.GetCurrentTrustLevel() <= System.Web.AspNetHostingPermissionLevel.Medium;
 
         protected string ServerIps { get; set; }
 

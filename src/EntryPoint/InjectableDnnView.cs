@@ -18,12 +18,6 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
 using DotNetNuke.Services.Localization;
-using PlantAnApp.Application.Licensing.Services;
-using PlantAnApp.Lib.Helpers.Json;
-using PlantAnApp.Lib.Helpers.Types.Extensions;
-using PlantAnApp.Licensing;
-using PlantAnApp.Licensing.Model;
-using CollectionExtensions = PlantAnApp.Lib.Helpers.Types.Extensions.CollectionExtensions;
 
 namespace SelteRo.Common2.EntryPoint
 {
@@ -110,7 +104,7 @@ namespace SelteRo.Common2.EntryPoint
 
         protected void RegisterJson(string varName, object obj)
         {
-            string json = PlantAnApp.Lib.Helpers.Json.JsonUtil.Serialize(obj);
+            string json = SelteRo.Common.JsonUtil.SerializeObject(obj, false);
             ClientResManager.RegisterHeadJsScript(Page, AppInfo, $"var {varName} = {json};");
         }
 

@@ -1,6 +1,6 @@
 using SelteRo.Common2.IoC;
 using PlantAnApp.Licensing;
-using PlantAnApp.Logging.Services;
+using SelteRo.Common2.Services.Logging;
 using System;
 
 namespace SelteRo.Common2.EntryPoint

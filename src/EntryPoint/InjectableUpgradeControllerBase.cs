@@ -14,12 +14,6 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
-using PlantAnApp.Application.Licensing.Services;
-using PlantAnApp.Lib.Helpers.Json;
-using PlantAnApp.Lib.Helpers.Types.Extensions;
-using PlantAnApp.Licensing;
-using PlantAnApp.Licensing.Model;
-using CollectionExtensions = PlantAnApp.Lib.Helpers.Types.Extensions.CollectionExtensions;
 
 namespace SelteRo.Common2.EntryPoint
 {
@@ -33,7 +27,7 @@ namespace SelteRo.Common2.EntryPoint
         /// The logger and globals service are resolved before the base constructor runs, with the
         /// "SystemUpdatesLogs" logger key. The remaining services are filled afterwards.
         /// </summary>
-        public InjectableUpgradeControllerBase() : base(GlobalContainer.RootProvider.Resolve<PlantAnApp.Logging.Services.ILogger, string>("SystemUpdatesLogs", false), GlobalContainer.RootProvider.Resolve<IGlobalsService>(false))
+        public InjectableUpgradeControllerBase() : base(GlobalContainer.RootProvider.Resolve<SelteRo.Common2.Services.Logging.ILogger, string>("SystemUpdatesLogs", false), GlobalContainer.RootProvider.Resolve<IGlobalsService>(false))
         {
             GlobalContainer.RootProvider.ResolveAllServices(this);
         }

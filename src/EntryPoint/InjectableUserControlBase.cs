@@ -13,12 +13,6 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
-using PlantAnApp.Application.Licensing.Services;
-using PlantAnApp.Lib.Helpers.Json;
-using PlantAnApp.Lib.Helpers.Types.Extensions;
-using PlantAnApp.Licensing;
-using PlantAnApp.Licensing.Model;
-using CollectionExtensions = PlantAnApp.Lib.Helpers.Types.Extensions.CollectionExtensions;
 
 namespace SelteRo.Common2.EntryPoint
 {

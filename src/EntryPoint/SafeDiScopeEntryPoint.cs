@@ -8,7 +8,6 @@ using SelteRo.Common2.Services.Dnn;
 using DotNetNuke.Abstractions.Portals;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
-using PlantAnApp.Ioc;
 using System.Linq;
 using System.Web;
 

@@ -1,5 +1,4 @@
 using SelteRo.Common2.Services.Asp;
-using PlantAnApp.Abstractions;
 using System;
 using System.Web;
 

@@ -20,7 +20,7 @@ namespace SelteRo.Common2.CredentialStore.UI
         protected IHttpContextService httpContextService { get; set; }
 
         [IoCService]
-        private PlantAnApp.Ioc.IServiceResolver serviceResolver { get; set; }
+        private IServiceResolver serviceResolver { get; set; }
 
         [IoCService]
         private IHttpRuntimeService httpRuntimeService { get; set; }

@@ -55,6 +55,18 @@ namespace SelteRo.Common
                 page.ClientScript.RegisterClientScriptInclude(typeof(ClientResManager), key, url);
         }
 
+        /// <summary>Adds an inline script to the page's head (to its form when it has no server head), once per script.</summary>
+        public static void RegisterHeadJsScript(Page page, AppInfo appInfo, string script)
+        {
+            if (page.Header == null)
+                RegisterJsScript(page, appInfo, script, script);
+            else if (!page.Items.Contains(script))
+            {
+                page.Items[script] = true;
+                page.Header.Controls.Add(new LiteralControl("<script type=\"text/javascript\">" + script + "</script>"));
+            }
+        }
+
         /// <summary>Adds an inline script to the page once per key.</summary>
         public static void RegisterJsScript(Page page, AppInfo appInfo, string key, string script)
         {
