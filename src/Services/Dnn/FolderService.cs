@@ -257,6 +257,8 @@ namespace SelteRo.Common2.Services.Dnn {
             }
         }
 
+        public void DeleteFolder(IFolderInfo folderInfo, bool recursive) => DeleteFolder(folderInfo, recursive, false);
+
         public IFolderInfo RenameFolder(int portalId, string folderPath, string newName) {
             var folder = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(portalId, folderPath);
             // The folder is read again by id after renaming so the caller gets its updated path

@@ -7,7 +7,8 @@ using System.Web;
 using System.Web.Http;
 using System.Xml.XPath;
 using SelteRo.Common.App;
-using PlantAnApp.Lib.Helpers.Caching.Services;
+using SelteRo.Common2.Services.Caching;
+using SelteRo.Common2.Services.Caching.Item;
 
 
 namespace SelteRo.Common2.Services.Dnn

@@ -14,7 +14,7 @@ using System.Net.Mail;
 using System.Security.Cryptography;
 using System.Web;
 using DotNetNuke.Common.Utilities;
-using PlantAnApp.Logging.Services;
+using SelteRo.Common2.Services.Logging;
 
 namespace SelteRo.Common2.Services.Dnn
 {
@@ -379,7 +379,7 @@ namespace SelteRo.Common2.Services.Dnn
 
         private string GetDecryptionKey()
         {
-            return Config.GetDecryptionkey();
+            return DotNetNuke.Common.Utilities.Config.GetDecryptionkey();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the DNN site's database: everything the stand-in's controllers store, held in memory and seeded with what a new site has.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
@@ -17,6 +18,7 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Security.Roles;
+using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Services.Installer.Packages;
 using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Services.Scheduling;
@@ -49,6 +51,10 @@ namespace DotNetNuke.Data
         internal static List<ServerInfo> Servers = new List<ServerInfo>();
         internal static List<LogInfo> Logs = new List<LogInfo>();
         internal static List<LogTypeInfo> LogTypes = new List<LogTypeInfo>();
+        internal static List<FolderMappingInfo> FolderMappings = new List<FolderMappingInfo>();
+        internal static List<FolderInfo> Folders = new List<FolderInfo>();
+        internal static List<Services.FileSystem.FileInfo> Files = new List<Services.FileSystem.FileInfo>();
+        internal static Dictionary<string, string> GlobalResources = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         static InMemorySite()
         {
@@ -61,7 +67,8 @@ namespace DotNetNuke.Data
         /// <summary>
         /// Resets the site to what a new site has: portal 0 served at the alias, the host super user and the portal's
         /// administrator (with passwords nobody knows), the built-in and portal roles, a home page holding a module,
-        /// permission definitions, lists, log types, a package, a scheduled task and this server. The host calls it at start.
+        /// permission definitions, lists, log types, a package, a scheduled task, this server, the folder mappings and the portal's
+        /// root folder with the folders and files found under its home directory, the built-in en-US texts (system messages). The host calls it at start.
         /// </summary>
         public static void Seed(string httpAlias = "127.0.0.1")
         {
@@ -69,7 +76,8 @@ namespace DotNetNuke.Data
             {
                 lastId = 100;
                 foreach (var list in new System.Collections.IList[] { Portals, PortalAliases, Users, ProfileDefinitions, Roles, RoleGroups, Tabs, Modules,
-                    DesktopModules, PortalDesktopModules, ModuleDefinitions, Permissions, DesktopModulePermissions, ListEntries, Packages, Schedule, Servers, Logs, LogTypes })
+                    DesktopModules, PortalDesktopModules, ModuleDefinitions, Permissions, DesktopModulePermissions, ListEntries, Packages, Schedule, Servers, Logs, LogTypes,
+                    FolderMappings, Folders, Files })
                     list.Clear();
                 PortalSettings.Clear();
                 Passwords.Clear();
@@ -139,6 +147,30 @@ namespace DotNetNuke.Data
                 Packages.Add(new PackageInfo { PackageID = 1, Name = "DNN_HTML", FriendlyName = "HTML", PackageType = "Module", Version = new Version(9, 11, 0), IsSystemPackage = true });
                 Schedule.Add(new ScheduleItem { ScheduleID = 1, TypeFullName = "DotNetNuke.Services.Log.EventLog.PurgeLogBuffer, DOTNETNUKE", FriendlyName = "Purge Log Buffer", TimeLapse = 1, Enabled = true });
                 Servers.Add(new ServerInfo { ServerID = 1, ServerName = Globals.ServerName, IISAppName = Globals.IISAppName, Url = httpAlias, LastActivityDate = DateTime.Now });
+                SeedFiles();
+                SeedResources();
+            }
+        }
+
+        private static void SeedFiles()
+        {
+            FolderMappings.AddRange(new[]
+            {
+                new FolderMappingInfo { FolderMappingID = 1, PortalID = 0, MappingName = "Standard", FolderProviderType = "StandardFolderProvider" },
+                new FolderMappingInfo { FolderMappingID = 2, PortalID = 0, MappingName = "Secure", FolderProviderType = "SecureFolderProvider" },
+                new FolderMappingInfo { FolderMappingID = 3, PortalID = 0, MappingName = "Database", FolderProviderType = "DatabaseFolderProvider" }
+            });
+            var root = new FolderInfo { FolderID = 1, PortalID = 0, FolderPath = "", FolderMappingID = 1 };
+            foreach (var (permission, roleId, roleName) in new[] { (0, -1, "All Users"), (0, 0, "Administrators"), (1, 0, "Administrators"), (2, 0, "Administrators") })
+                root.FolderPermissions.Add(new FolderPermissionInfo(Permissions[permission]) { FolderID = 1, RoleID = roleId, RoleName = roleName, AllowAccess = true });
+            Folders.Add(root);
+            try
+            {
+                new FolderManager().Synchronize(0, "", true, true);
+            }
+            catch (IOException)
+            {
+                // The site folder changed while it was read (another site folder was set): what was read stays.
             }
         }
 
@@ -156,6 +188,30 @@ namespace DotNetNuke.Data
                 ["HostEmail"] = "host@example.com", ["ProxyServer"] = "", ["ProxyPort"] = "", ["ProxyUsername"] = "", ["ProxyPassword"] = "",
                 ["WebRequestTimeout"] = "10000"
             });
+        }
+
+        private static void SeedResources()
+        {
+            GlobalResources.Clear();
+            var messages = new Dictionary<string, string[]>
+            {
+                ["USER_REGISTRATION_ADMINISTRATOR"] = new[] { "[Portal:PortalName]: new user [User:Username]", "User [User:Username] ([User:Email]) registered at [Portal:PortalName]." },
+                ["USER_REGISTRATION_PRIVATE"] = new[] { "[Portal:PortalName]: registration received", "Dear [User:DisplayName], your registration at [Portal:PortalName] awaits approval." },
+                ["USER_REGISTRATION_PUBLIC"] = new[] { "[Portal:PortalName]: welcome", "Dear [User:DisplayName], welcome to [Portal:PortalName]. Your user name is [User:Username]." },
+                ["USER_REGISTRATION_VERIFIED"] = new[] { "[Portal:PortalName]: verify your account", "Dear [User:DisplayName], verify your account at http://[Portal:URL]/?username=[Custom:0]&verificationcode=[Custom:1]." },
+                ["PASSWORD_REMINDER"] = new[] { "[Portal:PortalName]: password reset", "Dear [User:DisplayName], a password reset was asked for your account [User:Username]." },
+                ["PROFILE_UPDATED"] = new[] { "[Portal:PortalName]: profile updated", "Dear [User:DisplayName], your profile at [Portal:PortalName] was updated." },
+                ["PASSWORD_UPDATED"] = new[] { "[Portal:PortalName]: password changed", "Dear [User:DisplayName], your password at [Portal:PortalName] was changed." },
+                ["PASSWORD_REMINDER_USER_ISNOT_APPROVED"] = new[] { "[Portal:PortalName]: account not approved", "Dear [User:DisplayName], your account is not approved yet, so its password cannot be reset." },
+                ["USER_AUTHORIZED"] = new[] { "[Portal:PortalName]: account approved", "Dear [User:DisplayName], your account at [Portal:PortalName] was approved." },
+                ["USER_UPDATED_OWN_PASSWORD"] = new[] { "[Portal:PortalName]: password updated", "Dear [User:DisplayName], you changed your password at [Portal:PortalName]." }
+            };
+            foreach (var message in messages)
+            {
+                GlobalResources["EMAIL_" + message.Key + "_SUBJECT.Text"] = message.Value[0];
+                GlobalResources["EMAIL_" + message.Key + "_BODY.Text"] = message.Value[1];
+            }
+            GlobalResources["SMTPConfigurationProblem.Text"] = "There is a problem with the configuration of your SMTP Server. Mail was not sent.";
         }
 
         private static void AddUser(int userId, int portalId, string username, string email, bool superUser, params string[] roles)

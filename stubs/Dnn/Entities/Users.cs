@@ -2,7 +2,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
@@ -12,6 +14,7 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Framework;
 using DotNetNuke.Security.Membership;
+using DotNetNuke.Services.Tokens;
 
 namespace DotNetNuke.Security.Membership
 {
@@ -85,6 +88,18 @@ namespace DotNetNuke.Entities.Users
         public string[] Roles { get; set; } = new string[0];
         public UserMembership Membership { get; set; } = new UserMembership();
         public UserProfile Profile { get; set; } = new UserProfile();
+
+        /// <summary>
+        /// A property of the user (or of its profile) as text, formatted when a format is given; not the membership data.
+        /// </summary>
+        public string GetProperty(string propertyName, string format, CultureInfo formatProvider, UserInfo accessingUser, Scope currentScope, ref bool propertyNotFound)
+        {
+            var property = typeof(UserInfo).GetProperty(propertyName ?? "", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            object value = property != null && (property.PropertyType.IsPrimitive || property.PropertyType == typeof(string) || property.PropertyType == typeof(DateTime))
+                ? property.GetValue(this) : Profile.ProfileProperties[propertyName ?? ""]?.PropertyValue;
+            propertyNotFound = value == null && property == null && Profile.ProfileProperties[propertyName ?? ""] == null;
+            return !string.IsNullOrEmpty(format) && value is IFormattable formattable ? formattable.ToString(format, formatProvider) : Convert.ToString(value, formatProvider) ?? "";
+        }
 
         /// <summary>Super users are in every role; everyone is in "All Users"; signed-in users in "Registered Users" only when given it.</summary>
         public bool IsInRole(string role)

@@ -1,4 +1,4 @@
-// Stand-in for DNN's permissions: permission definitions and the tab, module and desktop module permissions, checked against the request's user.
+// Stand-in for DNN's permissions: permission definitions and the tab, module, desktop module and folder permissions, checked against the request's user.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +9,7 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
+using DotNetNuke.Services.FileSystem;
 
 namespace DotNetNuke.Security.Permissions
 {
@@ -63,6 +64,14 @@ namespace DotNetNuke.Security.Permissions
         public DesktopModulePermissionInfo(PermissionInfo permission) { CopyFrom(permission); }
         public int DesktopModulePermissionID { get; set; } = -1;
         public int PortalDesktopModuleID { get; set; } = -1;
+    }
+
+    public class FolderPermissionInfo : PermissionInfoBase
+    {
+        public FolderPermissionInfo() { }
+        public FolderPermissionInfo(PermissionInfo permission) { CopyFrom(permission); }
+        public int FolderPermissionID { get; set; } = -1;
+        public int FolderID { get; set; } = -1;
     }
 
     public class PermissionCollection<T> : List<T> where T : PermissionInfoBase
@@ -158,6 +167,27 @@ namespace DotNetNuke.Security.Permissions
 
         private static ArrayList ByCode(string code) =>
             new ArrayList(InMemorySite.Permissions.ToList().Where(p => p.PermissionCode == code).ToList());
+    }
+
+    public class FolderPermissionCollection : PermissionCollection<FolderPermissionInfo>
+    {
+        public FolderPermissionCollection() { }
+        public FolderPermissionCollection(IEnumerable<FolderPermissionInfo> permissions) : base(permissions) { }
+    }
+
+    public class FolderPermissionController
+    {
+        public static bool HasFolderPermission(FolderPermissionCollection objFolderPermissions, string PermissionKey) =>
+            PermissionCheck.Has(objFolderPermissions, PermissionKey, PortalSettings.Current?.PortalId ?? -1);
+
+        /// <summary>Stores the folder's permissions as the stored folder's permissions.</summary>
+        public static void SaveFolderPermissions(IFolderInfo folder)
+        {
+            foreach (var permission in folder.FolderPermissions)
+                permission.FolderID = folder.FolderID;
+            if (FolderManager.Instance.GetFolder(folder.FolderID) is FolderInfo stored && !ReferenceEquals(stored, folder))
+                stored.FolderPermissions = new FolderPermissionCollection(folder.FolderPermissions);
+        }
     }
 
     public class TabPermissionController

@@ -1,9 +1,8 @@
-// Stand-in for DNN's scheduler, installed packages, caching provider, current culture and load exceptions, over the in-memory site.
+// Stand-in for DNN's scheduler, installed packages, caching provider and load exceptions, over the in-memory site.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Host;
 using DotNetNuke.Framework;
@@ -145,16 +144,6 @@ namespace DotNetNuke.Services.Cache
 
         /// <summary>A web farm is more than one enabled server.</summary>
         public bool IsWebFarm() => ServerController.GetEnabledServers().Count() > 1;
-    }
-}
-
-namespace DotNetNuke.Services.Localization
-{
-    public class Localization
-    {
-        public string CurrentCulture => Thread.CurrentThread.CurrentCulture.Name;
-
-        public string CurrentUICulture => Thread.CurrentThread.CurrentUICulture.Name;
     }
 }
 
