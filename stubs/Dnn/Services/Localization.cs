@@ -95,7 +95,7 @@ namespace DotNetNuke.Services.Localization
     }
 
     /// <summary>
-    /// Reads resource files of the site folder ("~/", "/" or "\" relative): for a root "X.resx" the texts of "X.resx", then
+    /// Reads resource files of the site folder ("~/", "/" or "\" relative; any letter case, as on Windows): for a root "X.resx" the texts of "X.resx", then
     /// "X.{language}.resx", "X.{language}.Host.resx" and "X.{language}.Portal-{id}.resx", each later file overriding the
     /// earlier ones. The global resources start from the site's built-in en-US texts.
     /// </summary>
@@ -135,10 +135,23 @@ namespace DotNetNuke.Services.Localization
                 if (portalSettings != null)
                     files.Add(root + "." + locale + ".Portal-" + portalSettings.PortalId + ".resx");
             }
-            foreach (var file in files.Where(File.Exists))
+            foreach (var file in files.Select(f => Find(f, true)).Where(f => f != null))
                 foreach (var data in ReadResx(file))
                     texts[data.Key] = data.Value;
             return texts;
+        }
+
+        /// <summary>The file (or folder) as the site's Windows file system finds it, whatever the letter case; null when there is none.</summary>
+        private static string Find(string path, bool file)
+        {
+            if (file ? File.Exists(path) : Directory.Exists(path))
+                return path;
+            var parent = Path.GetDirectoryName(path);
+            var foundParent = string.IsNullOrEmpty(parent) ? null : Find(parent, false);
+            if (foundParent == null)
+                return null;
+            return (file ? Directory.EnumerateFiles(foundParent) : Directory.EnumerateDirectories(foundParent))
+                .FirstOrDefault(e => string.Equals(Path.GetFileName(e), Path.GetFileName(path), StringComparison.OrdinalIgnoreCase));
         }
 
         private static IEnumerable<KeyValuePair<string, string>> ReadResx(string file)
