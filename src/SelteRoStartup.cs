@@ -1,5 +1,9 @@
 using SelteRo.Common2.IoC;
+using SelteRo.Common2.IoC.DnnDi;
 using SelteRo.Common2.IoC.DnnDi.Adapters;
+using SelteRo.Common2.Services.Config;
+using PlantAnApp.Lib.ConfigFolder.Models;
+using PlantAnApp.Specs;
 using SelteRo.Common2.Services.Dnn;
 using SelteRo.Common2.Services.DnnDi;
 using SelteRo.Common2.Services.IO;
@@ -21,7 +25,7 @@ namespace SelteRo.Common2
         ///     We'll register our http modules too because it's easier this way (we can inject services into them)
         /// </summary>
         /// <param name="services"></param>
-        public void ConfigureServices(IServiceCollection services)
+        public void ConfigureServices(Microsoft.Extensions.DependencyInjection.IServiceCollection services)
         {
             // A failure here is kept on GlobalContainer before rethrowing, so it can still be
             // inspected after startup fails.
@@ -29,7 +33,16 @@ namespace SelteRo.Common2
             {
                 // The http module is registered through the container so its constructor
                 // dependencies get injected.
-                GlobalContainer.InitializeWithExternalContainer(new ServiceCollectionAdapter(services), new ServiceResolverAdapter()).RegisterHttpModule<DllFixupHttpModule>();
+                var startupResolver = new LazyServiceResolver(() =>
+                {
+                    var startup = new InternalIoCWrapper("startup");
+                    startup.RegisterSingleton<IOService, LocalIOService>();
+                    startup.RegisterInstance(GlobalContainer.GlobalLogger);
+                    startup.RegisterSingleton<CommonConfigLocator, CommonConfigLocator>();
+                    startup.RegisterSingleton<ISpecsService<IoCServiceDefinition, CommonConfigLocator>, JsonConfigService<IoCServiceDefinition, CommonConfigLocator>>();
+                    return startup;
+                });
+                GlobalContainer.InitializeWithExternalContainer(new GlobalContainer.Dependencies(startupResolver, disableDbLog => new Log4NetLoggerFactory(new LoggingConfiguration(), disableDbLog)), new ServiceCollectionAdapter(services), new ServiceResolverAdapter()).RegisterHttpModule<DllFixupHttpModule>();
 
                 // Register ScopeAccessor
                 services.AddSingleton<IDnnScopeAccessor, DnnScopeAccessor>();

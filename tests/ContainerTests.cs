@@ -121,10 +121,17 @@ namespace SelteRo.Common2.Tests
             }
         }
 
+        /// <summary>The site's started container, put back after each test (these tests start their own).</summary>
+        private readonly Dictionary<System.Reflection.FieldInfo, object> started = typeof(GlobalContainer)
+            .GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+            .Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
+        private readonly IServiceProvider startedProvider = Globals.DependencyProvider;
+
         public void Dispose()
         {
             HttpContext.Current = null;
-            GlobalContainer.Reset();
+            foreach (var field in started) field.Key.SetValue(null, field.Value);
+            Globals.DependencyProvider = startedProvider;
         }
 
         private static IoCServiceDefinition Def<TService, TImpl>(eIoCServiceReuse reuse, string key = null, string container = null,

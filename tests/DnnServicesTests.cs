@@ -18,31 +18,37 @@ using SelteRo.Common;
 using SelteRo.Common.Actions;
 using SelteRo.Common2.Services.Dnn;
 using SelteRo.Common2.Services.IO;
+using SelteRo.Common2.IoC;
 using Xunit;
 
 namespace SelteRo.Common2.Tests
 {
     /// <summary>The site services over a new site, each test in a request of portal 0 (as the host gives it).</summary>
+    [Collection("Site")]
     public class DnnServicesTests : IDisposable
     {
-        private readonly PortalAliasService aliases = new PortalAliasService();
+        private readonly PortalAliasService aliases = (PortalAliasService)GlobalContainer.RootProvider.Resolve<IPortalAliasServiceWrapper>();
         private readonly PortalService portals;
         private readonly UserService users;
-        private readonly DnnGlobalsService globals = new DnnGlobalsService(new Application(), new ApplicationStatusInfo(new Application()));
+        private readonly DnnGlobalsService globals = (DnnGlobalsService)GlobalContainer.RootProvider.Resolve<IGlobalsService>();
+        private SiteFixture.Request request;
 
         public DnnServicesTests()
         {
             InMemorySite.Seed();
             StartRequest("http://127.0.0.1/");
-            portals = new PortalService(null, aliases, null);
-            users = new UserService(portals);
+            portals = (PortalService)GlobalContainer.RootProvider.Resolve<IPortalService>();
+            users = (UserService)GlobalContainer.RootProvider.Resolve<IUserService>();
         }
 
-        public void Dispose() => HttpContext.Current = null;
+        public void Dispose() => request.Dispose();
 
-        private static void StartRequest(string url)
+        private static T Get<T>() => GlobalContainer.RootProvider.Resolve<T>();
+
+        private void StartRequest(string url)
         {
-            HttpContext.Current = new HttpContext(new HttpRequest("", url, new Uri(url).Query.TrimStart('?')), new HttpResponse(TextWriter.Null));
+            request?.Dispose();
+            request = new SiteFixture.Request(url);
             HttpContext.Current.Items["PortalSettings"] = new PortalSettings(1, new PortalAliasController().GetPortalAlias("127.0.0.1"));
             HttpContext.Current.Items["UserIp"] = "127.0.0.1";
         }
@@ -64,7 +70,7 @@ namespace SelteRo.Common2.Tests
             var portal = portals.GetCurrentPortal(HttpContext.Current);
             Assert.Equal(0, portal.PortalId);
             Assert.Equal("shop.example", portal.PortalAlias.HTTPAlias);
-            Assert.Equal(new Uri("http://127.0.0.1"), portals.GetCurrentPortalAliasUri());
+            Assert.Equal(new Uri("http://shop.example"), portals.GetCurrentPortalAliasUri());
 
             portals.UpdatePortalSetting(0, "AllowRegistration", "true", true);
             Assert.True(portals.GetPortalBooleanSetting(0, "AllowRegistration", false));
@@ -122,7 +128,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Roles_are_added_found_and_listed()
         {
-            var roles = new RoleService(globals);
+            var roles = Get<IRoleService>();
             var editorsId = roles.AddRole(new RoleInfo { PortalID = 0, RoleName = "Editors" });
             Assert.Equal(editorsId, roles.GetRole(0, "Editors").RoleID);
             Assert.Equal("Editors", roles.GetRole(0, editorsId.ToString()).RoleName);
@@ -144,7 +150,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Pages_are_added_exported_and_deleted_with_their_descendants()
         {
-            var tabs = new TabService(new DnnNavigationService(new NavigationManager()), globals, null, users);
+            var tabs = Get<ITabService>();
             var about = new TabInfo { PortalID = 0, TabName = "About Us", ParentId = 1 };
             tabs.AddTab(about);
             var team = new TabInfo { PortalID = 0, TabName = "Team", ParentId = about.TabID };
@@ -156,7 +162,7 @@ namespace SelteRo.Common2.Tests
 
             var copy = tabs.ImportTab(Globals.GetContent(tabs.ExportTab(new TabController().GetTab(1, 0, false), false, true), "tab"), new TabInfo { ParentId = about.TabID }, 0);
             Assert.Equal("Home", copy.TabName);
-            Assert.Equal("Welcome", new TabModulesService().GetTabModules(copy).Cast<ModuleInfo>().Single().ModuleTitle);
+            Assert.Equal("Welcome", Get<ITabModulesService>().GetTabModules(copy).Cast<ModuleInfo>().Single().ModuleTitle);
 
             ((ITabService)tabs).DeleteTab(about.TabID, 0, false);
             Assert.NotNull(tabs.GetTab(about.TabID, 0, false));
@@ -167,8 +173,8 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Page_and_module_permissions_follow_the_user()
         {
-            var pages = new TabPermissionService();
-            var modulePermissions = new ModulePermissionService(portals, users);
+            var pages = Get<ITabPermissionService>();
+            var modulePermissions = Get<IModulePermissionService>();
             var home = new TabController().GetTab(1, 0, false);
             var module = new ModuleController().GetModule(1, 1, false);
             Assert.True(pages.CanViewPage(home));
@@ -186,8 +192,8 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Desktop_modules_join_a_portal_with_deploy_permission()
         {
-            var desktopModules = new DesktopModuleService();
-            var permissions = new DesktopModulePermissionService();
+            var desktopModules = Get<IDesktopModuleService>();
+            var permissions = Get<IDesktopModulePermissionService>();
             var blogId = DesktopModuleController.SaveDesktopModule(new DesktopModuleInfo { ModuleName = "Blog", FriendlyName = "Blog" }, false, false);
             Assert.Null(desktopModules.GetDesktopModuleByModuleName("Blog", 0));
 
@@ -201,7 +207,7 @@ namespace SelteRo.Common2.Tests
 
             ((IDesktopModuleService)desktopModules).DeleteDesktopModule(blogId);
             Assert.False(desktopModules.IsModuleInstalled("Blog"));
-            Assert.Equal(1, new ModuleDefinitionService().GetModuleDefinitionByFriendlyName("Text/HTML", 1).DesktopModuleID);
+            Assert.Equal(1, Get<IModuleDefinitionService>().GetModuleDefinitionByFriendlyName("Text/HTML", 1).DesktopModuleID);
             var framework = new ModuleServicesFrameworkFactory(portals, new ServicesFrameworkLoader()).Create("/Blog/");
             Assert.Equal("http://127.0.0.1/API/Blog/", framework.GetAbsoluteServiceRoot());
         }
@@ -209,8 +215,8 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Event_log_entries_are_read_back_by_type()
         {
-            new EventLogService().AddLog(new ModuleController().GetModule(1, 1, false), portals.GetCurrentSettings(), 2, "", EventLogType.MODULE_CREATED);
-            var logs = new DnnLogService(globals, new LocalIOService());
+            Get<IEventLogService>().AddLog(new ModuleController().GetModule(1, 1, false), portals.GetCurrentSettings(), 2, "", EventLogType.MODULE_CREATED);
+            var logs = Get<IDnnLogService>();
 
             var items = logs.GetLogItems("MODULE_CREATED", 10, 0, 0, out var total);
             Assert.Equal(1, total);
@@ -227,22 +233,22 @@ namespace SelteRo.Common2.Tests
             Assert.True(globals.IsCommunityEdition());
             Assert.Equal("https://site.example", globals.AddHttps("site.example"));
             Assert.Contains("dnnprintmode=true", globals.SetPrintModeOrSkin("http://127.0.0.1/a", true, false).Query);
-            var host = new HostService(new HostSettingsService());
+            var host = Get<IHostService>();
             Assert.Null(host.GetProxySettings());
             Assert.Equal("127.0.0.1:25", host.GetString("SMTPServer"));
 
-            Assert.Equal("/Home/tabid/1/ctl/Edit/mid/5/Default.aspx", new DnnNavigationService(new NavigationManager()).NavigateURL(1, "Edit", "mid=5"));
-            var lists = new DnnListService();
+            Assert.Equal("/Home/tabid/1/ctl/Edit/mid/5/Default.aspx", Get<INavigationService>().NavigateURL(1, "Edit", "mid=5"));
+            var lists = Get<IDnnListService>();
             var context = new ActionContext();
             Assert.Throws<Exception>(() => lists.GetOptions("Region", context).ToList());
             context.DataStore["Country:CountryCode"] = "US";
             Assert.Equal(new[] { "CA", "NY", "WA" }, lists.GetOptions("Region", context).Select(o => o.Value));
 
-            Assert.Equal(2, new PermissionService().GetPermissionsByTab().Count());
-            var scheduler = new SchedulerService();
+            Assert.Equal(2, Get<IPermissionService>().GetPermissionsByTab().Count());
+            var scheduler = Get<ISchedulerService>();
             var id = scheduler.AddSchedule(new ScheduleItem { TypeFullName = "Jobs.Cleanup, Jobs", FriendlyName = "Cleanup" });
             Assert.Contains(scheduler.GetSchedule(), s => s.ScheduleID == id);
-            var servers = new ServerService();
+            var servers = Get<IServerService>();
             Assert.False(servers.IsWebFarm);
             Assert.Equal(servers.GetExecutingServerName(), servers.GetServerName(servers.GetEnabledServers().Single()));
         }
@@ -250,7 +256,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Composite_files_are_found_by_key_version_and_compression()
         {
-            var dependencies = new ClientDependencyService();
+            var dependencies = Get<IClientDependencyService>();
             ClientDependency.Core.Config.ClientDependencySettings.Instance.DefaultFileMapProvider.CreateUpdateMap("k1", "gzip", new[] { "/a.js" }, "/c/k1.js", 3);
             Assert.Equal("/c/k1.js", dependencies.DefaultFileMapProvider.GetCompositeFile("k1", 3, "gzip").FileMapPath);
             Assert.Null(dependencies.DefaultFileMapProvider.GetCompositeFile("k1", 4, "gzip"));

@@ -431,6 +431,15 @@ namespace SelteRo.Common2.IoC
 
             rootContainer.RegisterSingleton<IReflectionService, ReflectionService>(eIoCRegistrationBehavior.Keep);
             rootContainer.RegisterSingleton<IActivatorService, DefaultActivatorService>(eIoCRegistrationBehavior.Keep);
+
+            // Services that registered classes take but nothing else registers.
+            rootContainer.RegisterSingleton<IOService, LocalIOService>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterSingleton<ICacheService, CacheService>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterSingleton<PlantAnApp.Filesystem.Services.IVirtualFileSystemService, PlantAnApp.Filesystem.Services.VirtualFileSystemService>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterSingleton<ITemplateService, TemplateService>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterSingleton<Templating.IRenderContainerFactory, Templating.DefaultRenderContainerFactory>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterSingleton<ICredentialStoreService, CredentialStoreService>(eIoCRegistrationBehavior.Keep);
+            rootContainer.RegisterFactory<ILogger, string>(r => r.Resolve<ILoggerFactory>().CreateSystemUpdatesLogger(Common2.Constants.Global.Common2LoggerCategory), Common2.Constants.Global.SystemUpdatesLogger, IfAlreadyRegistered.Keep);
         }
 
         private static void AddCommonSpecProviders(IServiceCollection rootContainer)
