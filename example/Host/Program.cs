@@ -128,6 +128,10 @@ namespace ExampleHost
 
         public override string GetHttpVerbName() => verb;
         public override string GetUriPath() => path;
+        // Mono's SimpleWorkerRequest takes what follows the page's first '/' as path info: the whole path is the file.
+        public override string GetFilePath() => path;
+        public override string GetPathInfo() => "";
+        public override string GetFilePathTranslated() => Path.Combine(HttpRuntime.AppDomainAppPath, path.TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
         public override string GetQueryString() => query;
         public override string GetRawUrl() => string.IsNullOrEmpty(query) ? path : path + "?" + query;
         public override string GetServerName() => host;

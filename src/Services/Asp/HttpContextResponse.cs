@@ -22,8 +22,12 @@ namespace SelteRo.Common2.Services.Asp
 
 		public bool HeadersWritten
 	    {
-		    get { return response.HeadersWritten; }
+		    // Mono's System.Web, which serves the example site, lacks HeadersWritten: there it reads as not written.
+		    get { try { return Written(response); } catch (MissingMethodException) { return false; } }
 	    }
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static bool Written(HttpResponse response) => response.HeadersWritten;
 
 	    public HttpCookieCollection Cookies
 	    {
