@@ -223,6 +223,7 @@ namespace SelteRo.Common2.Tests.EntrySite
         [IoCService]
         public IPortalService Portals { get; set; }
     }
+
     /// <summary>DNN's sign-in, as far as the tests need it (the stand-in has none): the user named by the request's "X-Test-User" header.</summary>
     public class SignInModule : IHttpModule
     {
