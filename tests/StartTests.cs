@@ -41,7 +41,7 @@ namespace SelteRo.Common2.Tests
                 .Single(t => t.IsInterface && t.IsPublic && t.Name == name && (name != "IEventService" || t.Namespace.EndsWith("Events")));
 
         [Fact]
-        public void J1_start_registers_every_service()
+        public void J1_start_registers_every_service_and_the_api_route()
         {
             var root = GlobalContainer.RootProvider;
             var missing = RootServices.Where(name => root.Resolve(Find(name), true) == null).ToList();
@@ -49,6 +49,7 @@ namespace SelteRo.Common2.Tests
             Assert.IsType<MemDbService>(root.Resolve<IDbService>());
             Assert.NotNull(root.Resolve<PlantAnApp.Specs.ISpecsProviderResolver, string>("Common"));
             Assert.NotNull(root.Resolve<ILogger, string>(Constants.Global.SystemUpdatesLogger));
+            Assert.Contains(RouteTable.Routes.OfType<Route>(), r => r.Url == "API/SelteRo/Common2/{controller}/{action}");
             Assert.Null(GlobalContainer.ContainerInitializationException);
         }
 
@@ -69,6 +70,33 @@ namespace SelteRo.Common2.Tests
             using (new SiteFixture.Request())
                 Assert.NotSame(policy, GlobalContainer.HttpContextProvider.Resolve<IHttpFramePolicyProvider>());
             Assert.False(GlobalContainer.IsHttpContextProviderPresent);
+        }
+
+        [Fact]
+        public void J3_work_outside_a_request_gets_a_scope_and_a_fake_context()
+        {
+            Globals.ApplicationMapPath = SiteFixture.Site;
+            IHttpFramePolicyProvider scoped;
+            using (var entry = new EntryPoint.SafeDiScopeEntryPoint(0, true))
+            {
+                Assert.Equal(0, ((DotNetNuke.Entities.Portals.PortalSettings)System.Web.HttpContext.Current.Items["PortalSettings"]).PortalId);
+                Assert.NotNull(entry.ScopeProvider);
+                scoped = GlobalContainer.HttpContextProvider.Resolve<IHttpFramePolicyProvider>();
+                Assert.Same(scoped, GlobalContainer.HttpContextProvider.Resolve<IHttpFramePolicyProvider>());
+                Assert.Equal("127.0.0.1", GlobalContainer.HttpContextProvider.Resolve<IHttpContextService>().Request.Url.Host);
+            }
+            Assert.Null(System.Web.HttpContext.Current);
+
+            IHttpFramePolicyProvider background;
+            using (var request = new SiteFixture.Request())
+            {
+                var context = new EntryPoint.BackgroundHttpContext(request.Context);
+                System.Web.HttpContext.Current = null;
+                using (context.BeginScope())
+                    background = GlobalContainer.HttpContextProvider.Resolve<IHttpFramePolicyProvider>();
+                Assert.Null(System.Web.HttpContext.Current);
+            }
+            Assert.NotSame(scoped, background);
         }
 
         [Fact]

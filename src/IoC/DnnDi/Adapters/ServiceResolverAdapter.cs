@@ -27,11 +27,16 @@ namespace SelteRo.Common2.IoC.DnnDi.Adapters
         }
 
         /// <summary>
-        /// A new host scope, disposed with the returned resolver.
+        /// A new host scope, disposed with the returned resolver. In a context the host opened no
+        /// scope for (a fake or background context), it becomes that context's scope, as the host's would.
         /// </summary>
         public IServiceResolver OpenScope()
         {
-            return new ScopedServiceResolverAdapter(Provider.GetRequiredService<IServiceScopeFactory>().CreateScope(), true);
+            var scope = Provider.GetRequiredService<IServiceScopeFactory>().CreateScope();
+            var items = HttpContext.Current?.Items;
+            if (items != null && !items.Contains(typeof(IServiceScope)))
+                items[typeof(IServiceScope)] = scope;
+            return new ScopedServiceResolverAdapter(scope, true);
         }
 
         /// <summary>
