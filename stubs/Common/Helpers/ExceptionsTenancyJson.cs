@@ -1,5 +1,5 @@
-// Stand-in for maker types the ORM / credential / licence part needs. First part: owned here (PlantAnApp.Exceptions, PlantAnApp.Tenancy).
-// Second part: pending minimal versions of part-1 types (SelteRo.Common.IAppInfo/AppInfo, PlantAnApp.Lib.Helpers.Json), reconciled at merge.
+// Stand-in for the maker's exception, tenancy and JSON extension types that src calls (PlantAnApp.Exceptions,
+// PlantAnApp.Tenancy, PlantAnApp.Lib.Helpers.Json).
 using System;
 using Newtonsoft.Json;
 
