@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Web;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Services.FileSystem;
-using PlantAnApp.Filesystem.Services;
 using PlantAnApp.Lib.ConfigFolder.Models;
 using PlantAnApp.Lists.Models;
 using PlantAnApp.Specs;
@@ -20,6 +19,7 @@ using SelteRo.Common.Conditions;
 using SelteRo.Common.Config;
 using SelteRo.Common.ItemDataSources;
 using SelteRo.Common.Logging;
+using SelteRo.Common2.IoC;
 using SelteRo.Common2.Model.Contracts;
 using SelteRo.Common2.Services.Asp;
 using SelteRo.Common2.Services.Caching;
@@ -28,10 +28,10 @@ using SelteRo.Common2.Services.Config;
 using SelteRo.Common2.Services.DataSources;
 using SelteRo.Common2.Services.IO;
 using SelteRo.Common2.Services.Logging;
-using SelteRo.Common2.Services.Serialization;
 using SelteRo.Common2.Services.Threading;
 using SelteRo.Common2.Services.Tokenization;
 using Xunit;
+using SiteExceptions = DotNetNuke.Services.Exceptions.Exceptions;
 using DataSourceDefinition = SelteRo.Common2.Model.DataSources.ItemDataSourceDefinition;
 using ValidatorDefinition = SelteRo.Common2.Model.Validation.ValidatorDefinition;
 
@@ -61,10 +61,11 @@ namespace SelteRo.Common2.Tests
         public eLogLevel GetLoggerLevel() => eLogLevel.All;
     }
 
-    /// <summary>A temporary folder as the site folder.</summary>
+    /// <summary>A new folder under the started site as the site folder; the started site's folder is set back after the test.</summary>
     public abstract class SiteFolderTest : IDisposable
     {
-        protected readonly string Site = Path.Combine(Path.GetTempPath(), "common-" + Guid.NewGuid().ToString("N"));
+        protected readonly string Site = Path.Combine(SiteFixture.Site, "test-site-" + Guid.NewGuid().ToString("N"));
+        protected SiteFixture.Request Request;
 
         protected SiteFolderTest()
         {
@@ -80,16 +81,26 @@ namespace SelteRo.Common2.Tests
             return path;
         }
 
+        /// <summary>A web request to the site, with this test's folder as the site folder.</summary>
+        protected void StartRequest()
+        {
+            Request = new SiteFixture.Request();
+            DotNetNuke.Common.Globals.ApplicationMapPath = Site;
+        }
+
         public void Dispose()
         {
-            HttpContext.Current = null;
+            Request?.Dispose();
+            DotNetNuke.Common.Globals.ApplicationMapPath = SiteFixture.Site;
             Directory.Delete(Site, true);
         }
     }
 
-    [Collection("ApplicationMapPath")]
+    [Collection("Site")]
     public class ConfigTests : SiteFolderTest
     {
+        private static T Get<T>() => GlobalContainer.RootProvider.Resolve<T>();
+
         [ConfigFolder("Widgets")]
         public class WidgetDefinition : IConfigDefinition, IConditionedDefinition
         {
@@ -122,7 +133,7 @@ namespace SelteRo.Common2.Tests
             Write(@"app/Config/Widgets/bad.json", "not json");
             var logger = new ListLogger();
             var appInfo = new AppInfo { BasePath = Path.Combine(Site, "app"), CommonPath = Path.Combine(Site, "common"), MasterCacheKey = "test.master" };
-            ISimpleConfigService<WidgetDefinition> service = new JsonConfigService<WidgetDefinition>(appInfo, new CacheService(), new LocalIOService(), new Conditions(), null, logger);
+            ISimpleConfigService<WidgetDefinition> service = new JsonConfigService<WidgetDefinition>(appInfo, Get<ICacheService>(), Get<IOService>(), new Conditions(), null, logger);
 
             var definitions = service.GetDefinitions();
 
@@ -137,14 +148,14 @@ namespace SelteRo.Common2.Tests
         {
             Write(@"DesktopModules/SelteRo/Common/Config/Widgets/a.json", "[{\"Id\":\"one\",\"TypeStr\":\"T\"}]");
             Write(@"DesktopModules/SelteRo/Common/Config/Widgets/b.json", "{");
-            var logger = new ListLogger();
-            ISpecsService<WidgetSpec, CommonConfigLocator> service = new JsonConfigService<WidgetSpec, CommonConfigLocator>(new CommonConfigLocator(), new LocalIOService(), logger);
+            int Logged() { lock (SiteExceptions.Logged) return SiteExceptions.Logged.Count; }
+            var before = Logged();
 
-            var definitions = service.GetDefinitions();
+            var definitions = Get<ISpecsService<WidgetSpec, CommonConfigLocator>>().GetDefinitions();
 
             Assert.Equal("T", definitions["ONE"].TypeStr);
             Assert.Single(definitions);
-            Assert.Single(logger.Errors);
+            Assert.Equal(before + 1, Logged());
         }
 
         [Fact]
@@ -153,7 +164,7 @@ namespace SelteRo.Common2.Tests
             var folder = Path.Combine(Site, "Config", "Validators");
             var xml = Write(@"Config/Validators/v.config", "<Validators><Validator><Id>email</Id><TypeStr>Email</TypeStr></Validator></Validators>");
             Write(@"Config/Validators/done.json.config", "[]");
-            IXmlConfigMigrator migrator = new XmlConfigMigrator(new LocalIOService(), new JsonService());
+            var migrator = Get<IXmlConfigMigrator>();
 
             Assert.Equal(new[] { xml }, migrator.GetXmlConfigs(folder));
             migrator.ConvertXmlConfig<ValidatorDefinition>(xml);
@@ -165,13 +176,13 @@ namespace SelteRo.Common2.Tests
         }
     }
 
-    [Collection("ApplicationMapPath")]
+    [Collection("Site")]
     public class CachingTests : SiteFolderTest
     {
         [Fact]
         public void Cached_item_lasts_until_its_file_changes_and_clears_by_prefix()
         {
-            ICacheService cache = new CacheService();
+            var cache = GlobalContainer.RootProvider.Resolve<ICacheService>();
             var file = Write("dep.txt", "1");
             Func<string, Func<CacheItem<string>>> make = value => () => new CacheItem<string> { Item = value, Deps = new CacheDependency(new[] { file }, null) };
 
@@ -194,7 +205,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Items_depending_on_the_master_key_go_with_it()
         {
-            ICacheService cache = new CacheService();
+            var cache = GlobalContainer.RootProvider.Resolve<ICacheService>();
             var master = cache.DnnMasterCacheKey;
             cache.GetOrCreate("dependent.item", () => new CacheItem<string> { Item = "a", Deps = new CacheDependency(null, new[] { master }) });
 
@@ -206,12 +217,13 @@ namespace SelteRo.Common2.Tests
         }
     }
 
+    [Collection("Site")]
     public class IntervalTests
     {
         [Fact]
         public void Code_runs_until_it_returns_false_or_is_cancelled()
         {
-            IRunOnIntervalService service = new RunOnIntervalService(new ListLogger());
+            var service = GlobalContainer.RootProvider.Resolve<IRunOnIntervalService>();
             var stopping = 0;
             service.Run("stopping", () => Interlocked.Increment(ref stopping) < 3, TimeSpan.FromMilliseconds(10));
             var cancelled = 0;
@@ -229,6 +241,7 @@ namespace SelteRo.Common2.Tests
         }
     }
 
+    [Collection("Site")]
     public class HttpTests
     {
         [Fact]
@@ -255,7 +268,7 @@ namespace SelteRo.Common2.Tests
                         context.Response.Close();
                     }
                 });
-                IHttpService http = new HttpService(timeout: TimeSpan.FromSeconds(10));
+                var http = GlobalContainer.RootProvider.Resolve<IHttpService>();
 
                 var ok = http.Get(prefix + "hello");
                 var missing = http.Get(prefix + "nothing");
@@ -268,8 +281,8 @@ namespace SelteRo.Common2.Tests
         }
     }
 
-    [Collection("ApplicationMapPath")]
-    public class TokenAndDataSourceTests : SiteFolderTest
+    [Collection("Site")]
+    public class TokenAndDataSourceTests
     {
         private class File5 : IFileInfo
         {
@@ -283,24 +296,25 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void File_tokens_land_in_the_action_context()
         {
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/page", ""), new HttpResponse(new StringWriter()));
-            ITokenService tokens = new TokenService(new VirtualFileSystemService());
+            var tokens = GlobalContainer.RootProvider.Resolve<ITokenService>();
             var context = new ActionContext { PortalSettings = new PortalSettings(0) { HomeDirectory = "/Portals/0/" } };
+            var host = new ActionContext { PortalSettings = new PortalSettings(-1) };
 
-            tokens.ExpandFileInfoTokens(new File5(), "[Absolute]", "Relative", "Physical", "Link", "[Id]", context);
+            using (new SiteFixture.Request("http://127.0.0.1/page"))
+            {
+                tokens.ExpandFileInfoTokens(new File5(), "[Absolute]", "Relative", "Physical", "Link", "[Id]", context);
+                tokens.ExpandFileInfoTokens(new File5(), null, "Relative", null, null, host);
+            }
 
             Assert.Equal("http://127.0.0.1/Portals/0/Images/a.png", context.DataStore["absolute"].ToString());
             Assert.Equal("/Portals/0/Images/a.png", context.DataStore["Relative"].ToString());
             Assert.Equal(@"C:\site\Portals\0\Images\a.png", context.DataStore["Physical"].ToString());
             Assert.Contains("portalid=0", context.DataStore["Link"].ToString());
             Assert.Equal(5, ((ContextField)context.DataStore["Id"]).ValueObj);
-
-            var host = new ActionContext { PortalSettings = new PortalSettings(-1) };
-            tokens.ExpandFileInfoTokens(new File5(), null, "Relative", null, null, host);
             Assert.Contains("link=FileID%3d5", host.DataStore["Relative"].ToString());
             Assert.Null(host.DataStore["Physical"]);
 
-            Assert.Equal("a,b", new ParameterTokenizerFactoryWrapper().GetTokenizer(new ParameterDefinition { Type = "list" }).Tokenize(new[] { "a", "b" }));
+            Assert.Equal("a,b", GlobalContainer.RootProvider.Resolve<IParameterTokenizerFactory>().GetTokenizer(new ParameterDefinition { Type = "list" }).Tokenize(new[] { "a", "b" }));
         }
 
         public class Numbers : IItemDataSource
@@ -314,7 +328,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Items_come_from_the_named_data_source_definition()
         {
-            IDataSourceService service = new DataSourceService();
+            var service = GlobalContainer.RootProvider.Resolve<IDataSourceService>();
             var definition = new DataSourceDefinition { Id = "numbers", TypeStr = typeof(Numbers).AssemblyQualifiedName };
             definition.Settings["count"] = 2;
             definition.Settings["prefix"] = "n";
@@ -331,27 +345,31 @@ namespace SelteRo.Common2.Tests
         }
     }
 
+    [Collection("Site")]
     public class WebRequestTests
     {
         [Fact]
         public void Wrappers_read_the_request_and_refuse_use_after_dispose()
         {
-            var context = new HttpContext(new HttpRequest("", "http://127.0.0.1/page", "a=1"), new HttpResponse(new StringWriter()));
-            context.Items["x"] = "y";
-            IHttpContextService service = new HttpContextService(context);
+            IHttpContextService service;
+            using (var request = new SiteFixture.Request("http://127.0.0.1/page?a=1"))
+            {
+                request.Context.Items["x"] = "y";
+                service = GlobalContainer.HttpContextProvider.Resolve<IHttpContextService>();
 
-            Assert.Equal("1", service.Request.QueryString["a"]);
-            Assert.Equal("127.0.0.1", service.Request.Url.Host);
-            Assert.Equal("y", service.Items["x"]);
-            service.Response.SetCookie(new HttpCookie("c", "v"));
-            Assert.Equal("v", service.Response.Cookies["c"].Value);
+                Assert.Equal("1", service.Request.QueryString["a"]);
+                Assert.Equal("127.0.0.1", service.Request.Url.Host);
+                Assert.Equal("y", service.Items["x"]);
+                service.Response.SetCookie(new HttpCookie("c", "v"));
+                Assert.Equal("v", service.Response.Cookies["c"].Value);
 
-            IHttpContextService webApi = new WebApiHttpContextWrapper(new WebApiHttpContextService(new HttpContextWrapper(context)));
-            Assert.Equal("1", webApi.Request.QueryString["a"]);
-            Assert.False(webApi.HasSessionSupport);
-            Assert.Throws<NotSupportedException>(() => webApi.Response);
+                // A Web API request's context (the container gives this wrapper only inside a Web API request).
+                IHttpContextService webApi = new WebApiHttpContextWrapper(new WebApiHttpContextService(new HttpContextWrapper(request.Context)));
+                Assert.Equal("1", webApi.Request.QueryString["a"]);
+                Assert.False(webApi.HasSessionSupport);
+                Assert.Throws<NotSupportedException>(() => webApi.Response);
+            }
 
-            service.Dispose();
             Assert.Throws<ObjectDisposedException>(() => service.Request);
         }
 

@@ -9,19 +9,22 @@ using SelteRo.Common.Dnn.Jobs;
 using SelteRo.Common.Licensing.v3;
 using SelteRo.Common.Orm.ActiveTable.Restrictions;
 using SelteRo.Common.Orm.ScaleConfig;
+using SelteRo.Common2.IoC;
 using SelteRo.Common2.Model.Dnn.Users;
 using SelteRo.Common2.Services.Caching;
 using SelteRo.Common2.Services.Db;
 using SelteRo.Common2.Services.Licensing.v1;
 using SelteRo.Common2.Services.Security;
-using SelteRo.Common2.Services.Testing;
 using Xunit;
 
 namespace SelteRo.Common2.Tests
 {
     // One class: the in-memory tables are shared by the whole process.
+    [Collection("Site")]
     public class DataTests
     {
+        private static T Get<T>() => GlobalContainer.RootProvider.Resolve<T>();
+
         private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N");
 
         private static UserAuthentication Auth(int userId, string type) =>
@@ -30,7 +33,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Db_row_is_saved_found_by_property_counted_and_deleted()
         {
-            IDbService db = new MemDbService();
+            var db = Get<IDbService>();
             var type = Unique("sso");
             var row = Auth(7, type);
             db.Save(row);
@@ -47,7 +50,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Db_honours_criteria_order_top_and_keys()
         {
-            IDbService db = new MemDbService();
+            var db = Get<IDbService>();
             var type = Unique("sso");
             foreach (var user in new[] { 8, 9, 7 })
                 db.Save(Auth(user, type));
@@ -72,7 +75,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Db_settings_save_replaces_one_setting_by_name()
         {
-            IDbService db = new MemDbService();
+            var db = Get<IDbService>();
             var config = new ScaleDbConfig(Unique("Settings"));
             db.Save(config, new ISetting[] { new Setting<int> { Name = "Size", Value = 1 }, new Setting<string> { Name = "Mode", Value = "a" } });
             db.Save(config, new Setting<int> { Name = "size", Value = 2 });
@@ -85,7 +88,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Credential_store_saves_and_reads_types_groups_and_entries()
         {
-            ICredentialStoreService store = new CredentialStoreService(new MemDbService());
+            var store = Get<ICredentialStoreService>();
             IPortalSettings portal = new PortalSettings(0);
             var typeName = Unique("smtp");
             var type = store.AddType(typeName).Item;
@@ -108,7 +111,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Credential_store_refuses_duplicates_unknown_types_and_other_portals()
         {
-            ICredentialStoreService store = new CredentialStoreService(new MemDbService());
+            var store = Get<ICredentialStoreService>();
             IPortalSettings portal = new PortalSettings(0);
             var typeName = Unique("smtp");
             var type = store.AddType(typeName).Item;
@@ -131,7 +134,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Licensing_grants_nothing_and_refuses_activations()
         {
-            ILicensingService licensing = new RegCoreV3LicensingAdapter();
+            var licensing = Get<ILicensingService>();
             var app = new AppInfo { Code = "demo" };
             Assert.Empty(licensing.GetLicenseFeatures());
             Assert.Equal(LicenseStatus.Unlicensed, licensing.GetLicenseStatus(app));
@@ -149,7 +152,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Persistent_cache_keeps_encrypted_values_until_they_expire()
         {
-            IPersistentCacheService cache = new PersistentCacheService();
+            var cache = Get<IPersistentCacheService>();
             var key = Unique("k");
             cache.AddPersistCacheItem(key, new Item { Name = "plain" }, DateTimeOffset.Now.AddHours(1));
             Assert.True(cache.TryGetPersistedItem(key, out Item item));
@@ -164,7 +167,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Persistent_cache_creates_once_until_deleted()
         {
-            IPersistentCacheService cache = new PersistentCacheService();
+            var cache = Get<IPersistentCacheService>();
             var key = Unique("k");
             var calls = 0;
             Func<Item> create = () => new Item { Name = "n" + ++calls };

@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Net.Mail;
 using System.Text;
 using System.Web;
-using DotNetNuke.Application;
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Entities.Portals;
@@ -17,33 +16,29 @@ using PlantAnApp.Actions.Models;
 using SelteRo.Common;
 using SelteRo.Common.App;
 using SelteRo.Common.CredentialStore;
+using SelteRo.Common2.IoC;
 using SelteRo.Common2.Model;
-using SelteRo.Common2.Services.Caching;
 using SelteRo.Common2.Services.Dnn;
 using SelteRo.Common2.Services.Dnn.Rename;
 using Xunit;
 
 namespace SelteRo.Common2.Tests
 {
-    /// <summary>Files, folders, texts and mail of portal 0 over a new site in a temporary site folder, in a request of the portal's administrator.</summary>
-    [Collection("ApplicationMapPath")]
+    /// <summary>Files, folders, texts and mail of portal 0 over a new site in a folder of its own, in a request of the portal's administrator.</summary>
+    [Collection("Site")]
     public class DnnFilesMailTests : SiteFolderTest
     {
         private readonly PortalSettings settings;
-        private readonly PortalService portals = new PortalService(null, new PortalAliasService(), null);
-        private readonly FileService files = new FileService();
-        private readonly FolderService folders;
-        private readonly MailService mail;
+        private readonly IFileService files = GlobalContainer.RootProvider.Resolve<IFileService>();
+        private readonly FolderService folders = (FolderService)GlobalContainer.RootProvider.Resolve<IFolderService>();
+        private readonly IMailService mail = GlobalContainer.RootProvider.Resolve<IMailService>();
 
         public DnnFilesMailTests()
         {
+            StartRequest();
             InMemorySite.Seed();
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
             HttpContext.Current.Items["PortalSettings"] = settings = new PortalSettings(1, new PortalAliasController().GetPortalAlias("127.0.0.1"));
             HttpContext.Current.Items["UserInfo"] = UserController.GetUserById(0, 2);
-            folders = new FolderService(portals);
-            mail = new MailService(new ListLogger(), new DnnGlobalsService(new Application(), new ApplicationStatusInfo(new Application())), portals,
-                new HostService(new HostSettingsService()));
         }
 
         private static Stream Text(string text) => new MemoryStream(Encoding.UTF8.GetBytes(text));
@@ -55,7 +50,11 @@ namespace SelteRo.Common2.Tests
                 $"<data name=\"{nameValues[2 * i]}\" xml:space=\"preserve\"><value>{nameValues[2 * i + 1]}</value></data>")) + "</root>";
 
         /// <summary>Mono's mail client and cache read the configuration, which fails in a request made up without a web host.</summary>
-        private static void LeaveRequest() => HttpContext.Current = null;
+        private void LeaveRequest()
+        {
+            Request.Dispose();
+            Request = null;
+        }
 
         private string[] Mails() => Directory.Exists(Mail.PickupDirectory) ? Directory.GetFiles(Mail.PickupDirectory, "*.eml").Select(File.ReadAllText).ToArray() : new string[0];
 
@@ -163,7 +162,7 @@ namespace SelteRo.Common2.Tests
             const string file = "~/DesktopModules/Shop/App_LocalResources/Shared.resx";
             Write("DesktopModules/Shop/App_LocalResources/Shared.resx", Resx("Greeting.Text", "Hello", "Bye.Text", "Goodbye"));
             Write("DesktopModules/Shop/App_LocalResources/Shared.fr-FR.resx", Resx("Greeting.Text", "Bonjour"));
-            var localization = new LocalizationService();
+            var localization = GlobalContainer.RootProvider.Resolve<ILocalizationService>();
 
             Assert.Equal("Hello", localization.Localize("Greeting", file, "en-US"));
             Assert.Equal("Bonjour", localization.Localize("Greeting", "/DesktopModules/Shop/App_LocalResources/Shared.resx", "fr-FR"));
@@ -187,7 +186,7 @@ namespace SelteRo.Common2.Tests
             Write("DesktopModules/Shop/App_LocalResources/View.resx", Resx("Title", "Shop", "Title.Hint", "Buy", "Empty", "Nothing"));
             Write("DesktopModules/Shop/App_LocalResources/View.Portal-0.de-DE.resx", Resx("Empty", "Nichts"));
 #pragma warning disable CS0618 // the app's localization is obsolete, still served
-            var localization = new LocalizationService<ShopApp>(new CacheService());
+            var localization = GlobalContainer.RootProvider.Resolve<ILocalizationService<ShopApp>>();
             Assert.Equal("Nichts", localization.Localize("View", "de-DE", 0, "Empty", "-"));
             Assert.Equal("Nothing", localization.Localize("View", "en-US", 0, "Empty", "-"));
             Assert.Equal("-", localization.Localize("View", "en-US", 0, "Missing", "-"));
@@ -272,7 +271,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Jwt_login_and_validate_report_the_add_on_is_not_installed()
         {
-            var jwt = new JwtService();
+            var jwt = GlobalContainer.RootProvider.Resolve<IJwtService>();
             Assert.Equal("not_installed", jwt.LoginUser(new HttpRequestMessage(), new JwtLoginRequest { Username = "admin", Password = "x" }).Error);
             Assert.Contains("'DNN JWT Auth Handler' provider is installed", Assert.Throws<Exception>(() => jwt.ValidateToken(new HttpRequestMessage())).Message);
             Assert.Equal("", jwt.ValidateAuthorizationValue("Bearer x"));

@@ -6,19 +6,20 @@ using System.Threading;
 using DotNetNuke.Common;
 using SelteRo.Common.Logging;
 using SelteRo.Common2.Constants;
+using SelteRo.Common2.IoC;
 using SelteRo.Common2.Services.Logging;
 using Xunit;
 using SiteExceptions = DotNetNuke.Services.Exceptions.Exceptions;
 
 namespace SelteRo.Common2.Tests
 {
-    // Tests that set the static site folder (Globals.ApplicationMapPath) must not run at the same time.
-    [Collection("ApplicationMapPath")]
+    [Collection("Site")]
     public class LoggingTests : IDisposable
     {
-        private readonly string site = Path.Combine(Path.GetTempPath(), "logging-" + Guid.NewGuid().ToString("N"));
+        private readonly string site = Path.Combine(SiteFixture.Site, "logging-" + Guid.NewGuid().ToString("N"));
+        private readonly ILoggerFactory factory = GlobalContainer.RootProvider.Resolve<ILoggerFactory>();
 
-        // A site folder with a log4net file shaped as DNN's: the root logs errors to portals/_default/logs.
+        // A site folder of its own (the started site's is set back after the test) with a log4net file shaped as DNN's: the root logs errors to portals/_default/logs.
         public LoggingTests()
         {
             Directory.CreateDirectory(site);
@@ -34,6 +35,7 @@ namespace SelteRo.Common2.Tests
 
         public void Dispose()
         {
+            Globals.ApplicationMapPath = SiteFixture.Site;
             try { Directory.Delete(site, true); } catch (IOException) { }
         }
 
@@ -50,7 +52,6 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void J22_logger_writes_at_its_product_level_set_in_the_config_file()
         {
-            ILoggerFactory factory = new Log4NetLoggerFactory(new LoggingConfiguration());
             Assert.True(factory.CreateOrUpdateProductLoggerLevel("SelteRo.J22", eLogLevel.Info));
             Assert.Contains("<logger name=\"SelteRo.J22\" additivity=\"false\">", File.ReadAllText(Path.Combine(site, "DotNetNuke.log4net.config")));
 
@@ -69,7 +70,6 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Parent_appender_and_system_updates_loggers_write_to_their_folders()
         {
-            var factory = new Log4NetLoggerFactory(new LoggingConfiguration());
             Assert.True(factory.CreateOrUpdateProductLoggerLevel("SelteRo.Shared", eLogLevel.Warn, useParentAppender: true));
             factory.CreateLogger("SelteRo.Shared").Warn("to the site log");
             factory.CreateSystemUpdatesLogger("App").Info("upgraded");
@@ -82,14 +82,16 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Exceptions_go_to_the_site_log_unless_disabled_or_file_only()
         {
-            new LoggingConfiguration().UpdateLevelAndAppenders("SelteRo.Errors", "Error");
+            var configuration = GlobalContainer.RootProvider.Resolve<ILoggingConfiguration>();
+            configuration.UpdateLevelAndAppenders("SelteRo.Errors", "Error");
             var logged = new Exception("logged");
             var fileOnly = new Exception("file only");
             var disabled = new Exception("disabled");
 
-            new Log4NetLoggerFactory(new LoggingConfiguration()).CreateLogger("SelteRo.Errors").Error("first", logged);
-            new Log4NetLoggerFactory(new LoggingConfiguration()).CreateLogger("SelteRo.Errors").LogErrorToFileOnly(() => "second", fileOnly);
-            new Log4NetLoggerFactory(new LoggingConfiguration(), true).CreateLogger("SelteRo.Errors").Error(() => "third", disabled);
+            factory.CreateLogger("SelteRo.Errors").Error("first", logged);
+            factory.CreateLogger("SelteRo.Errors").LogErrorToFileOnly(() => "second", fileOnly);
+            // The factory the start hands to MVC, with the site's exception log disabled.
+            new Log4NetLoggerFactory(configuration, true).CreateLogger("SelteRo.Errors").Error(() => "third", disabled);
 
             lock (SiteExceptions.Logged)
             {
@@ -106,7 +108,6 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Performance_logger_follows_stop_and_restart_even_below_its_level()
         {
-            var factory = new Log4NetLoggerFactory(new LoggingConfiguration());
             factory.CreateOrUpdateProductLoggerLevel(Global.GetPerfCounterLoggerName("Timing"), eLogLevel.Debug);
             var perf = factory.CreatePerformanceLogger("Timing");
 

@@ -6,13 +6,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using DotNetNuke.Entities.Controllers;
 using SelteRo.Common;
-using SelteRo.Common2.Services.Asp;
+using SelteRo.Common2.IoC;
 using SelteRo.Common2.Services.Dnn;
 using SelteRo.Common2.Services.IO;
 using SelteRo.Common2.Services.IO.Zip;
-using SelteRo.Common2.Services.IO.Zip.Implementation;
 using SelteRo.Common2.Services.Security.Cryptography;
 using SelteRo.Common2.Services.Serialization;
 using SelteRo.Common2.Services.Serialization.Xml;
@@ -21,6 +19,7 @@ using Options = SelteRo.Common2.Serialization;
 
 namespace SelteRo.Common2.Tests
 {
+    [Collection("Site")]
     public class JsonAndXmlTests
     {
         public class Item
@@ -32,7 +31,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Json_serializes_camel_case_and_reads_objects_as_settings()
         {
-            IJsonService json = new JsonService();
+            var json = GlobalContainer.RootProvider.Resolve<IJsonService>();
             var text = json.SerializeObject(new Item { Name = "a" }, new Options.SerializationOptions { CamelCase = true, IgnoreNullValues = true });
             Assert.Equal("{\"name\":\"a\"}", text);
 
@@ -44,7 +43,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Json_error_responses_carry_a_message_body()
         {
-            var response = new JsonService().CreateBadRequestResponse(new HttpRequestMessage(), "bad input");
+            var response = GlobalContainer.RootProvider.Resolve<IJsonService>().CreateBadRequestResponse(new HttpRequestMessage(), "bad input");
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
             Assert.Equal("{\"Message\":\"bad input\"}", response.Content.ReadAsStringAsync().Result);
         }
@@ -57,12 +56,12 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Xml_loads_typed_objects_and_hex_round_trips()
         {
-            IXmlService xml = new XmlService();
+            var xml = GlobalContainer.RootProvider.Resolve<IXmlService>();
             var settings = xml.LoadFromXml<Settings>("<config><Title>t1</Title></config>", "config");
             Assert.Equal("t1", settings.Title);
             Assert.Null(xml.LoadFromXml<Settings>("", "config"));
 
-            IConvertService convert = new ConvertService();
+            var convert = GlobalContainer.RootProvider.Resolve<IConvertService>();
             Assert.Equal(new byte[] { 1, 171 }, convert.HexStringToByteArray(convert.ByteArrayToHexString(new byte[] { 1, 171 })));
         }
 
@@ -71,29 +70,19 @@ namespace SelteRo.Common2.Tests
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "secret");
-            Assert.Throws<System.Xml.XmlException>(() => new XmlService().LoadContent("<!DOCTYPE r [<!ENTITY e SYSTEM \"file://" + file + "\">]><r>&e;</r>"));
+            Assert.Throws<System.Xml.XmlException>(() => GlobalContainer.RootProvider.Resolve<IXmlService>().LoadContent("<!DOCTYPE r [<!ENTITY e SYSTEM \"file://" + file + "\">]><r>&e;</r>"));
         }
     }
 
+    [Collection("Site")]
     public class CryptographyTests
     {
-        private static ICryptoService CreateCryptoService(string machineKey)
-        {
-            return new CryptoService(new FixedKeyConfiguration(machineKey), new HostService(new HostSettingsService()));
-        }
-
-        /// <summary>The site's machine key as web.config would give it.</summary>
-        private class FixedKeyConfiguration : WebConfiguration, IWebConfiguration
-        {
-            private readonly string key;
-            public FixedKeyConfiguration(string key) { this.key = key; }
-            string IWebConfiguration.GetDecryptionKey() => key;
-        }
+        private readonly ICryptoService crypto = GlobalContainer.RootProvider.Resolve<ICryptoService>();
+        private readonly string hostGuid = GlobalContainer.RootProvider.Resolve<IHostService>().HostGuid;
 
         [Fact]
         public void Aes_round_trips_with_given_and_default_keys()
         {
-            var crypto = CreateCryptoService("MACHINEKEY1");
             var secret = crypto.EncryptAes("hello", "pass", "salt-value");
             Assert.Equal("hello", crypto.DecryptAes(secret, "pass", "salt-value"));
 
@@ -105,24 +94,24 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Aes_fails_on_a_wrong_key()
         {
-            var secret = CreateCryptoService("MACHINEKEY1").EncryptAes("hello");
-            Assert.ThrowsAny<Exception>(() => Assert.Equal("hello", CreateCryptoService("OTHERKEY").DecryptAes(secret)));
+            var secret = crypto.EncryptAes("hello");
+            Assert.ThrowsAny<Exception>(() => Assert.Equal("hello", crypto.DecryptAes(secret, "OTHERKEY", hostGuid)));
         }
 
         [Fact]
         public void Hash_and_key_generation()
         {
-            Assert.Equal("2cf24dba5fb0a30e26e83b2ac5b9e29e1b161e5c1fa7425e73043362938b9824", new HasherService().GetSha256Hash("hello").ToLowerInvariant());
-            var keys = new CryptoKeyGenerator();
+            Assert.Equal("2cf24dba5fb0a30e26e83b2ac5b9e29e1b161e5c1fa7425e73043362938b9824", GlobalContainer.RootProvider.Resolve<IHasherService>().GetSha256Hash("hello").ToLowerInvariant());
+            var keys = GlobalContainer.RootProvider.Resolve<ICryptoKeyGenerator>();
             Assert.Equal(32, Convert.FromBase64String(keys.GenerateAesKey(256).Key).Length);
             Assert.NotNull(keys.GenerateRsaKey(1024));
         }
     }
 
-    [Collection("ApplicationMapPath")]
+    [Collection("Site")]
     public class FilesAndZipTests : IDisposable
     {
-        private readonly string root = Path.Combine(DotNetNuke.Common.Globals.ApplicationMapPath, "test-files-" + Guid.NewGuid().ToString("N"));
+        private readonly string root = Path.Combine(SiteFixture.Site, "test-files-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {
@@ -132,7 +121,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void IO_writes_reads_lists_and_deletes()
         {
-            IOService io = new LocalIOService();
+            var io = GlobalContainer.RootProvider.Resolve<IOService>();
             var folder = io.CombinePaths(root, "a");
             io.CreateFolder(folder);
             var file = io.CombinePaths(folder, "one.txt");
@@ -153,7 +142,7 @@ namespace SelteRo.Common2.Tests
             File.WriteAllText(Path.Combine(root, "src", "sub", "b.txt"), "B");
             File.WriteAllText(Path.Combine(root, "src", "skip.log"), "L");
 
-            IZipService zip = new ZipService(new ZipCompress(), new ZipExtract());
+            var zip = GlobalContainer.RootProvider.Resolve<IZipService>();
             var bytes = zip.Compress.ArchiveFolder(new FolderZipOptions { Name = Path.Combine(root, "src"), IncludeSubfolders = true, ExceptFile = ".log" });
 
             var names = new List<string>();
@@ -172,7 +161,7 @@ namespace SelteRo.Common2.Tests
             using (var writer = new StreamWriter(archive.CreateEntry("../escape.txt").Open()))
                 writer.Write("x");
 
-            var extract = new ZipExtract();
+            var extract = GlobalContainer.RootProvider.Resolve<IZipExtract>();
             stream.Position = 0;
             Assert.Throws<IOException>(() => { extract.ExtractToDirectory(stream, Path.Combine(root, "out"), true); });
             Assert.False(File.Exists(Path.Combine(root, "escape.txt")));

@@ -5,6 +5,7 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using SelteRo.Common;
 using SelteRo.Common.Conditions;
+using SelteRo.Common2.IoC;
 using SelteRo.Common2.Model;
 using SelteRo.Common2.Model.ElveZa;
 using SelteRo.Common2.Model.MyTokens;
@@ -18,6 +19,7 @@ using Xunit;
 namespace SelteRo.Common2.Tests
 {
     /// <summary>J18: templates read from an app's template folders and rendered into containers.</summary>
+    [Collection("Site")]
     public class TemplateTests : IDisposable
     {
         private const string Xsl = "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:output method=\"html\" indent=\"no\"/>"
@@ -26,9 +28,10 @@ namespace SelteRo.Common2.Tests
         private const string Config = "{\"FriendlyName\":\"Grid\",\"Views\":[{\"Name\":\"Main\",\"RenderEngine\":\"SelteRo.Common2.Templating.Engines.XslEngine, SelteRo.Common2\",\"TemplateFile\":\"view.xsl\","
             + "\"UiLibrary\":\"Bootstrap3\",\"CssIncludes\":[{\"RelativeUrl\":\"grid.css\"}],\"JsIncludes\":[{\"RelativeUrl\":\"/lib/site.js\",\"Priority\":5}]},{\"Name\":\"Html\",\"RenderEngine\":\"SelteRo.Common2.Templating.Engines.HtmlEngine, SelteRo.Common2\"}]}";
 
-        private readonly string site = Path.Combine(Path.GetTempPath(), "tmpl-" + Guid.NewGuid().ToString("N"));
+        private readonly string site = Path.Combine(SiteFixture.Site, "tmpl-" + Guid.NewGuid().ToString("N"));
         private readonly AppInfo app;
-        private readonly ITemplateService templates = new TemplateService();
+        private readonly ITemplateService templates = GlobalContainer.RootProvider.Resolve<ITemplateService>();
+        private readonly IRenderContainerFactory containers = GlobalContainer.RootProvider.Resolve<IRenderContainerFactory>();
         // Template lists are cached by relative path: one folder name per test.
         private readonly string folder = "templates-" + Guid.NewGuid().ToString("N");
 
@@ -67,7 +70,7 @@ namespace SelteRo.Common2.Tests
         public void Template_is_read_from_its_folder_config_and_a_view_renders_with_the_xsl_engine()
         {
             var grid = templates.GetTemplate(app, folder, "GRID");
-            var container = new DefaultRenderContainerFactory(new WebPageService()).CreateInMemory();
+            var container = containers.CreateInMemory();
 
             templates.Render(app, container, grid, null, new Items());
 
@@ -84,7 +87,7 @@ namespace SelteRo.Common2.Tests
             var page = new System.Web.UI.Page();
             var control = new System.Web.UI.HtmlControls.HtmlGenericControl("div");
             page.Controls.Add(control);
-            var container = new DefaultRenderContainerFactory(new WebPageService()).Create(control);
+            var container = containers.Create(control);
             var grid = templates.GetTemplate(app, folder, "Grid");
 
             templates.Render(app, container, grid, "Main", new Items());
@@ -108,7 +111,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Render_refuses_templates_without_views_unknown_views_and_engines_without_containers()
         {
-            var container = new DefaultRenderContainerFactory(new WebPageService()).CreateInMemory();
+            var container = containers.CreateInMemory();
             var grid = templates.GetTemplate(app, folder, "Grid");
 
             Assert.Equal("No views defined for template empty", Assert.Throws<Exception>(() => templates.Render(app, container, templates.GetTemplate(app, folder, "empty"), null, new Items())).Message);
@@ -118,23 +121,15 @@ namespace SelteRo.Common2.Tests
     }
 
     /// <summary>J41: with the integrated product absent, its conditions and services fall back.</summary>
+    [Collection("Site")]
     public class IntegrationFallbackTests
     {
-        private class AbsentProduct : IPlantAnAppIntegration
-        {
-            public bool IsPlantAnAppSite() => false;
-            public bool IsSelfRegDeployment() => false;
-            public bool CanAdmin(UserInfo userInfo) => false;
-            public bool IsSsoEnabled() => false;
-            public int GetResetPasswordTabId() => -1;
-            public FeaturePermissionsCollection GetFeaturePermissions(string feature) => FeaturePermissionsCollection.Empty;
-            public bool IsAssignedPortalId(int portalId) => false;
-        }
+        private static T Get<T>() => GlobalContainer.RootProvider.Resolve<T>();
 
         [Fact]
         public void Conditions_on_the_product_follow_the_integration_and_the_invert_setting()
         {
-            var integration = new AbsentProduct();
+            var integration = Get<IPlantAnAppIntegration>();
             var isSite = new IsPlantAnApp(integration) { Definition = new ConditionDefinition() };
             var inverted = new IsPlantAnApp(integration) { Definition = new ConditionDefinition { Settings = new SettingsDictionary { ["InvertCheck"] = "true" } } };
 
@@ -146,7 +141,7 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Empty_feature_permissions_allow_administrators_only()
         {
-            var empty = new AbsentProduct().GetFeaturePermissions("Reports");
+            var empty = Get<IPlantAnAppIntegration>().GetFeaturePermissions("Reports");
             var portal = new PortalSettings(0);
 
             Assert.True(empty.GetSubFeature("Export").IsEmpty);
@@ -169,11 +164,11 @@ namespace SelteRo.Common2.Tests
         [Fact]
         public void Null_services_ignore_notifications_and_refuse_work()
         {
-            new NullMyTokensVersioner().TokenCreated(new Token());
-            Assert.Throws<NotImplementedException>(() => new NullMyTokensService().GetNamespaces(0));
-            Assert.Throws<NotImplementedException>(() => new NullMyTokensService().UpdateToken(new Token()));
-            Assert.Throws<NotImplementedException>(() => new NullPaaNamespaceService().GetAll());
-            Assert.Equal("[NullSearchBoostIntegrator] InitDefaultBehavior was called.", Assert.Throws<Exception>(() => new NullSearchBoostIntegrator().InitDefaultBehavior(0)).Message);
+            Get<IMyTokensVersioner>().TokenCreated(new Token());
+            Assert.Throws<NotImplementedException>(() => Get<IMyTokensService>().GetNamespaces(0));
+            Assert.Throws<NotImplementedException>(() => Get<IMyTokensService>().UpdateToken(new Token()));
+            Assert.Throws<NotImplementedException>(() => Get<IPaaNamespaceService>().GetAll());
+            Assert.Equal("[NullSearchBoostIntegrator] InitDefaultBehavior was called.", Assert.Throws<Exception>(() => Get<ISearchBoostIntegrator>().InitDefaultBehavior(0)).Message);
         }
     }
 }
