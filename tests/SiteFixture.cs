@@ -25,6 +25,10 @@ namespace SelteRo.Common2.Tests
         {
             var example = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "example"));
             CopyFolder(Path.Combine(example, "DesktopModules"), Path.Combine(Site, "DesktopModules"));
+            // A site module's services, defined the way a module defines them.
+            File.WriteAllText(Path.Combine(Site, "DesktopModules", "SelteRo", "Common", "Config", "IoCServices", "Tests.json"),
+                "[{\"Id\":\"TestEventRegistrar\",\"ServiceType\":\"" + typeof(SelteRo.Common2.Services.Events.IEventRegistrar).AssemblyQualifiedName +
+                "\",\"ImplementationType\":\"" + typeof(TestEventRegistrar).AssemblyQualifiedName + "\",\"ServiceKey\":\"tests\",\"Reuse\":\"Singleton\"}]");
             GC.KeepAlive(typeof(SelteRoStartup));
             // The site's application paths, as the web server gives them to the application domain.
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
