@@ -7,7 +7,6 @@ using DotNetNuke.Common;
 using Microsoft.Extensions.DependencyInjection;
 using PlantAnApp.Lib.ConfigFolder.Models;
 using PlantAnApp.Specs;
-using SelteRo.Common.Logging;
 using SelteRo.Common2.IoC;
 using SelteRo.Common2.IoC.DnnDi.Adapters;
 using SelteRo.Common2.Reflection;
@@ -53,44 +52,15 @@ namespace SelteRo.Common2.Tests
             public IDictionary<string, IoCServiceDefinition> GetDefinitions() => definitions.ToDictionary(d => d.Id);
         }
 
-        /// <summary>The logger implementation is another area's: a silent test-local one stands in.</summary>
-        private class Logs : ILoggerFactory, ILogger
-        {
-            public ILogger CreateLogger(string category) => this;
-            public ILogger CreateChildLogger(string category) => this;
-            public ILogger CreatePerfLogger(string category) => this;
-            public IPerformanceLogger CreatePerformanceLogger(string category, bool startNow = false) => throw new NotSupportedException();
-            public bool CreateOrUpdateProductLoggerLevel(string category, eLogLevel level, bool useParentAppender = false) => false;
-            public ILogger CreateSystemUpdatesLogger(string category) => this;
-            public void Error(string message) { }
-            public void Error(Func<string> lazyMessage) { }
-            public void Error(string message, Exception ex) { }
-            public void Error(Func<string> lazyMessage, Exception ex) { }
-            public void LogErrorToFileOnly(Func<string> lazyMessage, Exception ex) { }
-            public void Warn(string message) { }
-            public void Warn(Func<string> lazyMessage) { }
-            public void Warn(Func<string> lazyMessage, Exception ex) { }
-            public void Info(string message) { }
-            public void Info(Func<string> lazyMessage) { }
-            public void Info(string message, Exception ex) { }
-            public void Info(Func<string> lazyMessage, Exception ex) { }
-            public void Trace(Func<string> lazyMessage) { }
-            public void Debug(string message) { }
-            public void Debug(Func<string> lazyMessage) { }
-            public void Debug(string message, Exception ex) { }
-            public void Debug(Func<string> lazyMessage, Exception ex) { }
-            public eLogLevel GetLoggerLevel() => default(eLogLevel);
-        }
-
         /// <summary>As SelteRoStartup and the host do: initialize over the adapters, register, build the host provider.</summary>
         private static IServiceResolver Start(Action<IoC.IServiceCollection> register = null, Action<ServiceCollection> host = null, params IoCServiceDefinition[] definitions)
         {
             GlobalContainer.Reset();
             var startup = new ServiceCollection().AddSingleton<ISpecsService<IoCServiceDefinition, CommonConfigLocator>>(new Specs(definitions)).BuildServiceProvider();
-            var deps = new GlobalContainer.Dependencies(new ScopedServiceResolverAdapter(startup.CreateScope(), true), _ => new Logs());
+            var deps = new GlobalContainer.Dependencies(new ScopedServiceResolverAdapter(startup.CreateScope(), true), disableDbLog => new Log4NetLoggerFactory(new LoggingConfiguration(), disableDbLog));
             var services = new ServiceCollection();
             var container = GlobalContainer.InitializeWithExternalContainer(deps, new ServiceCollectionAdapter(services), new ServiceResolverAdapter());
-            services.AddSingleton<ILoggerFactory>(new Logs());
+            services.AddSingleton<ILoggerFactory>(new Log4NetLoggerFactory(new LoggingConfiguration()));
             host?.Invoke(services);
             register?.Invoke(container);
             Globals.DependencyProvider = services.BuildServiceProvider();

@@ -365,6 +365,7 @@ namespace SelteRo.Common2.Tests
                 Assert.Contains(HttpUtility.UrlEncode(HttpUtility.UrlEncode("/" + path)), response.Headers.Location.OriginalString, StringComparison.OrdinalIgnoreCase);
             }
         }
+
         [Fact]
         public void AdminPageInitialisesForAnEditorWithNoLicensedFeature()
         {
