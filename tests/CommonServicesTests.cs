@@ -141,6 +141,7 @@ namespace SelteRo.Common2.Tests
             Assert.Equal("app", definitions["ONE"].TypeStr);
             Assert.Contains(logger.Errors, e => e.Contains("Multiple actions with Id TWO"));
             Assert.Contains(logger.Errors, e => e.Contains("bad.json"));
+            Assert.Same(definitions, service.GetDefinitions());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -225,6 +226,11 @@ namespace SelteRo.Common2.Tests
             Assert.Contains("<strong>ModuleTitle</strong>:Welcome", items[0].LogProperties);
             Assert.Single(logs.GetLogItems("*", 10, 0, 0, out _));
             Assert.Empty(logs.GetLogItems("LOGIN_FAILURE", 10, 0, 0, out _));
+
+            DotNetNuke.Services.Exceptions.Exceptions.LogException(new InvalidOperationException("broken <part>"));
+            var exception = Assert.Single(logs.GetLogItems("GENERAL_EXCEPTION", 10, 0, 0, out _));
+            Assert.Equal("General Exception", exception.LogTypeFriendlyName);
+            Assert.Contains("<strong>Message</strong>:</br><pre>broken &lt;part&gt;</pre>", exception.LogProperties);
         }
 
         [Fact]
@@ -236,6 +242,16 @@ namespace SelteRo.Common2.Tests
             var host = Get<IHostService>();
             Assert.Null(host.GetProxySettings());
             Assert.Equal("127.0.0.1:25", host.GetString("SMTPServer"));
+            host.Update(new Dictionary<string, string> { ["ProxyServer"] = "127.0.0.1", ["ProxyPort"] = "3128", ["ProxyUsername"] = "p" });
+            try
+            {
+                var proxy = host.GetProxySettings();
+                Assert.Equal(("127.0.0.1", 3128, "p"), (proxy.Server, proxy.Port, proxy.Username));
+            }
+            finally
+            {
+                host.Update(new Dictionary<string, string> { ["ProxyServer"] = "", ["ProxyPort"] = "", ["ProxyUsername"] = "" });
+            }
 
             Assert.Equal("/Home/tabid/1/ctl/Edit/mid/5/Default.aspx", Get<INavigationService>().NavigateURL(1, "Edit", "mid=5"));
             var lists = Get<IDnnListService>();

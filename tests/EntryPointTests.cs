@@ -362,7 +362,7 @@ namespace SelteRo.Common2.Tests
 
                 Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
                 Assert.Contains("Login", response.Headers.Location.OriginalString);
-                Assert.Contains(HttpUtility.UrlEncode(HttpUtility.UrlEncode("/" + path)), response.Headers.Location.OriginalString, StringComparison.OrdinalIgnoreCase);
+                Assert.Contains(HttpUtility.UrlEncode("/" + path), response.Headers.Location.OriginalString, StringComparison.OrdinalIgnoreCase);
             }
         }
 

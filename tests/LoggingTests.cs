@@ -19,18 +19,12 @@ namespace SelteRo.Common2.Tests
         private readonly string site = Path.Combine(SiteFixture.Site, "logging-" + Guid.NewGuid().ToString("N"));
         private readonly ILoggerFactory factory = GlobalContainer.RootProvider.Resolve<ILoggerFactory>();
 
-        // A site folder of its own (the started site's is set back after the test) with a log4net file shaped as DNN's: the root logs errors to portals/_default/logs.
+        // A site folder of its own (the started site's is set back after the test) with the example site's log4net file.
         public LoggingTests()
         {
             Directory.CreateDirectory(site);
             Globals.ApplicationMapPath = site;
-            var logs = Path.Combine(site, "portals", "_default", "logs") + Path.DirectorySeparatorChar;
-            File.WriteAllText(Path.Combine(site, "DotNetNuke.log4net.config"),
-                "<log4net><appender name=\"RollingFile\" type=\"log4net.Appender.RollingFileAppender\">" +
-                $"<file value=\"{logs}\" /><datePattern value=\"yyyy.MM.dd'.log.resources'\" /><rollingStyle value=\"Date\" />" +
-                "<staticLogFileName value=\"false\" /><lockingModel type=\"log4net.Appender.FileAppender+MinimalLock\" />" +
-                "<layout type=\"log4net.Layout.PatternLayout\"><conversionPattern value=\"%level %logger - %message%newline\" /></layout>" +
-                "</appender><root><level value=\"Error\" /><appender-ref ref=\"RollingFile\" /></root></log4net>");
+            File.Copy(Path.Combine(SiteFixture.Example, "DotNetNuke.log4net.config"), Path.Combine(site, "DotNetNuke.log4net.config"));
         }
 
         public void Dispose()
@@ -39,9 +33,10 @@ namespace SelteRo.Common2.Tests
             try { Directory.Delete(site, true); } catch (IOException) { }
         }
 
+        /// <summary>A logger's own folder under the site's logs; with none, the site file's root log.</summary>
         private string ReadLog(params string[] folder)
         {
-            var path = Path.Combine(new[] { site, "portals", "_default", "logs" }.Concat(folder).ToArray());
+            var path = folder.Length == 0 ? SiteFixture.RootLogs : Path.Combine(new[] { site, "portals", "_default", "logs" }.Concat(folder).ToArray());
             return string.Concat(Directory.GetFiles(path, "*.log.resources").Select(f =>
             {
                 using (var reader = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
@@ -65,6 +60,8 @@ namespace SelteRo.Common2.Tests
             var log = ReadLog("SelteRo", "SelteRo.J22");
             Assert.Contains("SelteRo.J22 - shown", log);
             Assert.DoesNotContain("hidden", log);
+            // The library's own lines from the start, through the site's log4net file.
+            Assert.Contains("[INFO] SelteRo.Common2 - Created IContainer for ExternalRootContainerAdapter.", ReadLog());
         }
 
         [Fact]
@@ -74,7 +71,7 @@ namespace SelteRo.Common2.Tests
             factory.CreateLogger("SelteRo.Shared").Warn("to the site log");
             factory.CreateSystemUpdatesLogger("App").Info("upgraded");
 
-            Assert.Contains("WARN SelteRo.Shared - to the site log", ReadLog());
+            Assert.Contains("[WARN] SelteRo.Shared - to the site log", ReadLog());
             Assert.Contains("SystemUpdatesLogs.App - upgraded", ReadLog("SelteRo", Global.SystemUpdatesLogger));
             Assert.DoesNotContain("upgraded", ReadLog());
         }

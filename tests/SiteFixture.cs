@@ -20,11 +20,15 @@ namespace SelteRo.Common2.Tests
     public class SiteFixture
     {
         public static readonly string Site = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N"));
+        public static readonly string Example = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "example"));
+        public static readonly string RootLogs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "portals", "_default", "logs");
 
         public SiteFixture()
         {
-            var example = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "example"));
-            CopyFolder(Path.Combine(example, "DesktopModules"), Path.Combine(Site, "DesktopModules"));
+            CopyFolder(Path.Combine(Example, "DesktopModules"), Path.Combine(Site, "DesktopModules"));
+            File.Copy(Path.Combine(Example, "DotNetNuke.log4net.config"), Path.Combine(Site, "DotNetNuke.log4net.config"));
+            // The site's log file names a folder relative to the application's folder: here the tests' own.
+            if (Directory.Exists(RootLogs)) Directory.Delete(RootLogs, true);
             // A site module's services, defined the way a module defines them.
             File.WriteAllText(Path.Combine(Site, "DesktopModules", "SelteRo", "Common", "Config", "IoCServices", "Tests.json"),
                 "[{\"Id\":\"TestEventRegistrar\",\"ServiceType\":\"" + typeof(SelteRo.Common2.Services.Events.IEventRegistrar).AssemblyQualifiedName +

@@ -57,6 +57,16 @@ namespace ExampleHost
 
         private void Serve(HttpListenerContext context)
         {
+            try
+            {
+                // Mono's listener has already answered a POST or PUT with no length (411) and closed the response.
+                context.Response.StatusCode = 200;
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+
             var request = context.Request;
             byte[] body;
             using (var memory = new MemoryStream())

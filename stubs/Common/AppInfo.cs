@@ -32,8 +32,25 @@ namespace SelteRo.Common
         public string BuyUrl { get; set; }
         public string UpgradeUrl { get; set; }
 
-        /// <summary>The cache entry every cached item of the app depends on.</summary>
-        public string MasterCacheKey { get; set; }
+        private string masterCacheKey;
+
+        /// <summary>
+        /// The cache entry every cached item of the app depends on. Reading the key also makes sure
+        /// the entry exists, since a dependency on an absent entry drops the item at once.
+        /// </summary>
+        public string MasterCacheKey
+        {
+            get
+            {
+                if (masterCacheKey != null)
+                {
+                    Dnn.DnnCache.GetOrCreate<object>(masterCacheKey, () => new Dnn.CacheItem<object> { Item = new object() }, false);
+                }
+
+                return masterCacheKey;
+            }
+            set { masterCacheKey = value; }
+        }
     }
 }
 

@@ -106,10 +106,10 @@ namespace DotNetNuke.Common
             return (parent?.TabPath ?? "") + "//" + Regex.Replace(tabName ?? "", @"\W", "");
         }
 
-        /// <summary>The portal's login page (the "LoginTabId" setting) unless overridden, else the Login control of the current page.</summary>
+        /// <summary>The portal's login page (the "LoginTabId" setting) unless overridden, else the Login control of the current page. The return URL comes encoded.</summary>
         public static string LoginURL(string returnUrl, bool overrideSetting)
         {
-            var parameters = string.IsNullOrEmpty(returnUrl) ? new string[0] : new[] { "returnurl=" + HttpUtility.UrlEncode(returnUrl) };
+            var parameters = string.IsNullOrEmpty(returnUrl) ? new string[0] : new[] { "returnurl=" + returnUrl };
             var settings = PortalSettings.Current;
             var loginTab = settings == null ? -1 : int.TryParse(PortalController.GetPortalSetting("LoginTabId", settings.PortalId, "-1"), out var id) ? id : -1;
             var navigation = new NavigationManager();

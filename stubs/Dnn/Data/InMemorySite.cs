@@ -177,8 +177,6 @@ namespace DotNetNuke.Data
         private static void SeedHost()
         {
             Host.HostPortalID = 0;
-            Host.ProxyServer = Host.ProxyUsername = Host.ProxyPassword = string.Empty;
-            Host.ProxyPort = 0;
             Globals.DataBaseVersion = new Version(9, 11, 0);
             Config.DecryptionKey = RandomHex(24);
             HostSettingsService.Settings.Clear();

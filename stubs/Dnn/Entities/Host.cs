@@ -1,5 +1,6 @@
-// Stand-in for DNN's DotNetNuke.Entities.Host.Host: the host's identity and proxy settings, held in memory.
+// Stand-in for DNN's DotNetNuke.Entities.Host.Host: the host's identity held in memory, and its proxy settings.
 using System;
+using DotNetNuke.Entities.Controllers;
 
 namespace DotNetNuke.Entities.Host
 {
@@ -7,10 +8,11 @@ namespace DotNetNuke.Entities.Host
     {
         public static int HostPortalID { get; set; } = 0;
         public static string GUID { get; set; } = Guid.NewGuid().ToString();
-        public static string ProxyServer { get; set; } = string.Empty;
-        public static int ProxyPort { get; set; }
-        public static string ProxyUsername { get; set; } = string.Empty;
-        public static string ProxyPassword { get; set; } = string.Empty;
+        // The proxy comes from the host settings of the same names.
+        public static string ProxyServer => new HostSettingsService().GetString("ProxyServer", string.Empty);
+        public static int ProxyPort => new HostSettingsService().GetInteger("ProxyPort");
+        public static string ProxyUsername => new HostSettingsService().GetString("ProxyUsername", string.Empty);
+        public static string ProxyPassword => new HostSettingsService().GetString("ProxyPassword", string.Empty);
     }
 }
 
