@@ -93,9 +93,6 @@ namespace SelteRo.DryIoc.Mvc
 {
     public static class DryIocMvc
     {
-        /// <summary>The factory the MVC integration logs through (the caller's logger factory).</summary>
-        internal static Func<object> LoggerFactory { get; private set; }
-
         /// <summary>The site's referenced assemblies; outside a hosted site, the loaded ones.</summary>
         public static IEnumerable<Assembly> GetReferencedAssemblies() =>
             HostingEnvironment.IsHosted ? BuildManager.GetReferencedAssemblies().Cast<Assembly>() : AppDomain.CurrentDomain.GetAssemblies();
@@ -129,9 +126,9 @@ namespace SelteRo.DryIoc.Mvc
                 container.Register(type, type, controllerReuse, null, Setup.With(trackDisposableTransient: true), ifAlreadyRegistered);
         }
 
+        /// <summary>The stand-in's MVC integration writes no log, so it keeps no logger factory.</summary>
         public static void CreateMvcLogger(Func<object> createLoggerFactory)
         {
-            LoggerFactory = createLoggerFactory;
         }
     }
 }

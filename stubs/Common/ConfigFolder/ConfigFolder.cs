@@ -31,11 +31,9 @@ namespace SelteRo.Common.ConfigFolder
         public ConfigFolder(string path, string masterKey, AppInfo appInfo)
         {
             this.path = path;
-            MasterKey = masterKey;
             AppInfo = appInfo;
         }
 
-        public string MasterKey { get; }
         public AppInfo AppInfo { get; }
 
         /// <summary>All definitions of the folder's files, in file name order; a later id replaces an earlier one.</summary>

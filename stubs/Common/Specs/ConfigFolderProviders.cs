@@ -85,20 +85,8 @@ namespace PlantAnApp.Lib.ConfigFolder.Providers
 
 namespace PlantAnApp.Lib.ConfigFolder.Services
 {
-    /// <summary>The spec providers registered in the container (the service provider it is built with).</summary>
+    /// <summary>The start registers it; nothing here asks it for providers.</summary>
     public class RegisteredServicesSpecsProviderResolver : ISpecsProviderResolver
     {
-        private readonly IServiceProvider serviceProvider;
-
-        public RegisteredServicesSpecsProviderResolver(IServiceProvider serviceProvider)
-        {
-            this.serviceProvider = serviceProvider;
-        }
-
-        public IEnumerable<ISpecsProvider<TDef>> GetProviders<TDef>() where TDef : class, ISpec
-        {
-            return serviceProvider.GetService(typeof(IEnumerable<ISpecsProvider<TDef>>)) as IEnumerable<ISpecsProvider<TDef>>
-                ?? Enumerable.Empty<ISpecsProvider<TDef>>();
-        }
     }
 }

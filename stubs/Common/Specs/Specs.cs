@@ -30,10 +30,9 @@ namespace PlantAnApp.Specs
         IDictionary<string, TDef> GetDefinitions();
     }
 
-    /// <summary>Finds the providers registered for a kind of definition.</summary>
+    /// <summary>Finds the providers registered for a kind of definition (nothing here asks it).</summary>
     public interface ISpecsProviderResolver
     {
-        IEnumerable<ISpecsProvider<TDef>> GetProviders<TDef>() where TDef : class, ISpec;
     }
 
     /// <summary>The definitions of one kind from one location, by id.</summary>

@@ -38,15 +38,5 @@ namespace DotNetNuke.Common.Lists
             new ListEntryInfoCollection(GetListEntryInfoItems(listName, parentKey, portalId));
 
         public ListEntryInfo GetListEntryInfo(int entryId) => InMemorySite.ListEntries.ToList().FirstOrDefault(e => e.EntryID == entryId);
-
-        public int AddListEntry(ListEntryInfo listEntry)
-        {
-            lock (InMemorySite.Sync)
-            {
-                listEntry.EntryID = InMemorySite.NextId();
-                InMemorySite.ListEntries.Add(listEntry);
-                return listEntry.EntryID;
-            }
-        }
     }
 }

@@ -34,10 +34,7 @@ namespace DotNetNuke.Common.Utilities
 
     public class UrlUtils
     {
-        /// <summary>The value encrypted with the key, in URL-safe Base64 (as file tickets carry it).</summary>
-        public static string EncryptParameter(string value, string encryptionKey) =>
-            Security.FIPSCompliant.EncryptAES(value, encryptionKey, Entities.Host.Host.GUID).Replace('+', '-').Replace('/', '_').Replace("=", "%3d");
-
+        /// <summary>The value decrypted with the key from URL-safe Base64 (as file tickets carry it).</summary>
         public static string DecryptParameter(string value, string encryptionKey) =>
             Security.FIPSCompliant.DecryptAES(value.Replace('-', '+').Replace('_', '/').Replace("%3d", "="), encryptionKey, Entities.Host.Host.GUID);
 

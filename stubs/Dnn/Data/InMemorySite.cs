@@ -86,7 +86,7 @@ namespace DotNetNuke.Data
                 Portals.Add(new PortalInfo
                 {
                     PortalID = 0, PortalName = "My Website", HomeDirectory = "Portals/0/", HomeTabId = 1, CultureCode = "en-US", DefaultLanguage = "en-US",
-                    AdministratorRoleName = "Administrators", AdministratorRoleId = 0, RegisteredRoleName = "Registered Users", RegisteredRoleId = 1, AdministratorId = 2
+                    AdministratorRoleName = "Administrators", AdministratorRoleId = 0, RegisteredRoleName = "Registered Users", AdministratorId = 2
                 });
                 PortalSettings[0] = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["DefaultLanguage"] = "en-US", ["SSLEnabled"] = "False" };
                 PortalAliases.Add(new PortalAliasInfo { PortalAliasID = 1, PortalID = 0, HTTPAlias = httpAlias, IsPrimary = true });
@@ -120,7 +120,7 @@ namespace DotNetNuke.Data
                 DesktopModules.Add(new DesktopModuleInfo { DesktopModuleID = 1, PackageID = 1, ModuleName = "DNN_HTML", FriendlyName = "HTML", FolderName = "HTML", Version = "9.11.0" });
                 PortalDesktopModules.Add(new PortalDesktopModuleInfo { PortalDesktopModuleID = 1, PortalID = 0, DesktopModuleID = 1, FriendlyName = "HTML" });
                 DesktopModulePermissions.Add(new DesktopModulePermissionInfo(Permissions[7]) { DesktopModulePermissionID = 1, PortalDesktopModuleID = 1, RoleID = 0, RoleName = "Administrators", AllowAccess = true });
-                ModuleDefinitions.Add(new ModuleDefinitionInfo { ModuleDefID = 1, DesktopModuleID = 1, FriendlyName = "Text/HTML", DefinitionName = "Text/HTML" });
+                ModuleDefinitions.Add(new ModuleDefinitionInfo { ModuleDefID = 1, DesktopModuleID = 1, FriendlyName = "Text/HTML" });
                 var module = new ModuleInfo { ModuleID = 1, TabModuleID = 1, TabID = 1, PortalID = 0, ModuleDefID = 1, DesktopModuleID = 1, ModuleTitle = "Welcome", PaneName = "ContentPane", ModuleOrder = 1 };
                 module.ModulePermissions.Add(new ModulePermissionInfo(Permissions[5]) { ModuleID = 1, PortalID = 0, RoleID = -1, RoleName = "All Users", AllowAccess = true });
                 module.ModulePermissions.Add(new ModulePermissionInfo(Permissions[6]) { ModuleID = 1, PortalID = 0, RoleID = 0, RoleName = "Administrators", AllowAccess = true });
@@ -144,9 +144,9 @@ namespace DotNetNuke.Data
                     LogType("LOGIN_FAILURE", "Login Failure", "SecurityException")
                 });
 
-                Packages.Add(new PackageInfo { PackageID = 1, Name = "DNN_HTML", FriendlyName = "HTML", PackageType = "Module", Version = new Version(9, 11, 0), IsSystemPackage = true });
-                Schedule.Add(new ScheduleItem { ScheduleID = 1, TypeFullName = "DotNetNuke.Services.Log.EventLog.PurgeLogBuffer, DOTNETNUKE", FriendlyName = "Purge Log Buffer", TimeLapse = 1, Enabled = true });
-                Servers.Add(new ServerInfo { ServerID = 1, ServerName = Globals.ServerName, IISAppName = Globals.IISAppName, Url = httpAlias, LastActivityDate = DateTime.Now });
+                Packages.Add(new PackageInfo { PackageID = 1, Name = "DNN_HTML", FriendlyName = "HTML", Version = new Version(9, 11, 0) });
+                Schedule.Add(new ScheduleItem { ScheduleID = 1, TypeFullName = "DotNetNuke.Services.Log.EventLog.PurgeLogBuffer, DOTNETNUKE", FriendlyName = "Purge Log Buffer" });
+                Servers.Add(new ServerInfo { ServerName = Globals.ServerName, IISAppName = Globals.IISAppName, Url = httpAlias });
                 SeedFiles();
                 SeedResources();
             }
@@ -221,10 +221,10 @@ namespace DotNetNuke.Data
         }
 
         private static PermissionInfo Permission(int id, string code, string key) =>
-            new PermissionInfo { PermissionID = id, PermissionCode = code, PermissionKey = key, PermissionName = key.Substring(0, 1) + key.Substring(1).ToLowerInvariant() };
+            new PermissionInfo { PermissionID = id, PermissionCode = code, PermissionKey = key };
 
         private static LogTypeInfo LogType(string key, string name, string cssClass) =>
-            new LogTypeInfo { LogTypeKey = key, LogTypeFriendlyName = name, LogTypeCssClass = cssClass, LogTypeOwner = "DotNetNuke.Logging.EventLogType" };
+            new LogTypeInfo { LogTypeKey = key, LogTypeFriendlyName = name, LogTypeCssClass = cssClass };
 
         private static string RandomHex(int bytes)
         {

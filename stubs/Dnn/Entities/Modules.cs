@@ -61,7 +61,6 @@ namespace DotNetNuke.Entities.Modules
         public string Version { get; set; }
         public string BusinessControllerClass { get; set; }
         public bool IsPortable { get; set; }
-        public bool IsSearchable { get; set; }
     }
 
     public class PortalDesktopModuleInfo
@@ -294,8 +293,6 @@ namespace DotNetNuke.Entities.Modules.Definitions
         public int ModuleDefID { get; set; } = -1;
         public int DesktopModuleID { get; set; } = -1;
         public string FriendlyName { get; set; }
-        public string DefinitionName { get; set; }
-        public int DefaultCacheTime { get; set; }
     }
 
     public class ModuleDefinitionController
@@ -308,19 +305,6 @@ namespace DotNetNuke.Entities.Modules.Definitions
 
         public static ModuleDefinitionInfo GetModuleDefinitionByFriendlyName(string friendlyName, int desktopModuleID) =>
             InMemorySite.ModuleDefinitions.ToList().FirstOrDefault(d => d.DesktopModuleID == desktopModuleID && string.Equals(d.FriendlyName, friendlyName, StringComparison.OrdinalIgnoreCase));
-
-        /// <summary>Adds or updates a module definition.</summary>
-        public static int SaveModuleDefinition(ModuleDefinitionInfo moduleDefinition, bool saveChildren, bool clearCache)
-        {
-            lock (InMemorySite.Sync)
-            {
-                InMemorySite.ModuleDefinitions.RemoveAll(d => d.ModuleDefID == moduleDefinition.ModuleDefID);
-                if (moduleDefinition.ModuleDefID == -1)
-                    moduleDefinition.ModuleDefID = InMemorySite.NextId();
-                InMemorySite.ModuleDefinitions.Add(moduleDefinition);
-                return moduleDefinition.ModuleDefID;
-            }
-        }
     }
 }
 
@@ -328,7 +312,6 @@ namespace DotNetNuke.Services.Search
 {
     public class SearchItemInfo
     {
-        public int SearchItemId { get; set; } = -1;
         public string Title { get; set; }
         public string Description { get; set; }
         public int Author { get; set; } = -1;

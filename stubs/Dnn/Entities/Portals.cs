@@ -31,7 +31,6 @@ namespace DotNetNuke.Entities.Portals
         public string AdministratorRoleName { get; set; }
         public int AdministratorRoleId { get; set; } = -1;
         public string RegisteredRoleName { get; set; }
-        public int RegisteredRoleId { get; set; } = -1;
         public int AdministratorId { get; set; } = -1;
     }
 
@@ -187,7 +186,6 @@ namespace DotNetNuke.Entities.Portals
     public interface IPortalAliasController
     {
         int AddPortalAlias(PortalAliasInfo portalAlias);
-        void DeletePortalAlias(PortalAliasInfo portalAlias);
         PortalAliasInfo GetPortalAlias(string alias);
         PortalAliasInfo GetPortalAliasByPortalAliasID(int portalAliasId);
         PortalAliasCollection GetPortalAliases();
@@ -210,12 +208,6 @@ namespace DotNetNuke.Entities.Portals
                 InMemorySite.PortalAliases.Add(portalAlias);
                 return portalAlias.PortalAliasID;
             }
-        }
-
-        public void DeletePortalAlias(PortalAliasInfo portalAlias)
-        {
-            lock (InMemorySite.Sync)
-                InMemorySite.PortalAliases.RemoveAll(a => a.PortalAliasID == portalAlias.PortalAliasID);
         }
 
         public PortalAliasInfo GetPortalAlias(string alias) =>

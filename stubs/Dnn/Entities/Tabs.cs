@@ -16,7 +16,6 @@ namespace DotNetNuke.Entities.Content
 {
     public class ContentItem
     {
-        public int ContentItemId { get; set; } = -1;
         public int TabID { get; set; } = -1;
         public int ModuleID { get; set; } = -1;
         public string Content { get; set; }

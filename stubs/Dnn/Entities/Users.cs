@@ -78,13 +78,9 @@ namespace DotNetNuke.Entities.Users
         public string Username { get; set; }
         public string Email { get; set; }
         public string DisplayName { get; set; }
-        public string FirstName { get; set; }
-        public string LastName { get; set; }
         public bool IsSuperUser { get; set; }
         public bool IsDeleted { get; set; }
-        public string LastIPAddress { get; set; }
         public Guid PasswordResetToken { get; set; }
-        public DateTime PasswordResetExpiration { get; set; }
         public string[] Roles { get; set; } = new string[0];
         public UserMembership Membership { get; set; } = new UserMembership();
         public UserProfile Profile { get; set; } = new UserProfile();
@@ -262,19 +258,17 @@ namespace DotNetNuke.Entities.Users
         {
             if (user == null)
                 throw new ArgumentNullException(nameof(user));
-            user.LastIPAddress = ip;
             if (HttpContext.Current != null)
                 HttpContext.Current.Items["UserInfo"] = user;
         }
 
-        /// <summary>Gives the stored user a new password reset token, valid for an hour.</summary>
+        /// <summary>Gives the stored user a new password reset token.</summary>
         public static bool ResetPasswordToken(UserInfo user, bool sendEmail)
         {
             var stored = user == null ? null : GetUserById(-1, user.UserID);
             if (stored == null)
                 return false;
             stored.PasswordResetToken = Guid.NewGuid();
-            stored.PasswordResetExpiration = DateTime.Now.AddHours(1);
             return true;
         }
 

@@ -9,17 +9,12 @@ using DotNetNuke.Web.Client.ClientResourceManagement;
 
 namespace DotNetNuke.Framework
 {
-    /// <summary>One shared instance per contract, created on first use (or set for tests).</summary>
+    /// <summary>One shared instance per contract, created on first use.</summary>
     public abstract class ServiceLocator<TContract, TSelf> where TSelf : ServiceLocator<TContract, TSelf>, new()
     {
         private static readonly Lazy<TContract> Created = new Lazy<TContract>(() => (TContract)(object)new TSelf());
-        private static TContract testableInstance;
 
-        public static TContract Instance => testableInstance != null ? testableInstance : Created.Value;
-
-        public static void SetTestableInstance(TContract instance) => testableInstance = instance;
-
-        public static void ClearInstance() => testableInstance = default(TContract);
+        public static TContract Instance => Created.Value;
     }
 
     public class Reflection

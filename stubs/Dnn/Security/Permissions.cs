@@ -18,7 +18,6 @@ namespace DotNetNuke.Security.Permissions
         public int PermissionID { get; set; } = -1;
         public string PermissionCode { get; set; }
         public string PermissionKey { get; set; }
-        public string PermissionName { get; set; }
         public int ModuleDefID { get; set; } = -1;
 
         internal void CopyFrom(PermissionInfo permission)
@@ -26,7 +25,6 @@ namespace DotNetNuke.Security.Permissions
             PermissionID = permission.PermissionID;
             PermissionCode = permission.PermissionCode;
             PermissionKey = permission.PermissionKey;
-            PermissionName = permission.PermissionName;
             ModuleDefID = permission.ModuleDefID;
         }
     }
@@ -45,7 +43,6 @@ namespace DotNetNuke.Security.Permissions
     {
         public TabPermissionInfo() { }
         public TabPermissionInfo(PermissionInfo permission) { CopyFrom(permission); }
-        public int TabPermissionID { get; set; } = -1;
         public int TabID { get; set; } = -1;
     }
 
@@ -53,7 +50,6 @@ namespace DotNetNuke.Security.Permissions
     {
         public ModulePermissionInfo() { }
         public ModulePermissionInfo(PermissionInfo permission) { CopyFrom(permission); }
-        public int ModulePermissionID { get; set; } = -1;
         public int ModuleID { get; set; } = -1;
         public int PortalID { get; set; } = -1;
     }
@@ -70,7 +66,6 @@ namespace DotNetNuke.Security.Permissions
     {
         public FolderPermissionInfo() { }
         public FolderPermissionInfo(PermissionInfo permission) { CopyFrom(permission); }
-        public int FolderPermissionID { get; set; } = -1;
         public int FolderID { get; set; } = -1;
     }
 
@@ -150,16 +145,6 @@ namespace DotNetNuke.Security.Permissions
 
         public ArrayList GetPermissionsByModuleDefID(int moduleDefID) =>
             new ArrayList(InMemorySite.Permissions.ToList().Where(p => p.ModuleDefID == moduleDefID).ToList());
-
-        public int AddPermission(PermissionInfo permission)
-        {
-            lock (InMemorySite.Sync)
-            {
-                permission.PermissionID = InMemorySite.NextId();
-                InMemorySite.Permissions.Add(permission);
-                return permission.PermissionID;
-            }
-        }
 
         public static ArrayList GetPermissionsByFolder() => ByCode("SYSTEM_FOLDER");
 

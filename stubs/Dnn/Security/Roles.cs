@@ -15,8 +15,6 @@ namespace DotNetNuke.Security
 
 namespace DotNetNuke.Security.Roles
 {
-    public enum RoleStatus { Pending = -1, Disabled = 0, Approved = 1 }
-
     public class RoleInfo
     {
         public int RoleID { get; set; } = -1;
@@ -24,7 +22,6 @@ namespace DotNetNuke.Security.Roles
         public int RoleGroupID { get; set; } = -1;
         public string RoleName { get; set; }
         public string Description { get; set; }
-        public RoleStatus Status { get; set; } = RoleStatus.Approved;
     }
 
     public class RoleGroupInfo
@@ -38,11 +35,9 @@ namespace DotNetNuke.Security.Roles
     public interface IRoleController
     {
         int AddRole(RoleInfo role);
-        void DeleteRole(RoleInfo role);
         IList<RoleInfo> GetRoles(int portalId);
         RoleInfo GetRoleById(int portalId, int roleId);
         RoleInfo GetRoleByName(int portalId, string roleName);
-        void AddUserRole(int portalId, int userId, int roleId, RoleStatus status, bool isOwner, DateTime effectiveDate, DateTime expiryDate);
     }
 
     public class RoleController : ServiceLocator<IRoleController, RoleController>, IRoleController
@@ -60,16 +55,6 @@ namespace DotNetNuke.Security.Roles
             }
         }
 
-        public void DeleteRole(RoleInfo role)
-        {
-            lock (InMemorySite.Sync)
-            {
-                InMemorySite.Roles.RemoveAll(r => r.RoleID == role.RoleID);
-                foreach (var user in InMemorySite.Users)
-                    user.Roles = user.Roles.Where(r => !string.Equals(r, role.RoleName, StringComparison.OrdinalIgnoreCase)).ToArray();
-            }
-        }
-
         /// <summary>The portal's roles; portal -1 holds the built-in ones (All Users, Superusers, Unauthenticated Users, None).</summary>
         public IList<RoleInfo> GetRoles(int portalId) => InMemorySite.Roles.ToList().Where(r => r.PortalID == portalId).ToList();
 
@@ -77,14 +62,6 @@ namespace DotNetNuke.Security.Roles
 
         public RoleInfo GetRoleByName(int portalId, string roleName) =>
             GetRoles(portalId).FirstOrDefault(r => string.Equals(r.RoleName, roleName, StringComparison.OrdinalIgnoreCase));
-
-        public void AddUserRole(int portalId, int userId, int roleId, RoleStatus status, bool isOwner, DateTime effectiveDate, DateTime expiryDate)
-        {
-            var role = GetRoleById(portalId, roleId) ?? throw new ArgumentException("No role " + roleId + " on portal " + portalId + ".");
-            var user = UserController.GetUserById(portalId, userId) ?? throw new ArgumentException("No user " + userId + " on portal " + portalId + ".");
-            if (!user.Roles.Contains(role.RoleName, StringComparer.OrdinalIgnoreCase))
-                user.Roles = user.Roles.Concat(new[] { role.RoleName }).ToArray();
-        }
 
         public static ArrayList GetRoleGroups(int portalID) => new ArrayList(InMemorySite.RoleGroups.ToList().Where(g => g.PortalID == portalID).ToList());
 

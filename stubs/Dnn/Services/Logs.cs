@@ -74,7 +74,6 @@ namespace DotNetNuke.Services.Log.EventLog
         public string LogGuid { get; set; } = Guid.NewGuid().ToString();
         public string LogFileId { get; set; } = "";
         public string LogTypeKey { get; set; }
-        public int LogUserID { get; set; } = -1;
         public string LogUserName { get; set; }
         public int LogPortalID { get; set; } = -1;
         public string LogPortalName { get; set; }
@@ -93,9 +92,7 @@ namespace DotNetNuke.Services.Log.EventLog
     {
         public string LogTypeKey { get; set; }
         public string LogTypeFriendlyName { get; set; }
-        public string LogTypeDescription { get; set; }
         public string LogTypeCssClass { get; set; }
-        public string LogTypeOwner { get; set; }
     }
 
     public class LogController
@@ -118,12 +115,6 @@ namespace DotNetNuke.Services.Log.EventLog
 
         public virtual Dictionary<string, LogTypeInfo> GetLogTypeInfoDictionary() =>
             InMemorySite.LogTypes.ToList().ToDictionary(t => t.LogTypeKey);
-
-        public void ClearLog()
-        {
-            lock (InMemorySite.Sync)
-                InMemorySite.Logs.Clear();
-        }
     }
 
     public class EventLogController : IEventLogger
@@ -136,7 +127,6 @@ namespace DotNetNuke.Services.Log.EventLog
                 LogTypeKey = logType.ToString(),
                 LogPortalID = portalSettings?.PortalId ?? -1,
                 LogPortalName = portalSettings?.PortalName,
-                LogUserID = userID,
                 LogUserName = string.IsNullOrEmpty(userName) ? UserController.GetUserById(-1, userID)?.Username : userName
             };
             if (businessObject != null)

@@ -9,24 +9,12 @@ using DotNetNuke.Framework;
 
 namespace DotNetNuke.Services.Scheduling
 {
-    public enum ScheduleSource { NOT_SET, STARTED_FROM_SCHEDULE_CHANGE, STARTED_FROM_EVENT, STARTED_FROM_TIMER, STARTED_FROM_BEGIN_REQUEST }
-
     public class ScheduleItem
     {
         public int ScheduleID { get; set; } = -1;
         public string TypeFullName { get; set; }
         public string FriendlyName { get; set; }
-        public int TimeLapse { get; set; }
-        public string TimeLapseMeasurement { get; set; } = "m";
-        public int RetryTimeLapse { get; set; }
-        public string RetryTimeLapseMeasurement { get; set; } = "m";
-        public int RetainHistoryNum { get; set; }
-        public string AttachToEvent { get; set; } = "";
-        public bool CatchUpEnabled { get; set; }
-        public bool Enabled { get; set; }
-        public string ObjectDependencies { get; set; } = "";
         public string Servers { get; set; } = "";
-        public DateTime NextStart { get; set; }
     }
 
     public class ScheduleHistoryItem : ScheduleItem
@@ -40,8 +28,6 @@ namespace DotNetNuke.Services.Scheduling
             FriendlyName = item.FriendlyName;
         }
 
-        public DateTime StartDate { get; set; }
-        public DateTime? EndDate { get; set; }
         public bool Succeeded { get; set; }
         public string LogNotes { get; private set; } = "";
 
@@ -61,12 +47,6 @@ namespace DotNetNuke.Services.Scheduling
         public ScheduleHistoryItem ScheduleHistoryItem { get; set; }
 
         public abstract void DoWork();
-
-        public virtual void Errored(ref Exception objException)
-        {
-            ScheduleHistoryItem.Succeeded = false;
-            ScheduleHistoryItem.AddLogNote(objException.Message);
-        }
     }
 
     public class SchedulingProvider
@@ -98,16 +78,13 @@ namespace DotNetNuke.Services.Installer.Packages
         public string Name { get; set; }
         public string FriendlyName { get; set; }
         public string Description { get; set; }
-        public string PackageType { get; set; }
         public Version Version { get; set; } = new Version(0, 0, 0);
-        public bool IsSystemPackage { get; set; }
     }
 
     public interface IPackageController
     {
         PackageInfo GetExtensionPackage(int portalId, Func<PackageInfo, bool> predicate);
         IList<PackageInfo> GetExtensionPackages(int portalId, Func<PackageInfo, bool> predicate);
-        void SaveExtensionPackage(PackageInfo package);
     }
 
     public class PackageController : ServiceLocator<IPackageController, PackageController>, IPackageController
@@ -117,17 +94,6 @@ namespace DotNetNuke.Services.Installer.Packages
         /// <summary>The packages installed for the portal (-1: the host's) that match.</summary>
         public IList<PackageInfo> GetExtensionPackages(int portalId, Func<PackageInfo, bool> predicate) =>
             InMemorySite.Packages.ToList().Where(p => p.PortalID == portalId).Where(predicate).ToList();
-
-        public void SaveExtensionPackage(PackageInfo package)
-        {
-            lock (InMemorySite.Sync)
-            {
-                InMemorySite.Packages.RemoveAll(p => p.PackageID == package.PackageID);
-                if (package.PackageID == -1)
-                    package.PackageID = InMemorySite.NextId();
-                InMemorySite.Packages.Add(package);
-            }
-        }
     }
 }
 
@@ -168,12 +134,10 @@ namespace DotNetNuke.Entities.Host
 {
     public class ServerInfo
     {
-        public int ServerID { get; set; } = -1;
         public string ServerName { get; set; }
         public string IISAppName { get; set; }
         public string Url { get; set; }
         public bool Enabled { get; set; } = true;
-        public DateTime LastActivityDate { get; set; }
     }
 
     public class ServerController

@@ -18,7 +18,6 @@ namespace DotNetNuke.Web.Client.Providers
 {
     public class DnnBodyProvider
     {
-        public const string DefaultName = "DnnBodyProvider";
     }
 }
 
@@ -79,19 +78,13 @@ namespace ClientDependency.Core.CompositeFiles
 {
     public class CompositeFileMap
     {
-        public CompositeFileMap(string fileKey, string compressionType, string fileMapPath, IEnumerable<string> filePaths, int version)
+        public CompositeFileMap(string fileMapPath, int version)
         {
-            FileKey = fileKey;
-            CompressionType = compressionType;
             FileMapPath = fileMapPath;
-            FilePaths = filePaths;
             Version = version;
         }
 
-        public string FileKey { get; }
-        public string CompressionType { get; }
         public string FileMapPath { get; }
-        public IEnumerable<string> FilePaths { get; }
         public int Version { get; }
     }
 }
@@ -112,7 +105,7 @@ namespace ClientDependency.Core.CompositeFiles.Providers
             maps.TryGetValue(fileKey + "|" + version + "|" + compression, out var map) ? map : null;
 
         public virtual void CreateUpdateMap(string fileKey, string compressionType, IEnumerable<string> dependentFiles, string compositeFile, int version) =>
-            maps[fileKey + "|" + version + "|" + compressionType] = new CompositeFileMap(fileKey, compressionType, compositeFile, dependentFiles, version);
+            maps[fileKey + "|" + version + "|" + compressionType] = new CompositeFileMap(compositeFile, version);
     }
 }
 
