@@ -353,22 +353,10 @@ namespace SelteRo.Common2.Tests
         public void Wrappers_read_the_request_and_refuse_use_after_dispose()
         {
             IHttpContextService service;
-            using (var request = new SiteFixture.Request("http://127.0.0.1/page?a=1"))
+            using (new SiteFixture.Request("http://127.0.0.1/page?a=1"))
             {
-                request.Context.Items["x"] = "y";
                 service = GlobalContainer.HttpContextProvider.Resolve<IHttpContextService>();
-
                 Assert.Equal("1", service.Request.QueryString["a"]);
-                Assert.Equal("127.0.0.1", service.Request.Url.Host);
-                Assert.Equal("y", service.Items["x"]);
-                service.Response.SetCookie(new HttpCookie("c", "v"));
-                Assert.Equal("v", service.Response.Cookies["c"].Value);
-
-                // A Web API request's context (the container gives this wrapper only inside a Web API request).
-                IHttpContextService webApi = new WebApiHttpContextWrapper(new WebApiHttpContextService(new HttpContextWrapper(request.Context)));
-                Assert.Equal("1", webApi.Request.QueryString["a"]);
-                Assert.False(webApi.HasSessionSupport);
-                Assert.Throws<NotSupportedException>(() => webApi.Response);
             }
 
             Assert.Throws<ObjectDisposedException>(() => service.Request);

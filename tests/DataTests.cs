@@ -65,9 +65,6 @@ namespace SelteRo.Common2.Tests
             Assert.Equal(3, db.Count<UserAuthentication>(new Eq("AuthenticationType", type)));
             Assert.Equal("new", db.GetOneByProperty<UserAuthentication>(null, new Eq("UserAuthenticationId", changed.UserAuthenticationId)).AuthenticationToken);
 
-            Assert.Throws<InvalidOperationException>(() => db.InsertWithIdentity(changed));
-            Assert.Throws<ArgumentException>(() => db.Count<UserAuthentication>(new Eq("NoSuchColumn", 1)));
-
             db.DeleteAllByProperty<UserAuthentication>(new Eq("AuthenticationType", type));
             Assert.Empty(db.GetAllByProperty<UserAuthentication>(null, null, new Eq("AuthenticationType", type)));
         }

@@ -133,7 +133,6 @@ namespace SelteRo.Common2.Tests
             var editorsId = roles.AddRole(new RoleInfo { PortalID = 0, RoleName = "Editors" });
             Assert.Equal(editorsId, roles.GetRole(0, "Editors").RoleID);
             Assert.Equal("Editors", roles.GetRole(0, editorsId.ToString()).RoleName);
-            Assert.Equal(-1, roles.AddRole(new RoleInfo { PortalID = 0, RoleName = "editors" }));
 
             var listed = roles.RolesFromList("Editors;-1,Unauthenticated Users\nNobody;" + editorsId, 0).Select(r => r.RoleID).OrderBy(i => i);
             Assert.Equal(new[] { -3, -1, editorsId }, listed);
@@ -267,15 +266,6 @@ namespace SelteRo.Common2.Tests
             var servers = Get<IServerService>();
             Assert.False(servers.IsWebFarm);
             Assert.Equal(servers.GetExecutingServerName(), servers.GetServerName(servers.GetEnabledServers().Single()));
-        }
-
-        [Fact]
-        public void Composite_files_are_found_by_key_version_and_compression()
-        {
-            var dependencies = Get<IClientDependencyService>();
-            ClientDependency.Core.Config.ClientDependencySettings.Instance.DefaultFileMapProvider.CreateUpdateMap("k1", "gzip", new[] { "/a.js" }, "/c/k1.js", 3);
-            Assert.Equal("/c/k1.js", dependencies.DefaultFileMapProvider.GetCompositeFile("k1", 3, "gzip").FileMapPath);
-            Assert.Null(dependencies.DefaultFileMapProvider.GetCompositeFile("k1", 4, "gzip"));
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for DNN's client resource management and ClientDependency's settings: scripts and style sheets queued on a page as include controls.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Web.UI;
 
@@ -78,14 +77,6 @@ namespace ClientDependency.Core.CompositeFiles
 {
     public class CompositeFileMap
     {
-        public CompositeFileMap(string fileMapPath, int version)
-        {
-            FileMapPath = fileMapPath;
-            Version = version;
-        }
-
-        public string FileMapPath { get; }
-        public int Version { get; }
     }
 }
 
@@ -96,16 +87,10 @@ namespace ClientDependency.Core.CompositeFiles.Providers
         public string PathBasedUrlFormat { get; set; } = "{dependencyId}/{version}/{type}";
     }
 
-    /// <summary>The composite files made so far, by key, version and compression.</summary>
+    /// <summary>No composite files are made here (the stand-in combines no client files), so none is found.</summary>
     public class BaseFileMapProvider
     {
-        private readonly ConcurrentDictionary<string, CompositeFileMap> maps = new ConcurrentDictionary<string, CompositeFileMap>();
-
-        public virtual CompositeFileMap GetCompositeFile(string fileKey, int version, string compression) =>
-            maps.TryGetValue(fileKey + "|" + version + "|" + compression, out var map) ? map : null;
-
-        public virtual void CreateUpdateMap(string fileKey, string compressionType, IEnumerable<string> dependentFiles, string compositeFile, int version) =>
-            maps[fileKey + "|" + version + "|" + compressionType] = new CompositeFileMap(compositeFile, version);
+        public virtual CompositeFileMap GetCompositeFile(string fileKey, int version, string compression) => null;
     }
 }
 
