@@ -7,6 +7,8 @@ using SelteRo.Common;
 using SelteRo.Common.CredentialStore;
 using SelteRo.Common.Dnn.Jobs;
 using SelteRo.Common.Licensing.v3;
+using SelteRo.Common.Orm.ActiveTable;
+using SelteRo.Common.Orm.ActiveTable.Attributes;
 using SelteRo.Common.Orm.ActiveTable.Restrictions;
 using SelteRo.Common.Orm.ScaleConfig;
 using SelteRo.Common2.IoC;
@@ -27,6 +29,16 @@ namespace SelteRo.Common2.Tests
 
         private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N");
 
+        [Table("Notes")]
+        public class Note : ActiveTableBase<Note>
+        {
+            [PrimaryKey(true)]
+            public int NoteId { get; set; }
+
+            [Field]
+            public string Text { get; set; }
+        }
+
         private static UserAuthentication Auth(int userId, string type) =>
             new UserAuthentication { UserAuthenticationId = -1, UserId = userId, AuthenticationType = type, AuthenticationToken = "t" + userId };
 
@@ -45,6 +57,14 @@ namespace SelteRo.Common2.Tests
 
             db.Delete(found);
             Assert.Equal(0, db.Count<UserAuthentication>(new Eq("AuthenticationType", type)));
+
+            // A module's own row posted back as a new object with its stored key replaces that row; an object with only the key deletes it.
+            var note = new Note { Text = Unique("first") };
+            db.Save((ActiveTableBase<Note>)note);
+            db.Save((ActiveTableBase<Note>)new Note { NoteId = note.NoteId, Text = "posted" });
+            Assert.Equal("posted", db.GetAllByProperty<Note>(null, null, new Eq("NoteId", note.NoteId)).Single().Text);
+            db.Delete((ActiveTableBase<Note>)new Note { NoteId = note.NoteId });
+            Assert.Equal(0, db.Count<Note>(new Eq("NoteId", note.NoteId)));
         }
 
         [Fact]

@@ -81,6 +81,9 @@ namespace SelteRo.Common2.Tests
             Assert.Equal("report (1).txt", Rename(RenamingMethod.WindowsRename));
             Assert.Matches(@"^report-\d{8}-\d{8}\.txt$", Rename(RenamingMethod.DateTimeRename));
             Assert.Equal("new.txt", Rename(RenamingMethod.WindowsRename, "new.txt"));
+            files.WriteFile(settings, "rep (9).txt", "Docs", "Overwrite", Text("9"));
+            files.WriteFile(settings, "rep (10).txt", "Docs", "Overwrite", Text("10"));
+            Assert.Equal("rep (11).txt", Rename(RenamingMethod.WindowsRename, "rep.txt"));
             Assert.Equal("new.txt", Rename(RenamingMethod.DateTimeRename, "new.txt"));
 
             Assert.True(files.DeleteFile("Docs/report.txt", settings));
@@ -184,17 +187,19 @@ namespace SelteRo.Common2.Tests
             LeaveRequest();
             ShopApp.Instance.AppInfo.BasePath = Path.Combine(Site, "DesktopModules", "Shop");
             Write("DesktopModules/Shop/App_LocalResources/View.resx", Resx("Title", "Shop", "Title.Hint", "Buy", "Empty", "Nothing"));
-            Write("DesktopModules/Shop/App_LocalResources/View.Portal-0.de-DE.resx", Resx("Empty", "Nichts"));
+            Write("DesktopModules/Shop/App_LocalResources/View.Portal-0.de-DE.resx", Resx("Empty", "Nichts", "Title", "Laden"));
 #pragma warning disable CS0618 // the app's localization is obsolete, still served
             var localization = GlobalContainer.RootProvider.Resolve<ILocalizationService<ShopApp>>();
             Assert.Equal("Nichts", localization.Localize("View", "de-DE", 0, "Empty", "-"));
             Assert.Equal("Nothing", localization.Localize("View", "en-US", 0, "Empty", "-"));
             Assert.Equal("-", localization.Localize("View", "en-US", 0, "Missing", "-"));
             var tree = (IDictionary<string, object>)localization.GetLocalization("View", "en-US", 0);
+            var overridden = (IDictionary<string, object>)((IDictionary<string, object>)localization.GetLocalization("View", "de-DE", 0))["Title"];
 #pragma warning restore CS0618
             var title = (IDictionary<string, object>)tree["Title"];
             Assert.Equal("Shop", title["_Value"]);
             Assert.Equal("Buy", title["Hint"]);
+            Assert.Equal(("Laden", "Buy"), (overridden["_Value"], overridden["Hint"]));
         }
 
         [Fact]
@@ -274,7 +279,7 @@ namespace SelteRo.Common2.Tests
             var jwt = GlobalContainer.RootProvider.Resolve<IJwtService>();
             Assert.Equal("not_installed", jwt.LoginUser(new HttpRequestMessage(), new JwtLoginRequest { Username = "admin", Password = "x" }).Error);
             Assert.Contains("'DNN JWT Auth Handler' provider is installed", Assert.Throws<Exception>(() => jwt.ValidateToken(new HttpRequestMessage())).Message);
-            Assert.Equal("", jwt.ValidateAuthorizationValue("Bearer x"));
+            Assert.Contains("'DNN JWT Auth Handler' provider is installed", Assert.Throws<Exception>(() => jwt.ValidateAuthorizationValue("Bearer x")).Message);
         }
     }
 }

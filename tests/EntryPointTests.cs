@@ -438,7 +438,7 @@ namespace SelteRo.Common2.Tests
             Assert.Equal("{\"saved\": true}", Body(saved));
             var forged = Save(form.Substring(1) + "A");
             Assert.Equal(HttpStatusCode.Unauthorized, forged.StatusCode);
-            Assert.StartsWith("{\"error\": \"Request validation failed.", Body(forged));
+            Assert.StartsWith("Request validation failed. See <a href=\"https://docs.example\">", (string)Newtonsoft.Json.Linq.JObject.Parse(Body(forged))["error"]);
         }
 
         [Fact]

@@ -49,7 +49,7 @@ namespace SelteRo.Common2.Api
                 httpContext.Response.StatusCode = 401;
                 httpContext.Response.StatusDescription = "Unauthorized (Anti forgery validation failed)";
 
-                httpContext.Response.Write("{\"error\": \"" + errorMessage + "\"}");
+                httpContext.Response.Write("{\"error\": " + Newtonsoft.Json.JsonConvert.ToString(errorMessage) + "}");
 
                 return false;
             }

@@ -287,14 +287,13 @@ namespace SelteRo.Common2.Services.Dnn {
                          where match.Success
                          select match)
                         .DefaultIfEmpty(Match.Empty)
-                        .Max(match => match == Match.Empty ? "" : string.IsNullOrWhiteSpace(match.Groups[2].Value) ? "0" : match.Groups[2].Value);
+                        .Max(match => match == Match.Empty ? -1 : string.IsNullOrWhiteSpace(match.Groups[2].Value) ? 0 : int.Parse(match.Groups[2].Value));
 
-                    if (string.IsNullOrWhiteSpace(fileCount)) {
+                    if (fileCount < 0) {
                         return opts.FileName;
                     }
 
-                    fileCount = (int.Parse(fileCount) + 1).ToString();
-                    return fileNameWithoutExtension + " (" + fileCount + ")" + fileExtension;
+                    return fileNameWithoutExtension + " (" + (fileCount + 1) + ")" + fileExtension;
                 }
             },
 

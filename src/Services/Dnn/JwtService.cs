@@ -75,7 +75,7 @@ namespace SelteRo.Common2.Services.Dnn
 
         public string ValidateAuthorizationValue(string authorizationValue)
         {
-            return "";
+            return _validateAuthorizationValue.Value(authorizationValue);
         }
 
         // 

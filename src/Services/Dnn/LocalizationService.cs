@@ -120,13 +120,16 @@ namespace SelteRo.Common2.Services.Dnn
 
         /// <summary>
         /// Splits dotted names into nested objects; "A.B" gives A → {B}. If A already held plain
-        /// text, that text moves to A._Value.
+        /// text, that text moves to A._Value, and plain text for an A that already has nested
+        /// entries goes to A._Value.
         /// </summary>
         private void AppendEntry(ExpandoObject baseNode, string name, string value)
         {
             var pieces = name.Split('.');
             var nodeDict = (IDictionary<string, object>) baseNode;
-            if (pieces.Length == 1)
+            if (pieces.Length == 1 && nodeDict.TryGetValue(pieces[0], out var existing) && existing is IDictionary<string, object> existingNode)
+                existingNode["_Value"] = value;
+            else if (pieces.Length == 1)
                 nodeDict[pieces[0]] = value;
             else
             {

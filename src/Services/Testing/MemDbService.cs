@@ -137,15 +137,13 @@ namespace SelteRo.Common2.Services.Testing
                 }
             }
 
-            // Match is by reference, so saving the same object twice stores it once.
-            if (!items.Any(x => (object) x == (object) entry))
-                items.Add((T) (object) entry);
+            // Matched by the row's key, so a row with a stored key replaces that row.
+            ActiveTableBase<T>.TableAccess.ExecuteUpdate(entry);
         }
 
         public void Delete<T>(ActiveTableBase<T> entry)
         {
-            var items = GetRecords<T>();
-            items.Remove((T) (object) entry);
+            ActiveTableBase<T>.TableAccess.ExecuteDelete(entry);
         }
 
         public void Delete<T>(T entry)
