@@ -320,7 +320,6 @@ namespace SelteRo.DryIoc
     public interface IScopeContext
     {
         IScope GetCurrentOrDefault();
-        IScope SetCurrent(Func<IScope, IScope> changeCurrentScope);
     }
 
     /// <summary>Holds reused and used instances and disposes the tracked ones, last first.</summary>

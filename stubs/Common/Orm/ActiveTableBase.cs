@@ -243,12 +243,6 @@ namespace SelteRo.Common.Orm.ActiveTable
             return TableAccess.GetAllByProperty<T>(new QuerySession(), new IExtent[0], orderBy, top, criteria);
         }
 
-        public static void DeleteAllByProperty(params IRestriction[] criteria)
-        {
-            TableAccess.DeleteAllByProperty(criteria);
-            ClearCache();
-        }
-
         public static int Count(params IRestriction[] criteria)
         {
             return TableAccess.Count(criteria);

@@ -29,8 +29,6 @@ namespace DotNetNuke.Abstractions.Application
     public interface IApplicationInfo
     {
         string Name { get; }
-        string Title { get; }
-        Version Version { get; }
     }
 
     public interface IApplicationStatusInfo

@@ -7,7 +7,6 @@ namespace DotNetNuke.Abstractions.Settings
     {
         string Key { get; set; }
         string Value { get; set; }
-        bool IsSecure { get; set; }
     }
 }
 

@@ -8,8 +8,6 @@ namespace DotNetNuke.Application
     public class Application : IApplicationInfo
     {
         public string Name => "DNNCORP.CE";
-        public string Title => "DNN Platform";
-        public Version Version => new Version(9, 11, 0);
     }
 
     public class ApplicationStatusInfo : IApplicationStatusInfo

@@ -17,7 +17,6 @@ namespace DotNetNuke.Common.Lists
         public int SortOrder { get; set; }
 
         /// <summary>"{parent key}.{list name}.{value}", e.g. "Country.US" for a top-level country.</summary>
-        public string Key => (string.IsNullOrEmpty(ParentKey) ? "" : ParentKey + ".") + ListName + "." + Value;
     }
 
     public class ListEntryInfoCollection : List<ListEntryInfo>

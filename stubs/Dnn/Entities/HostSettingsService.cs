@@ -14,7 +14,6 @@ namespace DotNetNuke.Entities.Controllers
     {
         public string Key { get; set; }
         public string Value { get; set; }
-        public bool IsSecure { get; set; }
     }
 
     public class HostSettingsService : IHostSettingsService
@@ -59,6 +58,6 @@ namespace DotNetNuke.Entities.Controllers
         public void Update(string key, string value) => Update(new ConfigurationSetting { Key = key, Value = value });
         public void Update(string key, string value, bool clearCache) => Update(key, value);
         public void UpdateEncryptedString(string key, string value, string passPhrase) =>
-            Update(new ConfigurationSetting { Key = key, Value = FIPSCompliant.EncryptAES(value, passPhrase, Host.Host.GUID), IsSecure = true });
+            Update(new ConfigurationSetting { Key = key, Value = FIPSCompliant.EncryptAES(value, passPhrase, Host.Host.GUID) });
     }
 }

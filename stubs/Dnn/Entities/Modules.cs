@@ -57,7 +57,6 @@ namespace DotNetNuke.Entities.Modules
         public string ModuleName { get; set; }
         public string FriendlyName { get; set; }
         public string FolderName { get; set; }
-        public string Description { get; set; }
         public string Version { get; set; }
         public string BusinessControllerClass { get; set; }
         public bool IsPortable { get; set; }
@@ -69,7 +68,6 @@ namespace DotNetNuke.Entities.Modules
         public int PortalID { get; set; } = -1;
         public int DesktopModuleID { get; set; } = -1;
         public string FriendlyName { get; set; }
-        public DesktopModulePermissionCollection Permissions => DesktopModulePermissionController.GetDesktopModulePermissions(PortalDesktopModuleID);
     }
 
     public interface IPortable
@@ -96,9 +94,7 @@ namespace DotNetNuke.Entities.Modules
     public interface IModuleController
     {
         ModuleInfo GetModule(int moduleId, int tabId, bool ignoreCache);
-        int AddModule(ModuleInfo module);
         IList<ModuleInfo> GetTabModulesByModule(int moduleID);
-        Dictionary<int, ModuleInfo> GetTabModules(int tabId);
     }
 
     public class ModuleController : ServiceLocator<IModuleController, ModuleController>, IModuleController

@@ -157,9 +157,6 @@ namespace DotNetNuke.Entities.Portals
             var value = GetPortalSetting(settingName, portalID, "");
             return string.IsNullOrEmpty(value) ? value : FIPSCompliant.DecryptAES(value, passPhrase, Entities.Host.Host.GUID);
         }
-
-        public static void UpdateEncryptedString(int portalID, string settingName, string settingValue, string passPhrase) =>
-            UpdatePortalSetting(portalID, settingName, FIPSCompliant.EncryptAES(settingValue, passPhrase, Entities.Host.Host.GUID), true);
     }
 
     public class PortalAliasInfo : IPortalAliasInfo
@@ -185,7 +182,6 @@ namespace DotNetNuke.Entities.Portals
 
     public interface IPortalAliasController
     {
-        int AddPortalAlias(PortalAliasInfo portalAlias);
         PortalAliasInfo GetPortalAlias(string alias);
         PortalAliasInfo GetPortalAliasByPortalAliasID(int portalAliasId);
         PortalAliasCollection GetPortalAliases();

@@ -18,7 +18,6 @@ namespace DotNetNuke.Entities.Content
     {
         public int TabID { get; set; } = -1;
         public int ModuleID { get; set; } = -1;
-        public string Content { get; set; }
     }
 }
 
@@ -36,7 +35,6 @@ namespace DotNetNuke.Entities.Tabs
         public string TabPath { get; set; }
         public int TabOrder { get; set; }
         public bool IsVisible { get; set; } = true;
-        public bool IsDeleted { get; set; }
         public bool IsSecure { get; set; }
         public Hashtable TabSettings { get; set; } = new Hashtable();
         public TabPermissionCollection TabPermissions { get; set; } = new TabPermissionCollection();
@@ -75,11 +73,8 @@ namespace DotNetNuke.Entities.Tabs
     public interface ITabController
     {
         int AddTab(TabInfo tab);
-        void UpdateTab(TabInfo updatedTab);
-        void DeleteTab(int tabId, int portalId);
         TabInfo GetTab(int tabId, int portalId, bool ignoreCache);
         TabCollection GetTabsByPortal(int portalId);
-        void ClearCache(int portalId);
         void UpdateTabSetting(int tabId, string settingName, string settingValue);
     }
 

@@ -132,8 +132,6 @@ namespace DotNetNuke.ComponentModel
         private static TContract instance;
 
         public static TContract Instance => instance != null ? instance : (instance = new TType());
-
-        public static void RegisterInstance(TContract value) => instance = value;
     }
 }
 

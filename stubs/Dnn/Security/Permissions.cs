@@ -36,7 +36,6 @@ namespace DotNetNuke.Security.Permissions
         public int RoleID { get; set; } = -4;
         public string RoleName { get; set; }
         public int UserID { get; set; } = -1;
-        public string Username { get; set; }
     }
 
     public class TabPermissionInfo : PermissionInfoBase

@@ -19,9 +19,7 @@ namespace DotNetNuke.Security.Roles
     {
         public int RoleID { get; set; } = -1;
         public int PortalID { get; set; } = -1;
-        public int RoleGroupID { get; set; } = -1;
         public string RoleName { get; set; }
-        public string Description { get; set; }
     }
 
     public class RoleGroupInfo
@@ -29,7 +27,6 @@ namespace DotNetNuke.Security.Roles
         public int RoleGroupID { get; set; } = -1;
         public int PortalID { get; set; } = -1;
         public string RoleGroupName { get; set; }
-        public string Description { get; set; }
     }
 
     public interface IRoleController

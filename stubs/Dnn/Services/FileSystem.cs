@@ -96,7 +96,6 @@ namespace DotNetNuke.Services.FileSystem
         /// <summary>The content of a file in a "Database" folder.</summary>
         internal byte[] Content { get; set; }
 
-        public string Extension => Path.GetExtension(FileName ?? "").TrimStart('.');
         public string RelativePath => Folder + FileName;
         public string PhysicalPath => Path.Combine(FolderManager.HomeMapPath(PortalId), Folder.Replace('/', Path.DirectorySeparatorChar), FileName);
     }

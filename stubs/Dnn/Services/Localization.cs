@@ -71,7 +71,6 @@ namespace DotNetNuke.Services.Localization
     public class Locale
     {
         public string Code { get; set; }
-        public string Text => new CultureInfo(Code).NativeName;
     }
 
     public interface ILocaleController

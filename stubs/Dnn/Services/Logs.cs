@@ -135,12 +135,5 @@ namespace DotNetNuke.Services.Log.EventLog
                     log.AddProperty(property.Name, Convert.ToString(property.GetValue(businessObject)));
             new LogController().AddLog(log);
         }
-
-        public void AddLog(string propertyName, string propertyValue, EventLogType logType)
-        {
-            var log = new LogInfo { LogTypeKey = logType.ToString(), LogPortalID = Entities.Portals.PortalSettings.Current?.PortalId ?? -1 };
-            log.AddProperty(propertyName, propertyValue);
-            new LogController().AddLog(log);
-        }
     }
 }

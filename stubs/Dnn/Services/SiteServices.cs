@@ -14,7 +14,6 @@ namespace DotNetNuke.Services.Scheduling
         public int ScheduleID { get; set; } = -1;
         public string TypeFullName { get; set; }
         public string FriendlyName { get; set; }
-        public string Servers { get; set; } = "";
     }
 
     public class ScheduleHistoryItem : ScheduleItem
@@ -77,7 +76,6 @@ namespace DotNetNuke.Services.Installer.Packages
         public int PortalID { get; set; } = -1;
         public string Name { get; set; }
         public string FriendlyName { get; set; }
-        public string Description { get; set; }
         public Version Version { get; set; } = new Version(0, 0, 0);
     }
 
