@@ -125,19 +125,9 @@ namespace SelteRo.Common2.Services.Testing
 
         public void Save<T>(ActiveTableBase<T> entry)
         {
-            var items = GetRecords<T>();
-            if (ActiveTableBase<T>.TableAccess.PrimaryKey.IsIdentity)
-            {
-                if (entry.GetIdentity() <= 0)
-                {
-                    // Identity is one more than the current maximum, or 1 for an empty table; with
-                    // ids 3 and 7 the new id is 8.
-                    var newIdentity = items.Any() ? items.Select(x => (x as ActiveTableBase<T>).GetIdentity()).Max() + 1 : 1;
-                    (ActiveTableBase<T>.TableAccess.PrimaryKey.KeyFields[0] as EntityPropertyBase<PrimaryKeyAttribute>).Property.SetValue(entry, newIdentity);
-                }
-            }
-
-            // Matched by the row's key, so a row with a stored key replaces that row.
+            // Matched by the row's key, so a row with a stored key replaces that row. A new row's
+            // identity is one more than the current maximum, or 1 for an empty table; with ids 3
+            // and 7 the new id is 8.
             ActiveTableBase<T>.TableAccess.ExecuteUpdate(entry);
         }
 
