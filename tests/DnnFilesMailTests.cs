@@ -8,8 +8,10 @@ using System.Text;
 using System.Web;
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Controllers;
+using DotNetNuke.Entities.Host;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
+using DotNetNuke.Security;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Services.Mail;
 using PlantAnApp.Actions.Models;
@@ -85,10 +87,15 @@ namespace SelteRo.Common2.Tests
             files.WriteFile(settings, "rep (10).txt", "Docs", "Overwrite", Text("10"));
             Assert.Equal("rep (11).txt", Rename(RenamingMethod.WindowsRename, "rep.txt"));
             Assert.Equal("new.txt", Rename(RenamingMethod.DateTimeRename, "new.txt"));
+            var ticket = "/LinkClick.aspx?fileticket=" + FIPSCompliant.EncryptAES(file.FileId.ToString(), settings.GUID.ToString(), Host.GUID).Replace('+', '-').Replace('/', '_').Replace("=", "%3d");
+            Assert.Equal(file.FileId, files.GetFile(ticket, settings).FileId);
 
             Assert.True(files.DeleteFile("Docs/report.txt", settings));
             Assert.False(File.Exists(Home("Docs", "report.txt")));
             Assert.Null(files.GetFile(file.FileId));
+            Assert.Null(files.GetFile(ticket, settings));
+            FileManager.Instance.AddFile(folders.GetOrCreateFolder(-1, "Images"), "logo.txt", Text("logo"));
+            Assert.Equal("logo.txt", files.GetFile("Images/logo.txt", null).FileName);
         }
 
         [Fact]
@@ -124,6 +131,11 @@ namespace SelteRo.Common2.Tests
             Assert.True(folders.DeleteFolder(settings, "Archive", true, false));
             Assert.False(Directory.Exists(Home("Archive")));
             Assert.False(folders.FolderExists(0, "Archive/Kept"));
+            var kept = folders.CreateFolder(0, "Kept");
+            var numbered = folders.CreateFolder(0, kept.FolderID.ToString());
+            Assert.True(folders.DeleteFolder(settings, kept.FolderID.ToString(), true, false));
+            Assert.True(folders.FolderExists(0, "Kept"));
+            Assert.False(folders.FolderExists(0, numbered.FolderPath));
             folders.DeleteFolder(0, "Docs", true);
             Assert.Null(folders.GetFolder(0, "Docs"));
             Assert.Throws<ArgumentNullException>(() => folders.RenameFolder(0, "Docs", "Other"));

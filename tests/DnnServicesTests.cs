@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web;
+using System.Web.Hosting;
 using DotNetNuke.Abstractions.Logging;
 using DotNetNuke.Application;
 using DotNetNuke.Common;
@@ -72,6 +73,9 @@ namespace SelteRo.Common2.Tests
             Assert.Equal(0, portal.PortalId);
             Assert.Equal("shop.example", portal.PortalAlias.HTTPAlias);
             Assert.Equal(new Uri("http://shop.example"), portals.GetCurrentPortalAliasUri());
+            StartRequest("http://www.shop.example/");
+            Assert.Equal("www.shop.example", portals.GetCurrentPortalAliasInfo(0).HTTPAlias);
+            Assert.Equal("shop.example", new PortalAliasController().GetPortalAlias("shop.example").HTTPAlias);
 
             portals.UpdatePortalSetting(0, "AllowRegistration", "true", true);
             Assert.True(portals.GetPortalBooleanSetting(0, "AllowRegistration", false));
@@ -84,6 +88,7 @@ namespace SelteRo.Common2.Tests
         {
             StartRequest("http://127.0.0.1/?_aliasid=999");
             Assert.Throws<Exception>(() => portals.GetCurrentPortal(HttpContext.Current));
+            Assert.Null(portals.GetCurrentPortal("nowhere.example"));
 
             Assert.Equal("127.0.0.1", aliases.GetPortalPrimaryAlias(0).HTTPAlias);
             aliases.AddPortalAlias(new PortalAliasInfo { PortalID = 0, HTTPAlias = "www.site.example", IsPrimary = true });
@@ -106,6 +111,35 @@ namespace SelteRo.Common2.Tests
             var reset = users.GeneratePasswordResetUri(jane, new TabController().GetTab(1, 0, false), portals.GetCurrentSettings());
             Assert.StartsWith("http://127.0.0.1/Home/tabid/1/Default.aspx?", reset.AbsoluteUri);
             Assert.Contains("resetToken=" + users.GetUserByName(0, "jane").PasswordResetToken, reset.Query);
+        }
+
+        /// <summary>A request from a client at an address, through a proxy that sends a forwarded-for header when it has one.</summary>
+        private class ClientRequest : SimpleWorkerRequest
+        {
+            private readonly string address, forwardedFor;
+
+            public ClientRequest(string address, string forwardedFor) : base("", "", TextWriter.Null)
+            {
+                this.address = address;
+                this.forwardedFor = forwardedFor;
+            }
+
+            public override string GetRemoteAddress() => address;
+            public override string[][] GetUnknownRequestHeaders() => forwardedFor == null ? new string[0][] : new[] { new[] { "X-Forwarded-For", forwardedFor } };
+        }
+
+        [Fact]
+        public void Login_ip_is_the_client_address_or_the_one_a_local_proxy_adds()
+        {
+            string Ip(string address, string forwardedFor)
+            {
+                HttpContext.Current = new HttpContext(new ClientRequest(address, forwardedFor));
+                return users.CurrentUserIp;
+            }
+
+            Assert.Equal("2001:db8::5", Ip("2001:db8::5", null));
+            Assert.Equal("198.51.100.7", Ip("127.0.0.1", "203.0.113.9, 198.51.100.7"));
+            Assert.Equal("198.51.100.7", Ip("198.51.100.7", "203.0.113.9"));
         }
 
         [Fact]
@@ -238,6 +272,7 @@ namespace SelteRo.Common2.Tests
             Assert.True(globals.IsCommunityEdition());
             Assert.Equal("https://site.example", globals.AddHttps("site.example"));
             Assert.Contains("dnnprintmode=true", globals.SetPrintModeOrSkin("http://127.0.0.1/a", true, false).Query);
+            Assert.Equal("[G]Skins/_default/No Skin", HttpUtility.ParseQueryString(globals.SetPrintModeOrSkin("http://127.0.0.1/a", false, true).Query)["SkinSrc"]);
             var host = Get<IHostService>();
             Assert.Null(host.GetProxySettings());
             Assert.Equal("127.0.0.1:25", host.GetString("SMTPServer"));

@@ -93,10 +93,10 @@ namespace SelteRo.Common2.Services.Dnn {
         private void SetPrintModeOrSkinInternal(System.UriBuilder builder, bool printMode, bool noSkin) {
             var parsedQuery = HttpUtility.ParseQueryString(builder.Query);
             if (noSkin) {
-                // Skin and container values are URL-encoded before the query is serialized again,
-                // which encodes existing query values as well.
-                parsedQuery["SkinSrc"] = HttpUtility.UrlEncode("[G]Skins/_default/No Skin");
-                parsedQuery["ContainerSrc"] = HttpUtility.UrlEncode("[G]Containers/_default/No Container");
+                // Skin and container values are URL-encoded when the query is serialized again,
+                // as are the existing query values.
+                parsedQuery["SkinSrc"] = "[G]Skins/_default/No Skin";
+                parsedQuery["ContainerSrc"] = "[G]Containers/_default/No Container";
             }
             
             if (printMode)

@@ -197,8 +197,8 @@ namespace SelteRo.Common2.Services.Dnn
             var logsPath = ioService.ResolvePath(ioService.CombinePaths(new[] { globalsService.ApplicationMapPath, "portals\\_default\\logs" }));
             
             // The resolved path must stay inside the logs folder, so a relative path containing
-            // ".." that climbs out of it is rejected.
-            if (!fullPath.StartsWith(logsPath))
+            // ".." that climbs out of it (also to a sibling folder whose name starts the same) is rejected.
+            if (!fullPath.StartsWith(logsPath + Path.DirectorySeparatorChar))
                 throw new ArgumentException("Invalid file path.", "filePath");
 
             if(!ioService.FileExists(fullPath))

@@ -106,8 +106,10 @@ namespace SelteRo.Common2.Services.Dnn {
             fileName = Path.GetFileName(filePath);
             var relativeFolderPath = filePath.Substring(0, filePath.LastIndexOf(fileName)).TrimEnd('/', '\\');
             var portal = ServiceLocator<IPortalController, PortalController>.Instance.GetPortal(portalId);
-            if (relativeFolderPath.StartsWith(portal.HomeDirectoryMapPath, StringComparison.OrdinalIgnoreCase)) {
-                relativeFolderPath = relativeFolderPath.Substring(portal.HomeDirectoryMapPath.Length);
+            // Host files (portal -1) have no portal: their home is the host folder.
+            var homeDirectoryMapPath = portal?.HomeDirectoryMapPath ?? Globals.HostMapPath;
+            if (relativeFolderPath.StartsWith(homeDirectoryMapPath, StringComparison.OrdinalIgnoreCase)) {
+                relativeFolderPath = relativeFolderPath.Substring(homeDirectoryMapPath.Length);
             }
             relativeFolderPath = relativeFolderPath.TrimStart('/', '\\');
 
@@ -151,7 +153,8 @@ namespace SelteRo.Common2.Services.Dnn {
                 string encryptedValue = filePath.Contains("&") ? filePath.Substring(0, filePath.IndexOf("&")) : filePath;
                 PortalSettings currentPortalSettings = new PortalSettings(portalID);
                 string strFileId = UrlUtils.DecryptParameter(encryptedValue, currentPortalSettings.GUID.ToString());
-                filePath = ComponentBase<IFileManager, FileManager>.Instance.GetFile(Convert.ToInt32(strFileId)).RelativePath;
+                // A ticket of a deleted file leaves no path, so the file is reported missing.
+                filePath = ComponentBase<IFileManager, FileManager>.Instance.GetFile(Convert.ToInt32(strFileId))?.RelativePath ?? "";
             }
 
             if (!string.IsNullOrEmpty(homeDirectoryMapPath) && File.Exists(filePath) && filePath.Replace('/', '\\').Contains(homeDirectoryMapPath)) {

@@ -41,9 +41,9 @@ namespace SelteRo.Common2.Services.Dnn {
             }
 
             // A path lookup comes first, so an identifier like "12" is read as a folder id only
-            // when no folder has the relative path "12".
+            // when no folder has the relative path "12", and only for a folder of the same portal.
             if (int.TryParse(identifier, out int folderId))
-                return ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(folderId);
+                return ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(folderId) is IFolderInfo folder && folder.PortalID == portalId ? folder : null;
 
             return null;
         }
@@ -356,15 +356,13 @@ namespace SelteRo.Common2.Services.Dnn {
         private bool DeleteFolderInternal(IPortalSettings portalSettings, string identifier, bool recursive, bool deleteUnsyncedFiles) {
             IFolderInfo folderInfo = null;
 
-            // A numeric identifier is tried as a folder id first; if that finds nothing, it is
-            // treated as a path.
-            if (int.TryParse(identifier, out var folderId))
-                folderInfo = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(folderId);
+            // The identifier is tried as a path of the portal first; a numeric one that finds
+            // nothing is then read as the id of a folder of the same portal.
+            var folderPath = GetPortalMappedFolderPath(portalSettings, identifier);
+            folderInfo = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(portalSettings.PortalId, folderPath);
 
-            if (folderInfo == null) {
-                var folderPath = GetPortalMappedFolderPath(portalSettings, identifier);
-                folderInfo = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(portalSettings.PortalId, folderPath);
-            }
+            if (folderInfo == null && int.TryParse(identifier, out var folderId))
+                folderInfo = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(folderId) is IFolderInfo folder && folder.PortalID == portalSettings.PortalId ? folder : null;
 
             if (folderInfo == null)
                 return false;

@@ -125,7 +125,7 @@ namespace SelteRo.Common2.Services.Dnn
                 return new PortalDomainDetails
                 {
                     AliasInfo = alias,
-                    Domain = httpAlias.Substring(0, httpAlias.IndexOf(appPath.ToLower()) + appPath.Length)
+                    Domain = httpAlias.Substring(0, httpAlias.IndexOf(appPath, StringComparison.OrdinalIgnoreCase) + appPath.Length)
                 };
             }
             return new PortalDomainDetails
@@ -267,8 +267,8 @@ namespace SelteRo.Common2.Services.Dnn
                 throw new Exception("Unknown portal alias. Context URL: " + context.Request.Url.ToString());
 
             var tabId = -1;
-            if (!string.IsNullOrEmpty(context.Request.QueryString["tabid"]))
-                int.TryParse(context.Request.QueryString["tabid"], out tabId);
+            if (!string.IsNullOrEmpty(context.Request.QueryString["tabid"]) && !int.TryParse(context.Request.QueryString["tabid"], out tabId))
+                tabId = -1;
 
             return GetPortal(tabId, portalAlias);
         }
@@ -386,7 +386,8 @@ namespace SelteRo.Common2.Services.Dnn
                 alias = GetAliasInfo(host, portalAliases);
                 if (alias != null)
                 {
-                    alias.HttpAlias = "www." + alias.HttpAlias;
+                    // A copy: the stored alias is shared by every request.
+                    alias = new PortalAliasInfo((PortalAliasInfo)alias) { HTTPAlias = "www." + alias.HttpAlias };
                     return alias as PortalAliasInfo;
                 }
             }
@@ -693,7 +694,7 @@ namespace SelteRo.Common2.Services.Dnn
         public PortalSettings GetCurrentPortal(string strAlias)
         {
             var portalAlias = GetCurrentPortalAlias(strAlias);
-            return GetPortal(portalAlias);
+            return portalAlias == null ? null : GetPortal(portalAlias);
         }
 
         #endregion

@@ -50,27 +50,29 @@ namespace SelteRo.Common2.Services.Dnn
 				{
 					return items["UserIp"].ToString();
 				}
-				var ipAddress = request.ServerVariables["HTTP_X_FORWARDED_FOR"];
+				// Any client can send a forwarded-for header: it is read only from a proxy on this
+				// machine, which adds the address it was reached from as the last entry.
+				var ipAddress = request.IsLocal ? request.ServerVariables["HTTP_X_FORWARDED_FOR"] : null;
 				if (string.IsNullOrEmpty(ipAddress))
 				{
 					ipAddress = request.ServerVariables["REMOTE_ADDR"];
 				}
 				else
 				{
-					ipAddress = ipAddress.Split(',').First().Trim();
+					ipAddress = ipAddress.Split(',').Last().Trim();
 				}
 				// Remove port
 				if (string.IsNullOrEmpty(ipAddress))
 				{
 					return "";
 				}
-				if (ipAddress.IndexOf(':') != -1)
+				// Only an IPv4 address with a port has a single colon; an IPv6 address is kept whole.
+				if (ipAddress.IndexOf(':') != -1 && ipAddress.IndexOf(':') == ipAddress.LastIndexOf(':'))
 				{
 					ipAddress = ipAddress.Substring(0, ipAddress.IndexOf(':'));
 				}
-				// Reached when the address begins with a colon, such as "::1", which leaves
-				// nothing before the cut.
-				if (string.IsNullOrEmpty(ipAddress))
+				// The IPv6 loopback address, or an address that leaves nothing before the port.
+				if (string.IsNullOrEmpty(ipAddress) || ipAddress == "::1")
 				{
 					ipAddress = "127.0.0.1";
 				}
@@ -440,7 +442,8 @@ namespace SelteRo.Common2.Services.Dnn
 			var aliasHttp = portalSettings.GetPortalAlias()?.HttpAlias ?? "";
 			// Example: alias "site.com/en-us" with culture "en-US" becomes "site.com", because the
 			// page URL carries no culture segment.
-			aliasHttp = Regex.Replace(aliasHttp, Regex.Escape("/" + cultureCode), "", RegexOptions.IgnoreCase);
+			if (cultureCode != "")
+				aliasHttp = Regex.Replace(aliasHttp, Regex.Escape("/" + cultureCode), "", RegexOptions.IgnoreCase);
 
 
 			fullUrl = "http" + (tabInfo.IsSecure ? "s" : "") + "://" + aliasHttp.TrimEnd('/') + "/" + fullUrl.TrimStart('/');

@@ -158,7 +158,8 @@ namespace DotNetNuke.Data
             {
                 new FolderMappingInfo { FolderMappingID = 1, PortalID = 0, MappingName = "Standard", FolderProviderType = "StandardFolderProvider" },
                 new FolderMappingInfo { FolderMappingID = 2, PortalID = 0, MappingName = "Secure", FolderProviderType = "SecureFolderProvider" },
-                new FolderMappingInfo { FolderMappingID = 3, PortalID = 0, MappingName = "Database", FolderProviderType = "DatabaseFolderProvider" }
+                new FolderMappingInfo { FolderMappingID = 3, PortalID = 0, MappingName = "Database", FolderProviderType = "DatabaseFolderProvider" },
+                new FolderMappingInfo { FolderMappingID = 4, PortalID = -1, MappingName = "Standard", FolderProviderType = "StandardFolderProvider" }
             });
             var root = new FolderInfo { FolderID = 1, PortalID = 0, FolderPath = "", FolderMappingID = 1 };
             foreach (var (permission, roleId, roleName) in new[] { (0, -1, "All Users"), (0, 0, "Administrators"), (1, 0, "Administrators"), (2, 0, "Administrators") })

@@ -161,6 +161,20 @@ namespace DotNetNuke.Entities.Portals
 
     public class PortalAliasInfo : IPortalAliasInfo
     {
+        public PortalAliasInfo()
+        {
+        }
+
+        /// <summary>A copy of the alias.</summary>
+        public PortalAliasInfo(PortalAliasInfo alias)
+        {
+            PortalAliasID = alias.PortalAliasID;
+            PortalID = alias.PortalID;
+            HTTPAlias = alias.HTTPAlias;
+            IsPrimary = alias.IsPrimary;
+            CultureCode = alias.CultureCode;
+        }
+
         public int PortalAliasID { get; set; } = -1;
         public int PortalID { get; set; } = -1;
         public string HTTPAlias { get; set; }
