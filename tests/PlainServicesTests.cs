@@ -149,7 +149,10 @@ namespace SelteRo.Common2.Tests
             zip.Extract.ExtractFilesToStream(new MemoryStream(bytes), (s, name) => names.Add(name));
             Assert.Equal(new[] { "a.txt", "sub/b.txt" }, names.Select(n => n.Replace('\\', '/')).OrderBy(n => n).ToArray());
 
+            Directory.CreateDirectory(Path.Combine(root, "out"));
+            File.WriteAllText(Path.Combine(root, "out", "a.txt"), "kept");
             zip.Extract.ExtractToDirectory(new MemoryStream(bytes), Path.Combine(root, "out"), false);
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(root, "out", "a.txt")));
             Assert.Equal("B", File.ReadAllText(Path.Combine(root, "out", "sub", "b.txt")));
         }
 

@@ -109,9 +109,9 @@ namespace SelteRo.Common2.Services.IO.Zip.Implementation
                     // Parent folders are created here because an archive need not contain separate
                     // directory entries.
                     Directory.CreateDirectory(Path.GetDirectoryName(completeFileName));
-                    // With overwrite false, an existing file makes ExtractToFile throw an
-                    // IOException.
-                    zipAchiveEntry.ExtractToFile(completeFileName, overwrite);
+                    // With overwrite false, an existing file is kept and the entry is skipped.
+                    if (overwrite || !File.Exists(completeFileName))
+                        zipAchiveEntry.ExtractToFile(completeFileName, overwrite);
                 }
             }
         }
