@@ -136,7 +136,7 @@ namespace SelteRo.Common2.Tests
             Assert.Throws<ArgumentException>(() => store.AddGroup(new Group { TypeId = -5, Name = "x" }));
 
             var group = store.AddGroup(new Group { TypeId = type.Id, PortalId = 0, Name = "main" });
-            Assert.Equal(-1, store.AddGroup(new Group { TypeId = type.Id, PortalId = 0, Name = "main" }).Id);
+            Assert.False(store.AddGroup(new Group { TypeId = type.Id, PortalId = 0, Name = "main" }).Success);
             Assert.False(store.SaveEntry(new PortalSettings(1) as IPortalSettings, new CredentialEntry { GroupId = group.Id, Title = "x" }, new SettingsDictionary()).Success);
 
             var id = store.SaveEntry(portal, new CredentialEntry { GroupId = group.Id, Title = "a" }, new SettingsDictionary()).Id;

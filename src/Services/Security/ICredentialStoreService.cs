@@ -115,9 +115,9 @@ namespace SelteRo.Common2.Services.Security
             var newGroup = CredentialController.AddGroup(typeResult.Item, group.PortalId, group.Name);
 
             var result = new CredentialSaveResult<int>();
-            // -1 marks a failed add, but Success only checks against default(int), so a caller
-            // must test Id itself.
-            result.Id = newGroup?.Id ?? -1;
+            // A null controller result maps to 0 (default(int)), which makes Success false on the
+            // returned result.
+            result.Id = newGroup?.Id ?? default(int);
 
             return result;
         }
