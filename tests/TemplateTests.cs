@@ -32,7 +32,7 @@ namespace SelteRo.Common2.Tests
         private readonly AppInfo app;
         private readonly ITemplateService templates = GlobalContainer.RootProvider.Resolve<ITemplateService>();
         private readonly IRenderContainerFactory containers = GlobalContainer.RootProvider.Resolve<IRenderContainerFactory>();
-        // Template lists are cached by relative path: one folder name per test.
+        // Template lists are cached by app base path and relative path: one folder name per test.
         private readonly string folder = "templates-" + Guid.NewGuid().ToString("N");
 
         private class Items : ITemplateModel
@@ -102,6 +102,9 @@ namespace SelteRo.Common2.Tests
             var withoutLoader = templates.GetTemplates(app, folder);
             Assert.Equal(new[] { "Bare", "empty", "Grid" }, withoutLoader.Keys.OrderBy(k => k, StringComparer.OrdinalIgnoreCase));
             Assert.Null(withoutLoader["Bare"]);
+            var second = new AppInfo { BasePath = Path.Combine(site, "second"), BaseUrl = "/DesktopModules/Second", MasterCacheKey = "tmpl.master" };
+            Directory.CreateDirectory(Path.Combine(second.BasePath, folder, "Own"));
+            Assert.Equal("Own", templates.GetTemplates(second, folder).Single().Key);
 
             Write(folder + "-other/Bare/readme.txt", "no config here");
             templates.RegisterTemplateLoader(app, folder + "-other", new NamedLoader());

@@ -80,9 +80,9 @@ namespace SelteRo.Common2.Services.Ui
 
         public IDictionary<string, TemplateDefinition> GetTemplates(Common.AppInfo appInfo, string appRelativeTemplatesPath)
         {
-            // Cached per relative path only, so two apps sharing the same relative path share one
-            // cache entry.
-            return DnnCache.GetOrCreate("SelteRo.Templates." + appRelativeTemplatesPath, () =>
+            // Cached per app base path and relative path, so two apps sharing the same relative
+            // path keep separate cache entries.
+            return DnnCache.GetOrCreate("SelteRo.Templates." + appInfo.BasePath + "." + appRelativeTemplatesPath, () =>
             {
                 var cacheItem = new CacheItem<Dictionary<string, TemplateDefinition>>();
                 var deps = new List<string>();
