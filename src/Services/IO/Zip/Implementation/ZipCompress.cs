@@ -82,6 +82,7 @@ namespace SelteRo.Common2.Services.IO.Zip.Implementation
                 }
                 catch (Exception ex)
                 {
+                    RemoveCloneFiles(cloneFilesPath);
                     throw new Exception("Error archiving file: " + filePath + ".", ex);
                 }
             }
