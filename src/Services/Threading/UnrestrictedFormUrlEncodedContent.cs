@@ -53,11 +53,15 @@ namespace SelteRo.Common2.Services.Threading
                 return;
             }
 
-            for (var offset = 0; offset < data.Length; offset += maxEncodeChunkLength)
+            for (int offset = 0, length; offset < data.Length; offset += length)
             {
                 // Splitting cannot break an escape sequence, because escaping happens per slice
-                // before appending; for 140000 chars the slices are 65519, 65519 and 8962.
-                builder.Append(EncodeInternal(data.Substring(offset, Math.Min(maxEncodeChunkLength, data.Length - offset))));
+                // before appending; for 140000 chars the slices are 65519, 65519 and 8962. A slice
+                // that would end between the two halves of a surrogate pair ends one char earlier.
+                length = Math.Min(maxEncodeChunkLength, data.Length - offset);
+                if (offset + length < data.Length && char.IsHighSurrogate(data[offset + length - 1]))
+                    length--;
+                builder.Append(EncodeInternal(data.Substring(offset, length)));
             }
         }
 
