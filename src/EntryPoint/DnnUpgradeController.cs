@@ -55,6 +55,11 @@ namespace SelteRo.Common2.EntryPoint
     /// </summary>
     private static FileStream _upgradeLockFile = null;
 
+    /// <summary>
+    /// Held while the first call opens the lock file, so that later calls see its outcome.
+    /// </summary>
+    private static readonly object _lockFileOpen = new object();
+
     [Obsolete("Marked and not in use in 1.26.", true)]
     public static bool IsUpgradeRunning => _lockUpgrade.IsWriteLockHeld;
 
@@ -243,24 +248,28 @@ namespace SelteRo.Common2.EntryPoint
 
     private bool CanExecuteUpgrade()
     {
-      if (Interlocked.CompareExchange(ref _firstUpgradeModuleExecuted, 1, 0) != 0)
+      // The lock makes a second call wait until the first has opened the lock file (or failed to).
+      lock (_lockFileOpen)
       {
-        return _upgradeLockFile != null;
-      }
+        if (Interlocked.CompareExchange(ref _firstUpgradeModuleExecuted, 1, 0) != 0)
+        {
+          return _upgradeLockFile != null;
+        }
 
-      try
-      {
-        _upgradeLockFile = File.Open(Path.Combine(globalsService.ApplicationMapPath, _relativeLockFilePath), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-      }
-      catch
-      {
-        // Reached when another process holds the file or it cannot be opened. The marker stays
-        // set, so this process does not try again.
-        CloseLockFile();
-        return false;
-      }
+        try
+        {
+          _upgradeLockFile = File.Open(Path.Combine(globalsService.ApplicationMapPath, _relativeLockFilePath), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+        }
+        catch
+        {
+          // Reached when another process holds the file or it cannot be opened. The marker stays
+          // set, so this process does not try again.
+          CloseLockFile();
+          return false;
+        }
 
-      return true;
+        return true;
+      }
     }
 
     private static void CloseLockFile()
