@@ -65,42 +65,39 @@ namespace SelteRo.Common2.Services.Threading
         public void Run(object intervalId, Func<bool> code, TimeSpan interval)
         {
             // The lock stops two concurrent Runs with one id from both starting a loop.
-            lock (_lockCreation)
+            lock (_lockCreation) _runOnInterval.GetOrAdd(intervalId, intervalIdKey =>
             {
-                _runOnInterval.GetOrAdd(intervalId, intervalIdKey =>
+                var info = new IntervalInfo();
+                info.Task = Task.Factory.StartNew(() =>
                 {
-                    var info = new IntervalInfo();
-                    info.Task = Task.Factory.StartNew(() =>
+                    // Waiting comes before the first call, so code first runs one full interval
+                    // after Run.
+                    while (!info.CancellationTokenSource.IsCancellationRequested)
                     {
-                        // Waiting comes before the first call, so code first runs one full interval
-                        // after Run.
-                        while (!info.CancellationTokenSource.IsCancellationRequested)
+                        // WaitOne returns true when the token is cancelled, which ends the loop
+                        // without running code again.
+                        if (info.CancellationTokenSource.Token.WaitHandle.WaitOne(interval))
+                            break;
+                        try
                         {
-                            // WaitOne returns true when the token is cancelled, which ends the loop
-                            // without running code again.
-                            if (info.CancellationTokenSource.Token.WaitHandle.WaitOne(interval))
+                            // Returning false from code stops this loop and frees its id for a
+                            // later Run.
+                            if (!code())
+                            {
+                                this.Cancel(intervalIdKey);
                                 break;
-                            try
-                            {
-                                // Returning false from code stops this loop and frees its id for a
-                                // later Run.
-                                if (!code())
-                                {
-                                    this.Cancel(intervalIdKey);
-                                    break;
-                                }
-                            }
-                            catch (Exception e)
-                            {
-                                // The wrapped exception ends the loop, and the entry stays in the
-                                // dictionary, so the id is not freed.
-                                throw new Exception($"[Interval {intervalIdKey}] Error caught in RunOnIntervalService.Run code() function. Note that at this point the application pool will crash. You should catch all exceptions in code() function and handle them there.", e);
                             }
                         }
-                    }, info.CancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
-                    return info;
-                });
-            }
+                        catch (Exception e)
+                        {
+                            // The wrapped exception ends the loop, and the entry stays in the
+                            // dictionary, so the id is not freed.
+                            throw new Exception($"[Interval {intervalIdKey}] Error caught in RunOnIntervalService.Run code() function. Note that at this point the application pool will crash. You should catch all exceptions in code() function and handle them there.", e);
+                        }
+                    }
+                }, info.CancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+                return info;
+            });
         }
 
         public void Cancel(object intervalId)
