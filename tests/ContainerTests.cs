@@ -29,6 +29,7 @@ namespace SelteRo.Common2.Tests
         public class OtherGreeter : IGreeter { }
         public class Tracked : IGreeter, IDisposable { public bool Disposed; public void Dispose() => Disposed = true; }
         public class NeedsGreeter { public NeedsGreeter(IGreeter greeter) { Greeter = greeter; } public IGreeter Greeter { get; } }
+        public class Sized { public Sized(IGreeter greeter, int size = 5, string name = "plain") { Size = size; Name = name; } public int Size; public string Name; }
 
         public class Consumer : IoCInjectable
         {
@@ -146,6 +147,9 @@ namespace SelteRo.Common2.Tests
 
             var built = root.Resolve<IActivatorService>().GetServiceOrCreateInstance<NeedsGreeter>();
             Assert.Same(consumer.Greeter, built.Greeter);
+            var sized = root.Resolve<IActivatorService>().GetServiceOrCreateInstance<Sized>();
+            Assert.Equal(5, sized.Size);
+            Assert.Equal("plain", sized.Name);
             var reflection = root.Resolve<IReflectionService>();
             Assert.True(reflection.IsAssemblyPresent("SelteRo.Common2"));
             Assert.IsType<OtherGreeter>(reflection.CreateInstance<IGreeter>(typeof(OtherGreeter).AssemblyQualifiedName));
@@ -240,6 +244,14 @@ namespace SelteRo.Common2.Tests
 
             using (new WebRequest())
                 Assert.NotSame(keyedScoped, GlobalContainer.HttpContextProvider.Resolve<Tracked, string>("scoped"));
+
+            Tracked untracked;
+            using (var own = new InternalIoCWrapper("own"))
+            {
+                own.RegisterFactory(typeof(Tracked), "t", r => new Tracked(), IfAlreadyRegistered.Keep, eIoCServiceReuse.Transient);
+                untracked = own.Resolve<Tracked, string>("t");
+            }
+            Assert.False(untracked.Disposed);
         }
 
         [Fact]

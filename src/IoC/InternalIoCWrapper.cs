@@ -76,8 +76,8 @@ namespace SelteRo.Common2.IoC
         }
 
         /// <summary>
-        /// Only two Setup flags are driven by disposalBehavior: NoTracking sets the ninth
-        /// positional argument and TrackInOwnerScope sets the tenth. Any other value leaves both
+        /// Only two Setup flags are driven by disposalBehavior: NoTracking sets the eighth
+        /// positional argument and TrackInOwnerScope sets the ninth. Any other value leaves both
         /// false, which is the same as the plain RegisterTransient.
         /// </summary>
         public virtual void RegisterTransient<TService, TImplementation>(eDisposalBehavior disposalBehavior, eIoCRegistrationBehavior registrationBehavior = eIoCRegistrationBehavior.Keep) where TImplementation : TService
@@ -181,7 +181,7 @@ namespace SelteRo.Common2.IoC
         }
 
         /// <summary>
-        /// The Setup is only needed for Transient. Its ninth positional flag is set, matching the
+        /// The Setup is only needed for Transient. Its eighth positional flag is set, matching the
         /// NoTracking flag in RegisterTransient, which lets the delegate be registered with a
         /// transient reuse.
         /// </summary>
@@ -191,7 +191,7 @@ namespace SelteRo.Common2.IoC
             if (reuse == eIoCServiceReuse.Transient)
             {
                 //Required for transient dependencies
-                setupForFactory = DryIoc.Setup.With(null, null, false, false, false, false, false, false, true, false, 0, false);
+                setupForFactory = DryIoc.Setup.With(null, null, false, false, false, false, false, true, false, false, 0, false);
             }
 
             container.RegisterDelegate(serviceType, factoryFunc, reuse.ToReuse(), setupForFactory, ifAlreadyRegistered, serviceKey);

@@ -30,7 +30,7 @@ namespace SelteRo.Common2.Reflection
                         break;
                     }
 
-                    parameters.Add(paramService);
+                    parameters.Add(paramService ?? param.DefaultValue);
                 }
 
                 if (parameters.Count == paramInfo.Length)
