@@ -6,6 +6,7 @@ using DotNetNuke.Common;
 using DotNetNuke.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using SelteRo.Common2.IoC;
+using SelteRo.Common2.Model.Asp;
 using SelteRo.Common2.Services.Asp;
 using SelteRo.Common2.Services.Db;
 using SelteRo.Common2.Services.Logging;
@@ -86,6 +87,12 @@ namespace SelteRo.Common2.Tests
                 Assert.Equal("127.0.0.1", GlobalContainer.HttpContextProvider.Resolve<IHttpContextService>().Request.Url.Host);
             }
             Assert.Null(System.Web.HttpContext.Current);
+            using (var fake = GlobalContainer.RootProvider.Resolve<IFakeHttpContextFactory>().Create(new Uri("http://127.0.0.1/page?a=1")))
+            {
+                fake.AddAjaxRequestHeader();
+                Assert.EndsWith("/page?a=1", System.Web.HttpContext.Current.Request.RawUrl);
+                Assert.Equal("XMLHttpRequest", System.Web.HttpContext.Current.Request.Headers["X-Requested-With"]);
+            }
 
             IHttpFramePolicyProvider background;
             using (var request = new SiteFixture.Request())

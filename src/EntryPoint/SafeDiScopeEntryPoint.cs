@@ -48,7 +48,7 @@ namespace SelteRo.Common2.EntryPoint
             Initialize(alias);
 
             // PortalSettings already in the context are kept when they belong to this portal.
-            // Settings for another portal make it throw.
+            // Settings for another portal end the scope just opened and make it throw.
             if (withPortalSettings)
             {
                 var pc = (HttpContext.Current.Items.Contains("PortalSettings")
@@ -61,6 +61,7 @@ namespace SelteRo.Common2.EntryPoint
                 }
                 else if (pc.PortalId != portalId)
                 {
+                    Dispose();
                     throw new Exception("An existing PortalSettings item was found in the context and the portalId did not match with the one provided.");
                 }
             }
@@ -100,6 +101,7 @@ namespace SelteRo.Common2.EntryPoint
                     }
                     else if (pc.PortalId != alias.PortalId)
                     {
+                        Dispose();
                         throw new Exception("An existing PortalSettings item was found in the context and the portalId did not match with the one provided.");
                     }
                 }

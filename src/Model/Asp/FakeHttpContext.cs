@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Hosting;
@@ -85,6 +87,13 @@ namespace SelteRo.Common2.Model.Asp
         /// <param name="value">The value.</param>
         public void AddHttpHeader(string name, string value)
         {
+            // A request faked from a url reads its headers from its own worker request.
+            if (workerRequest is WorkerRequest fakeWorkerRequest)
+            {
+                fakeWorkerRequest.AddHeader(name, value);
+                return;
+            }
+
             // Header collections from a real request are usually read-only, so a missing
             // collection is skipped quietly.
             if (httpRequest == null || httpRequest.Headers == null)
@@ -229,17 +238,38 @@ namespace SelteRo.Common2.Model.Asp
         private string host;
         private int port;
         private bool isSecure;
+        private NameValueCollection headers = new NameValueCollection();
 
         /// <summary>
         /// A trailing slash is trimmed, so "/a/" becomes "/a".
         /// </summary>
         public WorkerRequest(Uri url, TextWriter output)
-            : base(url.AbsolutePath.TrimEnd('/'), url.Query, output)
+            : base(url.AbsolutePath.TrimEnd('/'), url.Query.TrimStart('?'), output)
         {
             host = url.Host;
             port = url.Port;
             // Only the exact lowercase "https" scheme counts as secure.
             isSecure = (url.Scheme == "https");
+        }
+
+        public void AddHeader(string name, string value)
+        {
+            headers.Add(name, value);
+        }
+
+        public override string GetKnownRequestHeader(int index)
+        {
+            return headers[GetKnownRequestHeaderName(index)] ?? base.GetKnownRequestHeader(index);
+        }
+
+        public override string GetUnknownRequestHeader(string name)
+        {
+            return headers[name];
+        }
+
+        public override string[][] GetUnknownRequestHeaders()
+        {
+            return headers.AllKeys.Where(key => GetKnownRequestHeaderIndex(key) < 0).Select(key => new[] { key, headers[key] }).ToArray();
         }
 
         public override bool IsSecure()
