@@ -38,6 +38,9 @@ namespace SelteRo.Common2.Tests
             var item = json.DeserializeObject<Item>("{\"Name\":\"b\",\"Data\":{\"Size\":3}}", new Options.DeserializationOptions { ObjectToSettingsDictionary = true });
             var data = Assert.IsType<SettingsDictionary>(item.Data);
             Assert.Equal(3, data.GetValue("size", 0));
+
+            var form = new System.Collections.Specialized.NameValueCollection { { "a", null }, { "b", "1" } };
+            Assert.Equal("{\"a\":null,\"b\":\"1\"}", Newtonsoft.Json.JsonConvert.SerializeObject(form, new Serialization.Json.NameValueCollectionConverter()));
         }
 
         [Fact]

@@ -82,10 +82,10 @@ namespace SelteRo.Common2.Serialization.Json
             // null.
             if (!(value is NameValueCollection nvc)) return;
 
-            // A key with exactly one value is written as a plain string and a key with several
-            // values as an array. A real key named "#null" would collide with the null key and
+            // A key with exactly one value is written as a plain string, a key with several
+            // values as an array and a key with no value as null. A real key named "#null" would collide with the null key and
             // make ToDictionary throw.
-            JToken t = JToken.FromObject(nvc.AllKeys.Select(key => new { key = key ?? "#null", value = nvc.GetValues(key) }).ToDictionary(x => x.key, x => { if (x.value.Length == 1) return (object)x.value.First(); return x.value; }), serializer);
+            JToken t = JToken.FromObject(nvc.AllKeys.Select(key => new { key = key ?? "#null", value = nvc.GetValues(key) }).ToDictionary(x => x.key, x => { if (x.value?.Length == 1) return (object)x.value.First(); return x.value; }), serializer);
             t.WriteTo(writer);
         }
     }
