@@ -300,11 +300,13 @@ namespace SelteRo.Common2.Tests
             var tokens = GlobalContainer.RootProvider.Resolve<ITokenService>();
             var context = new ActionContext { PortalSettings = new PortalSettings(0) { HomeDirectory = "/Portals/0/" } };
             var host = new ActionContext { PortalSettings = new PortalSettings(-1) };
+            var none = new ActionContext();
 
             using (new SiteFixture.Request("http://127.0.0.1/page"))
             {
                 tokens.ExpandFileInfoTokens(new File5(), "[Absolute]", "Relative", "Physical", "Link", "[Id]", context);
                 tokens.ExpandFileInfoTokens(new File5(), null, "Relative", null, null, host);
+                tokens.ExpandFileInfoTokens(new File5(), null, "Relative", null, null, none);
             }
 
             Assert.Equal("http://127.0.0.1/Portals/0/Images/a.png", context.DataStore["absolute"].ToString());
@@ -314,6 +316,7 @@ namespace SelteRo.Common2.Tests
             Assert.Equal(5, ((ContextField)context.DataStore["Id"]).ValueObj);
             Assert.Contains("link=FileID%3d5", host.DataStore["Relative"].ToString());
             Assert.Null(host.DataStore["Physical"]);
+            Assert.Equal(host.DataStore["Relative"].ToString(), none.DataStore["Relative"].ToString());
 
             Assert.Equal("a,b", GlobalContainer.RootProvider.Resolve<IParameterTokenizerFactory>().GetTokenizer(new ParameterDefinition { Type = "list" }).Tokenize(new[] { "a", "b" }));
         }
@@ -372,6 +375,12 @@ namespace SelteRo.Common2.Tests
 
             Assert.Equal("a=1; b=2", message.Headers.GetValues("Cookie").Single());
             Assert.Throws<ArgumentException>(() => message.AddCookies(cookies, " "));
+
+            var container = new CookieContainer();
+            container.Add(new Cookie("c", "3", "/", "127.0.0.1"));
+            var other = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/");
+            other.AddCookies(container, "127.0.0.1");
+            Assert.Equal("c=3", other.Headers.GetValues("Cookie").Single());
         }
     }
 }

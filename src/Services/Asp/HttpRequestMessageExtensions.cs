@@ -26,7 +26,7 @@ namespace SelteRo.Common2.Services.Asp
 
         public static void AddCookies(this HttpRequestMessage request, CookieContainer cookieContainerToAdd, string domain)
         {
-            request.AddCookies(cookieContainerToAdd.GetCookieHeader(new System.Uri(domain)));
+            request.AddCookies(cookieContainerToAdd.GetCookieHeader(new System.UriBuilder(System.Uri.UriSchemeHttps, domain).Uri));
         }
 
     }

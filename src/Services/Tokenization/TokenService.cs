@@ -44,9 +44,9 @@ namespace SelteRo.Common2.Services.Tokenization
         /// </summary>
         public void ExpandFileInfoTokens(ExpandFileInfoTokensOptions options)
         {
-            // PortalId -1 marks a host-level context, which gets a host-scoped LinkClick URL
-            // instead of a path under the portal home directory.
-            var isRealPortal = options.Context.PortalSettings?.PortalId != -1;
+            // PortalId -1, or no portal settings, marks a host-level context, which gets a
+            // host-scoped LinkClick URL instead of a path under the portal home directory.
+            var isRealPortal = (options.Context.PortalSettings?.PortalId ?? -1) != -1;
 
             var vf = options.VirtualFile;
             // A VirtualFile passed in options takes precedence; otherwise it is resolved from
