@@ -67,7 +67,7 @@ namespace SelteRo.Common2.Services.Asp
 
         private bool IsInPortalAlias(string referrerHost)
         {
-            return portalAliasService.GetPortalAliases().Values.Any(alias => alias.HttpAlias.StartsWith(referrerHost));
+            return portalAliasService.GetPortalAliases().Values.Any(alias => alias.HttpAlias.Split('/')[0].Equals(referrerHost, StringComparison.OrdinalIgnoreCase) || alias.HttpAlias.StartsWith(referrerHost + ":", StringComparison.OrdinalIgnoreCase));
         }
 
         private void SetXFrameOptionsHeader(string value, bool overrideExisting = true)
