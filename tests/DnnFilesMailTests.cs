@@ -69,6 +69,8 @@ namespace SelteRo.Common2.Tests
             Assert.Equal(file.FileId, files.GetFile("Docs/report.txt", settings).FileId);
             Assert.Equal("Docs/report.txt", files.GetFile(file.FileId.ToString(), settings).RelativePath);
             Assert.Equal(file.FileId, files.GetFile2("/Portals/0/Docs/report.txt", settings).FileId);
+            files.WriteFile(settings, "a+b.txt", "Docs", "Overwrite", Text("ab"));
+            Assert.Equal("a+b.txt", files.GetFile("Docs/a+b.txt", settings).FileName);
             Assert.NotEqual("report.txt", files.WriteFile(settings, "report.txt", docs.FolderID.ToString(), null, Text("two")).FileName);
 
             var options = new RenameOptions { FileName = "report.txt", ParentFolder = docs, Pattern = "_v2" };
@@ -133,6 +135,7 @@ namespace SelteRo.Common2.Tests
             Assert.False(folders.FolderExists(0, "Archive/Kept"));
             var kept = folders.CreateFolder(0, "Kept");
             var numbered = folders.CreateFolder(0, kept.FolderID.ToString());
+            Assert.Equal(numbered.FolderPath + "n.txt", files.WriteFile(settings, "n.txt", kept.FolderID.ToString(), null, Text("n")).RelativePath);
             Assert.True(folders.DeleteFolder(settings, kept.FolderID.ToString(), true, false));
             Assert.True(folders.FolderExists(0, "Kept"));
             Assert.False(folders.FolderExists(0, numbered.FolderPath));

@@ -94,8 +94,10 @@ namespace SelteRo.Common2.Services.Dnn {
                 folder = GetFolderFromFilePath(identifier, portalID, out fileName);
             }
 
+            // The name is URL-decoded on the way, so a name with a "+" is also tried as given.
             if (folder != null) {
-                return ComponentBase<IFileManager, FileManager>.Instance.GetFile(folder, fileName);
+                return ComponentBase<IFileManager, FileManager>.Instance.GetFile(folder, fileName) ??
+                    ComponentBase<IFileManager, FileManager>.Instance.GetFile(folder, Path.GetFileName(identifier));
             }
 
             return null;
@@ -197,18 +199,22 @@ namespace SelteRo.Common2.Services.Dnn {
 
             var folderManagerInstance = ComponentBase<IFolderManager, FolderManager>.Instance;
 
-            if (int.TryParse(folderPathOrId, out int folderId)) {
+            // The path comes first, so a folder named as a number ("2024") is found by its path; a
+            // number that is no folder's path is then read as the id of a folder of this portal.
+            var folderPath = folderPathOrId.Trim('/') + "/";
+            if (folderPath == "/") {
+                folderPath = "";
+            }
+            var folderByPath = folderManagerInstance.GetFolder(portal.PortalId, folderPath);
+
+            if (folderByPath == null && int.TryParse(folderPathOrId, out int folderId)) {
                 var folderById = folderManagerInstance.GetFolder(folderId);
                 if (folderById != null && folderById.PortalID == portal.PortalId) {
                     return folderById;
                 }
             }
 
-            folderPathOrId = folderPathOrId.Trim('/') + "/";
-            if (folderPathOrId == "/") {
-                folderPathOrId = "";
-            }
-            return folderManagerInstance.GetFolder(portal.PortalId, folderPathOrId);
+            return folderByPath;
         }
 
         public string GetAbsolutePath(string filePath, IPortalSettings currentPortal = null) {
