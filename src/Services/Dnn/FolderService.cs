@@ -356,13 +356,10 @@ namespace SelteRo.Common2.Services.Dnn {
         private bool DeleteFolderInternal(IPortalSettings portalSettings, string identifier, bool recursive, bool deleteUnsyncedFiles) {
             IFolderInfo folderInfo = null;
 
-            // The identifier is tried as a path of the portal first; a numeric one that finds
+            // Looked up as GetFolder does: a path of the portal first; a numeric one that finds
             // nothing is then read as the id of a folder of the same portal.
             var folderPath = GetPortalMappedFolderPath(portalSettings, identifier);
-            folderInfo = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(portalSettings.PortalId, folderPath);
-
-            if (folderInfo == null && int.TryParse(identifier, out var folderId))
-                folderInfo = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(folderId) is IFolderInfo folder && folder.PortalID == portalSettings.PortalId ? folder : null;
+            folderInfo = GetFolder(portalSettings.PortalId, folderPath);
 
             if (folderInfo == null)
                 return false;
