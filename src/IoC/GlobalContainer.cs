@@ -617,8 +617,8 @@ namespace SelteRo.Common2.IoC
         /// </summary>
         public static void PopulateContainer(IServiceCollection container, string containerName, eIoCRegistrationBehavior overrideServiceRegistrationBehavior = eIoCRegistrationBehavior.NotSet)
         {
-            var roleGroupSvcs = ServiceDefinitions.Where(svc => svc.ContainerName.Equals(containerName, StringComparison.OrdinalIgnoreCase));
-            foreach (var svcDef in roleGroupSvcs)
+            var containerDefinitions = ServiceDefinitions.Where(svc => svc.ContainerName.Equals(containerName, StringComparison.OrdinalIgnoreCase));
+            foreach (var svcDef in containerDefinitions)
             {
                 RegisterInContainer(container, svcDef, overrideServiceRegistrationBehavior);
             }
@@ -647,7 +647,7 @@ namespace SelteRo.Common2.IoC
 
             // An explicit override wins; NotSet means each definition's own RegistrationBehavior
             // applies.
-            var regDef = overrideServiceRegistrationBehavior == eIoCRegistrationBehavior.NotSet ? serviceDef.RegistrationBehavior : overrideServiceRegistrationBehavior;
+            var registrationBehavior = overrideServiceRegistrationBehavior == eIoCRegistrationBehavior.NotSet ? serviceDef.RegistrationBehavior : overrideServiceRegistrationBehavior;
             if (serviceType == typeof(IServiceRegistrator))
             {
                 GlobalLogger.Debug(() => $"Found ServiceRegistrator {serviceDef.Id} in container '{serviceDef.ContainerName}' with implementation '{serviceDef.ImplementationType}'.");
@@ -664,16 +664,16 @@ namespace SelteRo.Common2.IoC
             switch (serviceDef.Reuse)
             {
                 case eIoCServiceReuse.Transient:
-                    container.RegisterTransient(serviceType, implType, regDef);
+                    container.RegisterTransient(serviceType, implType, registrationBehavior);
 
                     break;
 
                 case eIoCServiceReuse.Singleton:
-                    container.RegisterSingleton(serviceType, implType, serviceDef.ServiceKey, regDef);
+                    container.RegisterSingleton(serviceType, implType, serviceDef.ServiceKey, registrationBehavior);
                     break;
 
                 case eIoCServiceReuse.InRequestScope:
-                    container.RegisterInRequestScope(serviceType, implType, serviceDef.ServiceKey, regDef);
+                    container.RegisterInRequestScope(serviceType, implType, serviceDef.ServiceKey, registrationBehavior);
                     break;
             }
         }
