@@ -216,11 +216,11 @@ namespace SelteRo.Common2.IoC
         internal static void LogExceptionDetails(this IContainer container, ContainerException ex)
         {
             // Logs only when DryIoc produces non-empty details for the exception.
-            var ret = ex.TryGetDetails(container);
+            var details = ex.TryGetDetails(container);
 
-            if (!String.IsNullOrEmpty(ret))
+            if (!String.IsNullOrEmpty(details))
             {
-                GlobalContainer.GlobalLogger.Error(ret);
+                GlobalContainer.GlobalLogger.Error(details);
             }
         }
 
@@ -260,13 +260,13 @@ namespace SelteRo.Common2.IoC
 
             // Without an IoCServiceAttribute, the details stay with no key, no contract type, and
             // throw if unresolved.
-            if ((attributes.FirstOrDefault(attr => attr is IoCServiceAttribute) as IoCServiceAttribute) is
-                IoCServiceAttribute ds)
+            if (attributes.FirstOrDefault(attr => attr is IoCServiceAttribute) is
+                IoCServiceAttribute serviceAttribute)
             {
-                serviceKey = ds.ServiceKey;
-                contractType = ds.ContractType;
+                serviceKey = serviceAttribute.ServiceKey;
+                contractType = serviceAttribute.ContractType;
 
-                if (!ds.Required)
+                if (!serviceAttribute.Required)
                 {
                     ifUnresolved = IfUnresolved.ReturnDefault;
                 }
