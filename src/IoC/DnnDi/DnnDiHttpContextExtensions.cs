@@ -30,11 +30,11 @@ namespace SelteRo.Common2.IoC.DnnDi
 
             // The factory runs only once per request; later calls return the cached adapter even
             // if a different scope is passed in.
-            var serviceScope = createAdapter(scope);
+            var adapter = createAdapter(scope);
 
-            context.Items["SelteRo_DnnScopeAdapter_Cache"] = serviceScope;
+            context.Items["SelteRo_DnnScopeAdapter_Cache"] = adapter;
 
-            return serviceScope;
+            return adapter;
         }
 
         /// <summary>

@@ -37,10 +37,10 @@ namespace SelteRo.Common2.IoC.Web
 		private static IEnumerable<IHttpModule> RetrieveModules()
 		{
 			// Build a separate container from which the http modules are resolved
-			var scope = GlobalContainer.ForkContainer("dryiochttpmoduleloader", false, false);
-			GlobalContainer.PopulateContainer(scope, "dryiochttpmoduleloader");
-			var sp = scope.Build();
-			return sp.ResolveMany<IHttpModule>(false);
+			var loaderContainer = GlobalContainer.ForkContainer("dryiochttpmoduleloader", false, false);
+			GlobalContainer.PopulateContainer(loaderContainer, "dryiochttpmoduleloader");
+			var loaderResolver = loaderContainer.Build();
+			return loaderResolver.ResolveMany<IHttpModule>(false);
 		}
 
 		/// <summary>
