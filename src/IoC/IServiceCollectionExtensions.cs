@@ -65,7 +65,7 @@ namespace SelteRo.Common2.IoC
             // For request scope the forwarding goes through GlobalContainer.HttpContextProvider
             // rather than r, so the keyed instance comes from the current request's resolver.
             // Otherwise it is resolved from r and throws if the key is missing.
-            container.RegisterFactory(serviceType, (r) => reuse == eIoCServiceReuse.InRequestScope ? (object)GlobalContainer.HttpContextProvider.Resolve<TKey>(serviceKey, serviceType, false) : r.Resolve(serviceType, serviceKey, IfUnresolved.Throw),
+            container.RegisterFactory(serviceType, (r) => reuse == eIoCServiceReuse.InRequestScope ? GlobalContainer.HttpContextProvider.Resolve<TKey>(serviceKey, serviceType, false) : r.Resolve(serviceType, serviceKey, IfUnresolved.Throw),
                                              ifAlreadyRegistered, reuse);
         }
 

@@ -73,8 +73,7 @@ namespace SelteRo.Common2.Reflection
                 {
                     throw new Exception("Could not create an object of type " + strDataType + " (null)");
                 }
-                Func<object> res = Expression.Lambda<Func<T>>(Expression.New(type)).Compile();
-                return _typeCache[strDataType] = res;
+                return _typeCache[strDataType] = Expression.Lambda<Func<T>>(Expression.New(type)).Compile();
             }
         }
         
