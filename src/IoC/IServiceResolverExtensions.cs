@@ -34,7 +34,7 @@ namespace SelteRo.Common2.IoC
         /// <summary>
         /// Resolve dependency from container. If unable to resolve the service, method will return null or throw depending on <paramref name="defaultIfUnresolved"/> value: 
         /// to return default value specify <paramref name="defaultIfUnresolved"/> as <code>true</code> or to throw - as <code>false</code>.
-        /// /// </summary>
+        /// </summary>
         /// <remarks>
         /// Above mandates you to check the if the returned value is null.
         /// </remarks>
