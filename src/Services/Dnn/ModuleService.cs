@@ -77,7 +77,7 @@ namespace SelteRo.Common2.Services.Dnn
             // ever stored and returned.
             return _cachedBusinessControllers.GetOrAdd(
                 module.DesktopModule.BusinessControllerClass,
-                (controller) => DotNetNuke.Framework.Reflection.CreateObject(controller, controller));
+                (className) => DotNetNuke.Framework.Reflection.CreateObject(className, className));
         }
 
         /// <summary>
@@ -373,47 +373,47 @@ namespace SelteRo.Common2.Services.Dnn
                 createdByUserId = createdByUser.UserID;
             }
 
-            var tmpModule = GetModule(moduleId, originTab.TabID, true);
-            if (tmpModule == null)
+            var sourceModule = GetModule(moduleId, originTab.TabID, true);
+            if (sourceModule == null)
             {
                 throw new global::PlantAnApp.Exceptions.InternalException(
                     $"Couldn't find the module with the module id {moduleId}.");
             }
 
-            var m = tmpModule.Clone();
+            var newModule = sourceModule.Clone();
             // A new unique id and a null TabModuleID make AddModule create a new tab-module row
             // instead of updating the source one.
-            m.UniqueId = Guid.NewGuid();
-            m.TabModuleID = Null.NullInteger;
-            m.PortalID = portalId;
-            m.TabID = targetTab.TabID;
-            m.ModuleOrder = position;
-            m.Alignment = align;
-            m.PaneName = pane;
+            newModule.UniqueId = Guid.NewGuid();
+            newModule.TabModuleID = Null.NullInteger;
+            newModule.PortalID = portalId;
+            newModule.TabID = targetTab.TabID;
+            newModule.ModuleOrder = position;
+            newModule.Alignment = align;
+            newModule.PaneName = pane;
 
             if (makeACopy)
             {
                 // Clearing ModuleID makes AddModule create a new module; the settings are copied
                 // again so the clone gets its own entries.
-                m.ModuleID = Null.NullInteger;
-                m.ModuleSettings.Clear();
-                foreach (var key in tmpModule.ModuleSettings.Keys)
+                newModule.ModuleID = Null.NullInteger;
+                newModule.ModuleSettings.Clear();
+                foreach (var key in sourceModule.ModuleSettings.Keys)
                 {
-                    m.ModuleSettings.Add(key, tmpModule.ModuleSettings[key]);
+                    newModule.ModuleSettings.Add(key, sourceModule.ModuleSettings[key]);
                 }
 
-                m.TabModuleSettings.Clear();
-                foreach (var key in tmpModule.TabModuleSettings.Keys)
+                newModule.TabModuleSettings.Clear();
+                foreach (var key in sourceModule.TabModuleSettings.Keys)
                 {
-                    m.TabModuleSettings.Add(key, tmpModule.TabModuleSettings[key]);
+                    newModule.TabModuleSettings.Add(key, sourceModule.TabModuleSettings[key]);
                 }
 
-                // The new id must be stored before the content import, which targets m.ModuleID.
-                m.ModuleID = AddModule(m);
+                // The new id must be stored before the content import, which targets newModule.ModuleID.
+                newModule.ModuleID = AddModule(newModule);
                 // Finally add custom data
-                if (!string.IsNullOrEmpty(m.DesktopModule.BusinessControllerClass))
+                if (!string.IsNullOrEmpty(newModule.DesktopModule.BusinessControllerClass))
                 {
-                    var controller = DotNetNuke.Framework.Reflection.CreateObject(m.DesktopModule.BusinessControllerClass, m.DesktopModule.BusinessControllerClass) as IPortable;
+                    var controller = DotNetNuke.Framework.Reflection.CreateObject(newModule.DesktopModule.BusinessControllerClass, newModule.DesktopModule.BusinessControllerClass) as IPortable;
                     if (controller != null)
                     {
                         try
@@ -427,7 +427,7 @@ namespace SelteRo.Common2.Services.Dnn
                             var content = Convert.ToString(controller.ExportModule(moduleId));
                             if (!string.IsNullOrEmpty(content))
                             {
-                                controller.ImportModule(m.ModuleID, content, m.DesktopModule.Version, createdByUserId);
+                                controller.ImportModule(newModule.ModuleID, content, newModule.DesktopModule.Version, createdByUserId);
                             }
                         }
                         finally
@@ -440,14 +440,14 @@ namespace SelteRo.Common2.Services.Dnn
             else
             {
                 //For linked copies just copy the tabmodule settings
-                m.TabModuleSettings.Clear();
-                foreach (var key in tmpModule.TabModuleSettings.Keys)
+                newModule.TabModuleSettings.Clear();
+                foreach (var key in sourceModule.TabModuleSettings.Keys)
                 {
-                    m.TabModuleSettings.Add(key, tmpModule.TabModuleSettings[key]);
+                    newModule.TabModuleSettings.Add(key, sourceModule.TabModuleSettings[key]);
                 }
                 // Without a reset ModuleID this adds the same module to the target tab, so module
                 // settings and content stay shared.
-                AddModule(m);
+                AddModule(newModule);
             }
 
             // The origin tab's custom stylesheet is copied only when the target tab has none of
@@ -457,8 +457,8 @@ namespace SelteRo.Common2.Services.Dnn
                 tabService.UpdateTabSetting(targetTab.TabID, "CustomStylesheet", originTab.TabSettings["CustomStylesheet"].ToString());
             }
 
-            eventLogService.AddLog(m, PortalSettings.Current, createdByUserId, "", EventLogType.MODULE_CREATED);
-            return m.ModuleID; // return the new module copy id
+            eventLogService.AddLog(newModule, PortalSettings.Current, createdByUserId, "", EventLogType.MODULE_CREATED);
+            return newModule.ModuleID; // return the new module copy id
         }
 
         private bool CheckForTabStyleCopy(TabInfo originalTab, TabInfo targetTab)
