@@ -59,9 +59,7 @@ namespace SelteRo.Common2.Services.Dnn
             // then copy the add-on's result into this assembly's model.
             var loginData = _newLoginData.Value(loginRequest.Username, loginRequest.Password);
             var dnnResult = _userLogin.Value(request, loginData);
-            var result = _convertResult.Value(dnnResult);
-
-            return result;
+            return _convertResult.Value(dnnResult);
         }
         
         /// <summary>
@@ -97,10 +95,10 @@ namespace SelteRo.Common2.Services.Dnn
             if (method == null)
                 throw new Exception("Failed to validate JWT token. ValidateAuthorizationValue not found in JwtController.");
 
-            var okParam = Expression.Parameter(typeof(string), "authorization");
+            var authorizationParam = Expression.Parameter(typeof(string), "authorization");
             // The controller instance is baked in as a constant, so every call of the compiled
             // delegate shares that one controller.
-            var callJwtValidate = Expression.Lambda<Func<string, string>>(Expression.Call(Expression.Constant(_jwtController.Value), method, okParam), "ValidateAuthorizationValue", new[] {okParam});
+            var callJwtValidate = Expression.Lambda<Func<string, string>>(Expression.Call(Expression.Constant(_jwtController.Value), method, authorizationParam), "ValidateAuthorizationValue", new[] {authorizationParam});
 
             return callJwtValidate.Compile();
         }
@@ -117,21 +115,21 @@ namespace SelteRo.Common2.Services.Dnn
             var passwordField = loginDataType.GetField("Password");
             
             var loginDataCreator = Expression.New(loginDataType);
-            var okUsernameParam = Expression.Parameter(typeof(string), "username"); // first parameter in lambda
-            var okPasswordParam = Expression.Parameter(typeof(string), "password"); // second parameter in lambda
+            var usernameParam = Expression.Parameter(typeof(string), "username"); // first parameter in lambda
+            var passwordParam = Expression.Parameter(typeof(string), "password"); // second parameter in lambda
 
             var memberBinds = new[]
             {
-                Expression.Bind(usernameField, okUsernameParam),
-                Expression.Bind(passwordField, okPasswordParam),
+                Expression.Bind(usernameField, usernameParam),
+                Expression.Bind(passwordField, passwordParam),
             };
 
             var memberInit = Expression.MemberInit(loginDataCreator, memberBinds);
             // Boxed to object so the delegate can be typed without a compile-time reference to the
             // add-on's type.
             var convertToObject = Expression.Convert(memberInit, typeof(object));
-            var obMethod = Expression.Lambda<Func<string, string, object>>(convertToObject, okUsernameParam, okPasswordParam);
-            return obMethod.Compile();
+            var createLoginData = Expression.Lambda<Func<string, string, object>>(convertToObject, usernameParam, passwordParam);
+            return createLoginData.Compile();
         }
         
         private Func<HttpRequestMessage, object, object> CompileLoginJwtMethod()
@@ -154,7 +152,7 @@ namespace SelteRo.Common2.Services.Dnn
             // The login model arrives as object and is cast back to the add-on's type inside the
             // expression; passing anything else throws an InvalidCastException.
             var loginDataParam = Expression.Parameter(typeof(object), "loginData");
-            var callJwtValidate = Expression.Lambda<Func<HttpRequestMessage, object, object>>(
+            var callJwtLogin = Expression.Lambda<Func<HttpRequestMessage, object, object>>(
                 Expression.Convert(
                     Expression.Call(
                         Expression.Constant(_jwtController.Value), 
@@ -167,7 +165,7 @@ namespace SelteRo.Common2.Services.Dnn
                 ),
                 "LoginUser", new[] {requestParam, loginDataParam});
 
-            return callJwtValidate.Compile();
+            return callJwtLogin.Compile();
         }
         
         private Func<HttpRequestMessage, string> CompileValidateTokenJwtMethod()
@@ -195,11 +193,11 @@ namespace SelteRo.Common2.Services.Dnn
             var modelType = typeof(JwtLoginResult);
             var userIdPropertyModel = modelType.GetProperty("UserId");
             var displayNamePropertyModel = modelType.GetProperty("DisplayName");
-            var accessTokePropertyModel = modelType.GetProperty("AccessToken");
+            var accessTokenPropertyModel = modelType.GetProperty("AccessToken");
             var refreshTokenPropertyModel = modelType.GetProperty("RenewalToken");
             var errorPropertyModel = modelType.GetProperty("Error");
             
-            var modelCreater = Expression.New(modelType);
+            var modelCreator = Expression.New(modelType);
             var paramDnnResult = Expression.Parameter(typeof(object), "dnnResult");
             // The add-on's result must expose properties with these exact names and types that can
             // be assigned to the model's; a mismatch throws when the expression is built.
@@ -209,12 +207,12 @@ namespace SelteRo.Common2.Services.Dnn
             {
                 Expression.Bind(userIdPropertyModel, Expression.Property(convertedParam, "UserId")),
                 Expression.Bind(displayNamePropertyModel, Expression.Property(convertedParam, "DisplayName")),
-                Expression.Bind(accessTokePropertyModel, Expression.Property(convertedParam, "AccessToken")),
+                Expression.Bind(accessTokenPropertyModel, Expression.Property(convertedParam, "AccessToken")),
                 Expression.Bind(refreshTokenPropertyModel, Expression.Property(convertedParam, "RenewalToken")),
                 Expression.Bind(errorPropertyModel, Expression.Property(convertedParam, "Error")),
             };
 
-            var memberInit = Expression.MemberInit(modelCreater, memberBinds);
+            var memberInit = Expression.MemberInit(modelCreator, memberBinds);
             var castResultsMethod = Expression.Lambda<Func<object, JwtLoginResult>>(memberInit, paramDnnResult);
 
             return castResultsMethod.Compile();
