@@ -69,7 +69,7 @@ namespace SelteRo.Common2.Services.Dnn
         public List<LogFile> GetUpgradeLogList()
         {
             var logPath = DataProvider.Instance().GetProviderPath();
-            var formatProviderStyrelse = new FileSizeFormatProvider();
+            var fileSizeFormatProvider = new FileSizeFormatProvider();
 
             var result = new List<LogFile>();
 
@@ -80,7 +80,7 @@ namespace SelteRo.Common2.Services.Dnn
                 {
                     Name = file.Name,
                     LastWriteTimeUtc = file.LastWriteTimeUtc,
-                    Size = string.Format(formatProviderStyrelse, "{0:fs}", file.Length),
+                    Size = string.Format(fileSizeFormatProvider, "{0:fs}", file.Length),
                     FolderName = "Upgrade",
                     FilePath = ""
                 });
@@ -124,7 +124,7 @@ namespace SelteRo.Common2.Services.Dnn
 
         private List<LogFile> GetLogList(string logPath, string searchPattern, string folderName = "Root")
         {
-            var formatProviderStyrelse = new FileSizeFormatProvider();
+            var fileSizeFormatProvider = new FileSizeFormatProvider();
             var list = new List<LogFile>();
 
             var basePath = ioService.CombinePaths(new[] { globalsService.ApplicationMapPath, "portals\\_default\\logs" });
@@ -138,7 +138,7 @@ namespace SelteRo.Common2.Services.Dnn
                 {
                     Name = file.Name,
                     LastWriteTimeUtc = file.LastWriteTimeUtc,
-                    Size = string.Format(formatProviderStyrelse, "{0:fs}", file.Length),
+                    Size = string.Format(fileSizeFormatProvider, "{0:fs}", file.Length),
                     FolderName = folderName,
                     FilePath = ioService.CombinePaths(new[] { trimPath, file.Name })
                 });
@@ -159,33 +159,33 @@ namespace SelteRo.Common2.Services.Dnn
             return cleanLogType;
         }
 
-        private string GetPropertiesText(DotNetNuke.Abstractions.Logging.ILogInfo obj)
+        private string GetPropertiesText(DotNetNuke.Abstractions.Logging.ILogInfo logInfo)
         {
             var sb = new StringBuilder();
 
-            if (obj != null)
+            if (logInfo != null)
             {
-                foreach (var li in obj.LogProperties)
+                foreach (var property in logInfo.LogProperties)
                 {
-                    if (li.PropertyName == "Message")
+                    if (property.PropertyName == "Message")
                     {
                         // Property values are HTML-encoded because the result is rendered as HTML.
                         // Message values are wrapped in <pre> so their line breaks are kept.
-                        sb.Append("<p><strong>" + li.PropertyName + "</strong>:</br><pre>" + HttpUtility.HtmlEncode(li.PropertyValue) +
+                        sb.Append("<p><strong>" + property.PropertyName + "</strong>:</br><pre>" + HttpUtility.HtmlEncode(property.PropertyValue) +
                                   "</pre></p>");
                     }
                     else
                     {
-                        sb.Append("<p><strong>" + li.PropertyName + "</strong>:" + HttpUtility.HtmlEncode(li.PropertyValue) + "</p>");
+                        sb.Append("<p><strong>" + property.PropertyName + "</strong>:" + HttpUtility.HtmlEncode(property.PropertyValue) + "</p>");
                     }
                 }
 
-                if (!string.IsNullOrEmpty(obj.Exception.ExceptionHash))
+                if (!string.IsNullOrEmpty(logInfo.Exception.ExceptionHash))
                 {
-                    sb.Append(obj.Exception);
+                    sb.Append(logInfo.Exception);
                 }
 
-                sb.Append("<p>ServerName: " + HttpUtility.HtmlEncode(obj.LogServerName) + "</p>");
+                sb.Append("<p>ServerName: " + HttpUtility.HtmlEncode(logInfo.LogServerName) + "</p>");
             }
 
             return sb.ToString();
