@@ -115,9 +115,7 @@ namespace SelteRo.Common2.Services.Dnn {
             }
             relativeFolderPath = relativeFolderPath.TrimStart('/', '\\');
 
-            var folder = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(portalId, relativeFolderPath);
-
-            return folder;
+            return ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(portalId, relativeFolderPath);
         }
 
         /// <summary>Returns the portal-valid mapped path to a file</summary>
@@ -185,13 +183,13 @@ namespace SelteRo.Common2.Services.Dnn {
             }
 
             duplicates = !string.IsNullOrEmpty(duplicates) ? duplicates : "Rename";
-            var dnnInstance = ComponentBase<IFileManager, FileManager>.Instance;
-            if (dnnInstance.FileExists(folder, filename) && duplicates == "Rename") {
+            var fileManager = ComponentBase<IFileManager, FileManager>.Instance;
+            if (fileManager.FileExists(folder, filename) && duplicates == "Rename") {
                 var extension = Path.GetExtension(filename);
                 filename = Path.GetFileNameWithoutExtension(filename) + Guid.NewGuid().ToString("N") + extension;
             }
 
-            return dnnInstance.AddFile(folder, filename, stream);
+            return fileManager.AddFile(folder, filename, stream);
         }
 
         private IFolderInfo GetDnnFolder(IPortalSettings portal, string folderPathOrId) {
@@ -226,14 +224,13 @@ namespace SelteRo.Common2.Services.Dnn {
                 throw new InternalException("Cannot retrieve current PortalSettings.");
             }
 
-            var canonicalFilePath = filePath;
-            if (Path.IsPathRooted(canonicalFilePath)) {
+            if (Path.IsPathRooted(filePath)) {
                 // Absolute file paths will be returned right away
-                return canonicalFilePath;
+                return filePath;
             }
 
             // Treat file path as relative to the current portal
-            return Path.Combine(currentPortal.HomeDirectoryMapPath, canonicalFilePath);
+            return Path.Combine(currentPortal.HomeDirectoryMapPath, filePath);
         }
 
         public bool DeleteFile(string identifier, IPortalSettings portalSettings) {
