@@ -86,7 +86,7 @@ namespace SelteRo.Common2.Services.Dnn
         /// </summary>
         public void RegisterScript(Page page, string filePath, int priority, ClientResourceProvider provider, string name, string version, string htmlAttributes)
         {
-            var ctl = (Control) new DnnJsInclude
+            var ctl = new DnnJsInclude
             {
                 ForceProvider = provider.Name,
                 Priority = priority,
@@ -269,12 +269,12 @@ namespace SelteRo.Common2.Services.Dnn
         {
             if (control.FindControl(scriptKey) != null) return;
 
-            var literal = new HtmlGenericControl("script");
-            literal.Attributes.Add("type", "text/javascript");
-            literal.InnerHtml = scriptContent;
-            literal.ID = scriptKey;
+            var scriptElement = new HtmlGenericControl("script");
+            scriptElement.Attributes.Add("type", "text/javascript");
+            scriptElement.InnerHtml = scriptContent;
+            scriptElement.ID = scriptKey;
 
-            control.Controls.Add(literal);
+            control.Controls.Add(scriptElement);
         }
 
         /// <summary>
