@@ -41,32 +41,32 @@ namespace SelteRo.Common2.Services.Dnn
         public IEnumerable<RoleInfo> RolesFromList(string list, int portalId)
         {
             var roles = new Dictionary<int, RoleInfo>();
-            foreach (var w in list.SplitAndTrim(new[] { '\n', ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var entry in list.SplitAndTrim(new[] { '\n', ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 // "All Users" (-1) and "Unauthenticated Users" (-3) are built here rather than
                 // looked up, matched by ID or by name in any letter case.
-                if (w == "-1" || w.Equals("All Users", StringComparison.OrdinalIgnoreCase))
+                if (entry == "-1" || entry.Equals("All Users", StringComparison.OrdinalIgnoreCase))
                 {
                     roles[-1] = new RoleInfo { RoleName = "All Users", RoleID = -1 };
                     continue;
                 }
-                if (w == "-3" || w.Equals("Unauthenticated Users", StringComparison.OrdinalIgnoreCase))
+                if (entry == "-3" || entry.Equals("Unauthenticated Users", StringComparison.OrdinalIgnoreCase))
                 {
                     roles[-3] = new RoleInfo { RoleName = "Unauthenticated Users", RoleID = -3 };
                     continue;
                 }
 
-                var t = 0;
-                if (int.TryParse(w, out t))
+                var roleId = 0;
+                if (int.TryParse(entry, out roleId))
                 {
-                    var role = ServiceLocator<IRoleController, RoleController>.Instance.GetRoleById(portalId, t);
+                    var role = ServiceLocator<IRoleController, RoleController>.Instance.GetRoleById(portalId, roleId);
                     if (role != null)
                     {
                         roles[role.RoleID] = role;
                     }
                 } else
                 {
-                    var role = ServiceLocator<IRoleController, RoleController>.Instance.GetRoleByName(portalId, w);
+                    var role = ServiceLocator<IRoleController, RoleController>.Instance.GetRoleByName(portalId, entry);
                     if (role != null)
                     {
                         roles[role.RoleID] = role;
