@@ -216,7 +216,7 @@ namespace SelteRo.Common2.Services.Dnn
         public void RefreshCurrentPortalSettings()
         {
             var settings = GetCurrentPortalSettings();
-            httpContextService.Instance.Items["PortalSettings"] = new PortalSettings(((ContentItem)settings.ActiveTab).TabID, settings.PortalAlias);
+            httpContextService.Instance.Items["PortalSettings"] = new PortalSettings(settings.ActiveTab.TabID, settings.PortalAlias);
         }
 
         #region IPortalControllerEx Members
