@@ -49,11 +49,11 @@ namespace SelteRo.Common2.Services.Dnn
                 throw new Exception($"Could not find the `{nameof(ModuleEventArgs.Module)}` property on the {nameof(ModuleEventArgs)} type.");
             }
          
-            var ex = System.Linq.Expressions.Expression.Lambda<System.Action<ModuleEventArgs, ModuleInfo>>(
+            var setterLambda = System.Linq.Expressions.Expression.Lambda<System.Action<ModuleEventArgs, ModuleInfo>>(
                 System.Linq.Expressions.Expression.Assign(
                     System.Linq.Expressions.Expression.Property(args, nameof(ModuleEventArgs.Module)
                    ), value), args, value);
-            return ex.Compile();
+            return setterLambda.Compile();
         }
 
        

@@ -178,8 +178,8 @@ namespace SelteRo.Common2.Services.Dnn {
 
             // The trailing slash is dropped before searching for the last separator, so "A/B/C/"
             // gives the parent "A/B/"; a single-level path gives the parent "", which is the root.
-            var eval = folderPath.Substring(0, folderPath.Length - 1);
-            var parentFolderPath = folderPath.Substring(0, eval.LastIndexOf("/", StringComparison.Ordinal) + 1);
+            var pathWithoutTrailingSlash = folderPath.Substring(0, folderPath.Length - 1);
+            var parentFolderPath = folderPath.Substring(0, pathWithoutTrailingSlash.LastIndexOf("/", StringComparison.Ordinal) + 1);
             // Parents are created first, recursively, so each level exists before its child is
             // added.
             if (ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(portalId, parentFolderPath) == null) {

@@ -90,7 +90,7 @@ namespace SelteRo.Common2.Services.Dnn
                     subject = "EMAIL_USER_REGISTRATION_VERIFIED_SUBJECT";
                     body = "EMAIL_USER_REGISTRATION_VERIFIED_BODY";
 
-                    var verificationnListParameter = false;
+                    var propertyNotFound = false;
                     // Outside a web request bodyList stays null, so the verification body gets no
                     // username or code arguments.
                     if (HttpContext.Current != null)
@@ -99,7 +99,7 @@ namespace SelteRo.Common2.Services.Dnn
                         {
                             HttpUtility.HtmlEncode(HttpUtility.UrlEncode(toUserInfo.Username)),
                             HttpUtility.UrlEncode(toUserInfo.GetProperty("verificationcode",
-                                string.Empty, null, toUserInfo, Scope.SystemMessages, ref verificationnListParameter))
+                                string.Empty, null, toUserInfo, Scope.SystemMessages, ref propertyNotFound))
                         };
                     }
 

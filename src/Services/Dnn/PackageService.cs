@@ -67,11 +67,11 @@ namespace SelteRo.Common2.Services.Dnn
 
             var byApp = SelteRo.Common.App.AppBase.GetSelteRoPackages();
             var extPackages = ServiceLocator<IPackageController, PackageController>.Instance.GetExtensionPackages(-1, 
-                mp => 
-                        packageFriendlyNamesByAppCode.Values.Contains(mp.FriendlyName, StringComparer.OrdinalIgnoreCase)
-                        || mp.FriendlyName.StartsWith("avt.", StringComparison.OrdinalIgnoreCase)
-                        || mp.FriendlyName.StartsWith("SelteRo", StringComparison.OrdinalIgnoreCase)
-                        || mp.FriendlyName.StartsWith("ElveZa", StringComparison.OrdinalIgnoreCase)
+                package => 
+                        packageFriendlyNamesByAppCode.Values.Contains(package.FriendlyName, StringComparer.OrdinalIgnoreCase)
+                        || package.FriendlyName.StartsWith("avt.", StringComparison.OrdinalIgnoreCase)
+                        || package.FriendlyName.StartsWith("SelteRo", StringComparison.OrdinalIgnoreCase)
+                        || package.FriendlyName.StartsWith("ElveZa", StringComparison.OrdinalIgnoreCase)
             );
 
             // Distinct compares by reference, so the same package coming from both sources is only

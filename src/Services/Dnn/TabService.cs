@@ -143,9 +143,9 @@ namespace SelteRo.Common2.Services.Dnn
 
                 // Deepest descendants go first, so every child is removed before its parent. The
                 // named tab itself is deleted afterwards through the normal DeleteTab.
-                foreach (var t  in tabs.DescendentsOf(tabId).OrderByDescending(tab => tab.Level))
+                foreach (var descendant in tabs.DescendentsOf(tabId).OrderByDescending(tab => tab.Level))
                 {
-                    HardDeleteTabInternal(t.TabID, portalId);
+                    HardDeleteTabInternal(descendant.TabID, portalId);
                 }
             }
             // The cache is cleared after the hard deletes so DeleteTab doesn't see stale tab
