@@ -151,9 +151,7 @@ namespace SelteRo.Common2.Services.PlantAnApp
             var parameter = Expression.Parameter(typeof(UserInfo), "user");
             var body = Expression.Call(instance, methodInfo, parameter);
             // Compiled once; later calls cost a delegate call, not reflection.
-            var func = Expression.Lambda<Func<UserInfo, bool>>(body, "CanAdmin", new[] { parameter }).Compile();
-
-            return func;
+            return Expression.Lambda<Func<UserInfo, bool>>(body, "CanAdmin", new[] { parameter }).Compile();
         }
 
         /// <summary>
@@ -169,8 +167,7 @@ namespace SelteRo.Common2.Services.PlantAnApp
                 return _ => FeaturePermissionsCollection.Empty;
             }
 
-            var func = Expression.Lambda<Func<string, FeaturePermissionsCollection>>(body, "GetFeaturePermissions", parameters).Compile();
-            return func;
+            return Expression.Lambda<Func<string, FeaturePermissionsCollection>>(body, "GetFeaturePermissions", parameters).Compile();
         }
 
         private Func<bool> GetCompiled_IsSsoEnabled(IServiceResolver serviceResolver)
@@ -182,9 +179,7 @@ namespace SelteRo.Common2.Services.PlantAnApp
                 return () => false;
             }
 
-            var func = Expression.Lambda<Func<bool>>(body, nameof(IsSsoEnabled), Array.Empty<ParameterExpression>()).Compile();
-
-            return func;
+            return Expression.Lambda<Func<bool>>(body, nameof(IsSsoEnabled), Array.Empty<ParameterExpression>()).Compile();
         }
 
         /// <summary>
@@ -205,9 +200,7 @@ namespace SelteRo.Common2.Services.PlantAnApp
                 Expression.Constant(1, typeof(int)),
                 Expression.Convert(body, typeof(int)));
 
-            var func = Expression.Lambda<Func<bool>>(expression, "GetDeploymentType", Array.Empty<ParameterExpression>()).Compile();
-
-            return func;
+            return Expression.Lambda<Func<bool>>(expression, "GetDeploymentType", Array.Empty<ParameterExpression>()).Compile();
         }
 
         /// <summary>
@@ -223,9 +216,7 @@ namespace SelteRo.Common2.Services.PlantAnApp
                 return () => -1;
             }
 
-            var func = Expression.Lambda<Func<int>>(body, nameof(GetResetPasswordTabId), Array.Empty<ParameterExpression>()).Compile();
-
-            return func;
+            return Expression.Lambda<Func<int>>(body, nameof(GetResetPasswordTabId), Array.Empty<ParameterExpression>()).Compile();
         }
 
         /// <summary>
@@ -241,9 +232,7 @@ namespace SelteRo.Common2.Services.PlantAnApp
                 return _ => false;
             }
 
-            var func = Expression.Lambda<Func<int, bool>>(body, nameof(IsAssignedPortalId), parameters).Compile();
-
-            return func;
+            return Expression.Lambda<Func<int, bool>>(body, nameof(IsAssignedPortalId), parameters).Compile();
         }
 
         private MethodCallExpression GetApplicationFeatureMethodCall(IServiceResolver serviceResolver, string featureMethodName)
@@ -289,8 +278,7 @@ namespace SelteRo.Common2.Services.PlantAnApp
             // Parameter names come from the type names, such as Int32; only position matters when
             // the lambda is built.
             parameterExpressions = parameterTypes.Select(p => Expression.Parameter(p, p.Name)).ToArray();
-            var body = Expression.Call(instance, methodInfo, parameterExpressions);
-            return body;
+            return Expression.Call(instance, methodInfo, parameterExpressions);
         }
 
         /// <summary>
@@ -329,8 +317,7 @@ namespace SelteRo.Common2.Services.PlantAnApp
 
             var instance = Expression.Constant(service);
             parameterExpressions = parameterTypes.Select(p => Expression.Parameter(p, p.Name)).ToArray();
-            var body = Expression.Call(instance, methodInfo, parameterExpressions);
-            return body;
+            return Expression.Call(instance, methodInfo, parameterExpressions);
         }
     }
 }
