@@ -5,7 +5,7 @@ namespace SelteRo.Common2.Services.Asp
 {
     public class HostingEnvironmentService : IHostingEnvironmentService
     {
-        public System.String MapPath(System.String virtualPath)  
+        public string MapPath(string virtualPath)  
         {
             return HostingEnvironment.MapPath(virtualPath);
         }

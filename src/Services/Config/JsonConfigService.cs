@@ -114,13 +114,13 @@ namespace SelteRo.Common2.Services.Config
                 // file overrides a common one without any log entry.
                 foreach (var group in cfgDefs)
                 {
-                    if (!definitions.ContainsKey(@group.Key))
+                    if (!definitions.ContainsKey(group.Key))
                     {
-                        definitions.Add(@group.Key, group.Last().Value);
+                        definitions.Add(group.Key, group.Last().Value);
                     }
                     else
                     {
-                        logger.Error($"Multiple actions with Id {@group.Key} found in the files: {string.Join(", ", @group.Select(x => x.Value.FilePath).ToList())}");
+                        logger.Error($"Multiple actions with Id {group.Key} found in the files: {string.Join(", ", group.Select(x => x.Value.FilePath).ToList())}");
                     }
                 }
 
