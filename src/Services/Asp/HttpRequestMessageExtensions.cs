@@ -14,14 +14,14 @@ namespace SelteRo.Common2.Services.Asp
 
         public static void AddCookies(this HttpRequestMessage request, HttpCookieCollection cookieCollection, string domain)            
         {
-            var netCookieCollection = new CookieContainer();
+            var cookieContainer = new CookieContainer();
             var cookies = cookieCollection.AllKeys.Select(key => cookieCollection.Get(key)).Select(cookie => cookie.Convert2NetCookie(domain));
 
             foreach (var cookie in cookies)
             {
-                netCookieCollection.Add(cookie);
+                cookieContainer.Add(cookie);
             }
-            request.AddCookies(netCookieCollection.GetCookieHeader(new System.UriBuilder(System.Uri.UriSchemeHttps, domain).Uri));
+            request.AddCookies(cookieContainer.GetCookieHeader(new System.UriBuilder(System.Uri.UriSchemeHttps, domain).Uri));
         }
 
         public static void AddCookies(this HttpRequestMessage request, CookieContainer cookieContainerToAdd, string domain)

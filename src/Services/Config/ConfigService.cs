@@ -22,10 +22,10 @@ namespace SelteRo.Common2.Services.Config
         public ConfigService()
         {
             var tDefNameStr = typeof(TDef).Name;
-            foreach (var s in new[] { "Definition", "Def" })
+            foreach (var suffix in new[] { "Definition", "Def" })
             {
-                if(tDefNameStr.EndsWith(s, StringComparison.OrdinalIgnoreCase))
-                    ConfigSection = tDefNameStr.Substring(0, tDefNameStr.Length - s.Length) + "s";
+                if(tDefNameStr.EndsWith(suffix, StringComparison.OrdinalIgnoreCase))
+                    ConfigSection = tDefNameStr.Substring(0, tDefNameStr.Length - suffix.Length) + "s";
             }
         }
 

@@ -142,7 +142,7 @@ namespace SelteRo.Common2.Services.Events
         private void EnsureInitialized()
         {
             // Reading Value triggers the one-time registration; the result is not needed.
-            var x = lazyInitialization.Value;
+            _ = lazyInitialization.Value;
         }
 
         /// <summary>

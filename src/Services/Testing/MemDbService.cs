@@ -79,13 +79,13 @@ namespace SelteRo.Common2.Services.Testing
         public IList<T> GetAllByProperty<T>(string orderBy = null, int? top = null, params IRestriction[] criteria)
         {
             // OnPostLoad runs on every record on each read, mirroring a load from a real database.
-            var forms = ActiveTableBase<T>.TableAccess.Query(GetRecords<T>(), orderBy, top, criteria);
-            foreach (var f in forms)
+            var records = ActiveTableBase<T>.TableAccess.Query(GetRecords<T>(), orderBy, top, criteria);
+            foreach (var record in records)
             {
-                (f as ActiveTableBase<T>)?.OnPostLoad();
+                (record as ActiveTableBase<T>)?.OnPostLoad();
             }
 
-            return forms;
+            return records;
         }
 
         public IList<T> GetAllByProperty<T>(IExtent[] extents, string orderBy = null, int? top = null, params IRestriction[] criteria)

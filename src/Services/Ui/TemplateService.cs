@@ -32,10 +32,10 @@ namespace SelteRo.Common2.Services.Ui
         {
             string dir = appInfo.BasePath + "\\" + appRelativeTemplatesPath.Replace('/', '\\').Trim('\\');
 
-            ITemplateLoader rv = null;
-            _loaders.TryGetValue(dir, out rv);
+            ITemplateLoader loader = null;
+            _loaders.TryGetValue(dir, out loader);
 
-            return rv;
+            return loader;
         }
 
         public TemplateDefinition GetTemplate(Common.AppInfo appInfo, string appRelativeTemplatesPath, string templateId)

@@ -160,8 +160,8 @@ namespace SelteRo.Common2.Services.IO.Zip.Implementation
 
             // Math.Abs makes creation times more than 8 days in the future count as too old as
             // well.
-            var tsp = Math.Abs((fi.CreationTimeUtc - DateTime.UtcNow).TotalDays);
-            if (tsp > 8) //older than 8 days
+            var daysFromNow = Math.Abs((fi.CreationTimeUtc - DateTime.UtcNow).TotalDays);
+            if (daysFromNow > 8) //older than 8 days
             {
                 return true;
             }

@@ -94,9 +94,9 @@ namespace SelteRo.Common2.Services.IO.Zip.Implementation
                 }
 
                 // A name ending in a separator yields an empty file name.
-                string directoryName = Path.GetFileName(completeFileName);
+                string fileName = Path.GetFileName(completeFileName);
                 // Entries ending in '\' or '/' are directories
-                if (directoryName.Length == 0)
+                if (fileName.Length == 0)
                 {
                     if (zipAchiveEntry.Length != 0L)
                     {
