@@ -197,7 +197,7 @@ namespace SelteRo.Common2.Services.Db
 
         public IList<T> GetSomeOfEach<T>(string orderBy, int top, string groupBy, int maxGroupSize, params IRestriction[] criteria)
         {
-            string additionalCriteria = String.Format(@"
+            string query = String.Format(@"
                 SELECT top {0} * FROM (
                     SELECT *, Rank() over(Partition BY {1} ORDER BY {2}) AS Rank
                     FROM {3}
@@ -205,9 +205,9 @@ namespace SelteRo.Common2.Services.Db
 
             var restrictions = criteria == null ? "" : String.Join(" AND ", criteria.Select(k => k.ToSql()).ToArray());
             if (!String.IsNullOrEmpty(restrictions))
-                additionalCriteria += " AND (" + restrictions + ")";
+                query += " AND (" + restrictions + ")";
 
-            var sql = GetPetaPocoEscapedSql(additionalCriteria);
+            var sql = GetPetaPocoEscapedSql(query);
             try
             {
                 return
@@ -215,21 +215,21 @@ namespace SelteRo.Common2.Services.Db
             }
             catch (Exception err)
             {
-                throw new Exception("Failed to execute sql " + additionalCriteria, err);
+                throw new Exception("Failed to execute sql " + query, err);
             }
         }
 
         public int Count<T>(params IRestriction[] criteria)
         {
-            string additionalCriteria = "select count(*) from " + ActiveTableBase<T>.TableAccess.TableName;
+            string query = "select count(*) from " + ActiveTableBase<T>.TableAccess.TableName;
 
             var restrictions = criteria == null ? "" : String.Join(" AND ", criteria.Select(k => k.ToSql()).ToArray());
             if (!String.IsNullOrEmpty(restrictions))
             {
-                additionalCriteria += " WHERE " + restrictions;
+                query += " WHERE " + restrictions;
             }
             
-            var sql = GetPetaPocoEscapedSql(additionalCriteria);
+            var sql = GetPetaPocoEscapedSql(query);
 
             return PetaPocoHelper.ExecuteScalar<int>(
                 DnnConfig.ConnStr,

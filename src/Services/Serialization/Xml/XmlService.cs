@@ -12,8 +12,8 @@ namespace SelteRo.Common2.Services.Serialization.Xml
     {
         public XmlDocument Load(string filePath)
         {
-            using (var xreader = new StreamReader(filePath))
-                return Load(xreader);
+            using (var reader = new StreamReader(filePath))
+                return Load(reader);
         }
 
         public XmlDocument LoadContent(string fileContent)
