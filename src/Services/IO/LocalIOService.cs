@@ -222,10 +222,10 @@ namespace SelteRo.Common2.Services.IO
             // Trailing separators are trimmed first; otherwise GetDirectoryName("a/b/") would
             // return "a/b" and the rename would land inside the folder itself.
             var parentFolder = this.GetFolderPath(folderPath.TrimEnd(new char[] { '/', '\\' }));
-            var destFolderName = this.CombinePaths(parentFolder, newFolderName);
-            Directory.Move(folderPath, destFolderName);
+            var destFolderPath = this.CombinePaths(parentFolder, newFolderName);
+            Directory.Move(folderPath, destFolderPath);
 
-            return destFolderName;
+            return destFolderPath;
         }
 
         public string ReadAllText(string filePath)

@@ -246,9 +246,9 @@ namespace SelteRo.Common2.Services.Security
             return this.GetGroupEntriesInternal(groupResult);
         }
 
-        private List<CredentialEntry> GetGroupEntriesInternal(CredentialGetResult<Group> group)
+        private List<CredentialEntry> GetGroupEntriesInternal(CredentialGetResult<Group> groupResult)
         {
-            var res = this.dbService.GetAllByProperty<CredentialEntry>(null, null, new Eq("GroupId", group.Item.Id));
+            var res = this.dbService.GetAllByProperty<CredentialEntry>(null, null, new Eq("GroupId", groupResult.Item.Id));
 
             return res.ToList();
         }
