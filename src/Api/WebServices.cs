@@ -3,6 +3,7 @@ using SelteRo.Common2.IoC;
 using SelteRo.Common2.Services.Security;
 using DotNetNuke.Web.Api;
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Web;
 
@@ -46,7 +47,7 @@ namespace SelteRo.Common2.Api
                 // Without this, forms authentication would turn the 401 into a redirect to the
                 // login page.
                 httpContext.Response.SuppressFormsAuthenticationRedirect = true;
-                httpContext.Response.StatusCode = 401;
+                httpContext.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
                 httpContext.Response.StatusDescription = "Unauthorized (Anti forgery validation failed)";
 
                 httpContext.Response.Write("{\"error\": " + Newtonsoft.Json.JsonConvert.ToString(errorMessage) + "}");

@@ -27,7 +27,7 @@ namespace SelteRo.Common2.EntryPoint
         /// The logger and globals service are resolved before the base constructor runs, with the
         /// "SystemUpdatesLogs" logger key. The remaining services are filled afterwards.
         /// </summary>
-        public InjectableUpgradeControllerBase() : base(GlobalContainer.RootProvider.Resolve<SelteRo.Common2.Services.Logging.ILogger, string>("SystemUpdatesLogs", false), GlobalContainer.RootProvider.Resolve<IGlobalsService>(false))
+        public InjectableUpgradeControllerBase() : base(GlobalContainer.RootProvider.Resolve<SelteRo.Common2.Services.Logging.ILogger, string>(Constants.Global.SystemUpdatesLogger, false), GlobalContainer.RootProvider.Resolve<IGlobalsService>(false))
         {
             GlobalContainer.RootProvider.ResolveAllServices(this);
         }

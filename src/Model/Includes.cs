@@ -1,4 +1,5 @@
 using SelteRo.Common;
+using SelteRo.Common2.Constants;
 using System;
 using System.Threading;
 using System.Web;
@@ -44,14 +45,14 @@ namespace SelteRo.Common2.Model
     public class CssInclude : ClientInclude
     {
         public override string Extension { get { return "css"; } }
-        public override string MimeType { get { return "text/css"; } }
+        public override string MimeType { get { return MimeTypes.Css; } }
         public override int Priority { get; set; } = 100;
     }
 
     public class JsInclude : ClientInclude
     {
         public override string Extension { get { return "js"; } }
-        public override string MimeType { get { return "application/javascript"; } }
+        public override string MimeType { get { return MimeTypes.Javascript; } }
         public override int Priority { get; set; } = 100;
     }
 }
