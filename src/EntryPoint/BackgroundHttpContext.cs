@@ -20,8 +20,8 @@ namespace SelteRo.Common2.EntryPoint
       if (httpContext == null)
         throw new ArgumentNullException("httpContext can't be null.");
 
-      var sb = new StringWriter();
-      _httpContext = new HttpContext(new WorkerRequest(httpContext.Request.Url, sb));
+      var output = new StringWriter();
+      _httpContext = new HttpContext(new WorkerRequest(httpContext.Request.Url, output));
 
       CopyHttpContextItems(httpContext);
     }

@@ -147,7 +147,7 @@ namespace SelteRo.Common2.EntryPoint
                 ["tabId"] = TabId,
                 ["commonVersion"] = AppInfo.CommonVersion,
                 ["virtualDirectory"] = System.Web.HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/'),
-                ["rootAlias"] = StrAlias.EndsWith("/" + locale, StringComparison.OrdinalIgnoreCase) ? StrAlias.Substring(0, StrAlias.Length - locale.ToString().Length - 1) : StrAlias,
+                ["rootAlias"] = StrAlias.EndsWith("/" + locale, StringComparison.OrdinalIgnoreCase) ? StrAlias.Substring(0, StrAlias.Length - locale.Length - 1) : StrAlias,
                 ["dnnPageQuery"] = DnnPageQuery()
             };
 

@@ -51,15 +51,15 @@ namespace SelteRo.Common2.EntryPoint
             // Settings for another portal end the scope just opened and make it throw.
             if (withPortalSettings)
             {
-                var pc = (HttpContext.Current.Items.Contains("PortalSettings")
+                var existingSettings = (HttpContext.Current.Items.Contains("PortalSettings")
                     ? HttpContext.Current.Items["PortalSettings"]
                     : null) as PortalSettings;
 
-                if (pc == null)
+                if (existingSettings == null)
                 {
                     HttpContext.Current.Items["PortalSettings"] = portalService.GetPortalSettingsWithPrimaryAlias(portalId);
                 }
-                else if (pc.PortalId != portalId)
+                else if (existingSettings.PortalId != portalId)
                 {
                     Dispose();
                     throw new Exception("An existing PortalSettings item was found in the context and the portalId did not match with the one provided.");
@@ -86,7 +86,7 @@ namespace SelteRo.Common2.EntryPoint
 
             if (withPortalSettings)
             {
-                var pc = (HttpContext.Current.Items.Contains("PortalSettings")
+                var existingSettings = (HttpContext.Current.Items.Contains("PortalSettings")
                     ? HttpContext.Current.Items["PortalSettings"]
                     : null) as PortalSettings;
 
@@ -95,11 +95,11 @@ namespace SelteRo.Common2.EntryPoint
                 // When no alias matches the url, no PortalSettings are added and no check is made.
                 if (alias != null)
                 {
-                    if (pc == null)
+                    if (existingSettings == null)
                     {
                         HttpContext.Current.Items["PortalSettings"] = new PortalSettings(-1, alias as PortalAliasInfo);
                     }
-                    else if (pc.PortalId != alias.PortalId)
+                    else if (existingSettings.PortalId != alias.PortalId)
                     {
                         Dispose();
                         throw new Exception("An existing PortalSettings item was found in the context and the portalId did not match with the one provided.");
@@ -134,9 +134,7 @@ namespace SelteRo.Common2.EntryPoint
             if (portalId <= -1)
                 return null;  //This will happen while install Wizard is running (no aliases in the system at that time)
 
-            var alias = portalAliasService.GetPortalAliasesByPortalId(portalId).FirstOrDefault(a => a.IsPrimary);
-            
-            return alias;
+            return portalAliasService.GetPortalAliasesByPortalId(portalId).FirstOrDefault(a => a.IsPrimary);
         }
 
         /// <summary>
@@ -156,11 +154,9 @@ namespace SelteRo.Common2.EntryPoint
 
             // Order descending to get all possible alias starting with the caracters we need to compare
             // For example "localhost/dev" and we need to compare it with start with "localhost/dev" and "localhost"
-            var alias = portalAliasService.GetPortalAliases().Values
+            return portalAliasService.GetPortalAliases().Values
                 .OrderByDescending(a => a.HttpAlias.Length)
                 .FirstOrDefault(a => hostAndPath.StartsWith(a.HttpAlias, StringComparison.OrdinalIgnoreCase));
-
-            return alias;
         }
 
         #endregion
