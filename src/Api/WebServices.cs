@@ -33,7 +33,7 @@ namespace SelteRo.Common2.Api
         }
 
         /// <summary>
-        /// Item1 of the result is the success flag and Item2 the reason. On failure this writes a
+        /// Item1 of the Validate result is the success flag and Item2 the reason. On failure this writes a
         /// 401 with a JSON body and returns false, and the caller must then stop processing.
         /// </summary>
         protected bool ValidateAntiForgeryToken(HttpContext httpContext, string errorMessage)

@@ -21,7 +21,7 @@ namespace SelteRo.Common2.Templating.Engines
             var   dv   = new HtmlGenericControl("div");
             // The model is embedded directly into the script as a JS literal.
             var   json = new Common.Json.JsonSerializer().Serialize(model, "*");
-            const string flatnessTemplate = @"
+            const string blockTemplate = @"
 <script>
 
 setTimeout(function() {{
@@ -45,7 +45,7 @@ setTimeout(function() {{
 ";
             // EntryPoint is turned into a dashed attribute name, e.g. "myGrid" becomes "my-grid"
             // and "MyGrid" becomes "-my-grid". A null EntryPoint throws here.
-            dv.InnerHtml = string.Format(flatnessTemplate, uniqueId, json, Regex.Replace(view.EntryPoint, "[A-Z]", "-$0").ToLower(), template.Url + "/" + view.TemplateFile);
+            dv.InnerHtml = string.Format(blockTemplate, uniqueId, json, Regex.Replace(view.EntryPoint, "[A-Z]", "-$0").ToLower(), template.Url + "/" + view.TemplateFile);
             container.Controls.Add(dv);
         }
 
