@@ -448,7 +448,7 @@ namespace SelteRo.Common2.Services.Dnn
                         alias = cultureAlias;
                 }
             }
-            return alias as PortalAliasInfo;
+            return alias;
         }
 
         private PortalAliasInfo GetCurrentPortalAliasInternal(string host, int port, string absolutePath)
